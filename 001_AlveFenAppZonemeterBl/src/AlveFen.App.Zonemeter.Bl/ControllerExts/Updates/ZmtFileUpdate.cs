@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using System.Xml.XPath;
+
+namespace AlveFen.App.Zonemeter.Controller.Updates
+{
+	abstract class ZmtFileUpdate
+	{
+		private static Dictionary<Version, ZmtFileUpdate> updates;
+
+		protected Version SourceVersion { get; set; }
+		protected Version DestVersion { get; set; }
+
+		public static bool ExecuteAll(ref XDocument document, Version destVersion)
+		{
+			if (updates == null)
+			{
+				updates = new Dictionary<Version, ZmtFileUpdate>();
+
+				foreach (Type type in typeof(ZmtFileUpdate).GetAssembly().GetTypes().Where(t => !t.IsAbstract && typeof(ZmtFileUpdate).IsAssignableFrom(t)))
+				{
+					ZmtFileUpdate update = Activator.CreateInstance(type) as ZmtFileUpdate;
+
+					updates.Add(update.SourceVersion, update);
+				}
+			}
+
+			XDocumentEx.FFEFormat ffeFormat;
+			if (!XDocumentEx.TryReadFFEFormat(document, out ffeFormat))
+			{
+				return false;
+			}
+
+			bool applyed = false;
+			ZmtFileUpdate update2;
+			for (Version sourceVersion = ffeFormat.FileVersion; sourceVersion < destVersion && updates.TryGetValue(sourceVersion, out update2); sourceVersion = update2.DestVersion)
+			{
+				document = update2.Execute(document);
+				applyed = true;
+			}
+
+			return applyed;
+		}
+
+		protected abstract XDocument Execute(XDocument document);
+	}
+}

@@ -1,0 +1,45 @@
+using AlveFen.Common.Mvc;
+using FFEntityFramework;
+using FFEntityFramework.Mvc;
+using AlveFen.App.Zonemeter.Model;
+
+namespace AlveFen.App.Zonemeter.ViewModel
+{
+    public class ZmtPlotLayerViewModel : RichViewModel, IMvcObserver<ZmtPlotLayer>, IMvcObserver<ZmtCalculation>
+    {
+        void IMvcObserver<ZmtPlotLayer>.Update(ZmtPlotLayer observable, MvcObservableStatus status, object details)
+        {
+            if (observable == base.Observable)
+            {
+                // Handle ZmtPlotLayer change
+                if (status == MvcObservableStatus.Modified)
+                {
+                    base.UpdateFields(false);
+                }
+            }
+        }
+
+        void IMvcObserver<ZmtCalculation>.Update(ZmtCalculation observable, MvcObservableStatus status, object details)
+        {
+            if (observable.ParentLayer == Observable)
+            {
+                // Handle ZmtEntity Child change
+                base.UpdateWithSelection<ZmtCalculationViewModel>("Calculations", "SelectedCalculations", observable, status, details, (dynamic x, dynamic y) => {
+                    if (x.AttachedObject == null || y.AttachedObject == null)
+                    {
+                        return 0;
+                    }
+                    return (int)(x.AttachedObject.Position - y.AttachedObject.Position);
+                });
+            }
+        }
+
+        protected override void OnCreate()
+        {
+            base.OnCreate();
+
+            // Handle view model update for multiple selection collections
+            base.RegisterSingleSelectInjection("SelectedCalculation", "SelectedCalculations");
+        }
+    }
+}

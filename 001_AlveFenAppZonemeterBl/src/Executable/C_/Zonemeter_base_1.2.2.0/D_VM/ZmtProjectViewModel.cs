@@ -1,0 +1,104 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Dynamic;
+using AlveFen.App.Zonemeter.Controller;
+using AlveFen.App.Zonemeter.Model;
+using AlveFen.Common;
+using AlveFen.Common.App;
+using AlveFen.Common.Mvc;
+using AlveFen.Common.Geometry;
+using AlveFen.Common.Graphics;
+using FenneBex.Mvc;
+
+namespace AlveFen.App.Zonemeter.ViewModel
+{
+  public class ZmtProjectViewModel : RichViewModel,
+                                     IMvcObserver<ZmtProject>,
+                                     IMvcObserver<ZmtPlot>
+	{
+    void IMvcObserver<ZmtProject>.Update(ZmtProject observable, MvcObservableStatus status, object details)
+    {
+      if(observable == Observable && status == MvcObservableStatus.Updated) Refresh();
+    }
+
+    void IMvcObserver<ZmtPlot>.Update( ZmtPlot observable, MvcObservableStatus status, object details)
+    {
+      Update<ZmtPlotViewModel>("Plots", observable, status, details);
+      if(status == MvcObservableStatus.Newborn) Navigation.NavigateChild(typeof(ZmtPlotViewModel), false);
+    }
+    public GphScale Scale
+    {
+      get;
+      private set;
+    }
+
+    public ZmtProjectContext ProjectContext
+    {
+      get { return AsDynamic.Parent.Observable; }
+    }
+
+    public MvcViewModelNavigation Navigation
+    {
+      get;
+      private set;
+    }
+
+    protected override void OnCreate()
+    {
+      Scale = new GphScale();
+      Navigation = new MvcViewModelNavigation(this);
+
+      AsDynamic.CloseCommand = new ZmtProjectCommand("CmdDocumentClose") {TargetObject = this};
+      AsDynamic.ClosePageCommand = new ZmtCommonCommand("CmdPageClose") {TargetObject = this};
+
+      UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.English));
+      UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.Metric));
+      RegisterValueInjection("SizeUnits.DisplayText",
+          (p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_LengthUnit_" + p.Id)
+      );
+
+      UpdateSet("AngleUnit", AngleUnit.GetSet());
+      RegisterValueInjection("AngleUnits.DisplayText",
+          (p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_AngleUnit_" + p.Id)
+      );
+
+      UpdateSingle<ZmtPrintViewModel>("Print", null, MvcObservableStatus.Newborn);
+      Refresh();
+
+      AppController.GetInstance().UIMediator.CultureChanged += OnCultureChanged;
+    }
+
+    protected override void OnDestroy()
+    {
+      AppController.GetInstance().UIMediator.CultureChanged -= OnCultureChanged;
+      base.OnDestroy();
+    }
+
+    private void OnCultureChanged(String culture)
+    {
+      UpdateSet("SizeUnit", true);
+      UpdateSet("AngleUnit", true);
+    }
+
+    private void Refresh()
+    {
+		  UpdateFields();
+      AsDynamic.Title = ProjectContext.FileName;
+      RefreshScale();
+
+      var viewModel = Parent as ZmtMainViewModel;
+      if(viewModel != null)
+      {
+        viewModel.RefreshTitle();
+      }
+    }
+
+    private void RefreshScale()
+    {
+      var project = (ZmtProject)Observable;
+      Scale.Compute(project.UnitSettings.ScaleDividend, project.UnitSettings.ScaleDivisor, project.UnitSettings.ScaleSize, project.UnitSettings.SizeUnit.InInch);
+    }
+
+
+  }
+}

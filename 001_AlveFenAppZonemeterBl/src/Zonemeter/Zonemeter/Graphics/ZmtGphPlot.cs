@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using AlveFen.App.Zonemeter.Model;
+using AlveFen.Common.Framework;
+using AlveFen.Common.Geometry;
+using AlveFen.Common.Graphics;
+using FFEntityFramework.Mvc;
+
+namespace AlveFen.App.Zonemeter.Graphics
+{
+
+    public class ZmtGphPlot : GphObjectSet
+    {
+        public ZmtGphPlot(ZmtPlot observable)
+        {
+            Observable = observable;
+
+            PolygonInsert = new ZmtGphPolygonInsert(this, Observable);
+            Objects = new GphObjectList<GphObject>(this);
+        }
+
+        public ZmtPlot Observable { get; private set; }
+
+        public ZmtGphPolygonInsert PolygonInsert { get; private set; }
+
+        public GphObjectList<GphObject> Objects { get; private set; }
+
+        public void UpdateObject(ZmtPlotObject observable, MvcObservableStatus status)
+        {
+            switch (status)
+            {
+                case MvcObservableStatus.Inserted:
+                    {
+                        if (observable is ZmtPlotPolygon)
+                        {
+                            Objects.Add(new ZmtGphPolygonEdit(observable as ZmtPlotPolygon));
+                        }
+                        else { throw new InvalidOperationException("Unknown Plot-Object!"); }
+                    }
+                    break;
+
+                case MvcObservableStatus.Updated:
+                    {
+                        if (observable is ZmtPlotPolygon)
+                        {
+                            // Graphical-Object finden und neu zeichnen
+                            ((Objects.Find(observable)) as ZmtGphPolygonEdit).Update();
+                        }
+                        else { throw new InvalidOperationException("Unknown Plot-Object!"); }
+                    }
+                    break;
+
+                case MvcObservableStatus.Deleted:
+                    {
+                        // Graphical-Object finden und löschen
+                        Objects.FindAndRemove(observable);
+                    }
+                    break;
+            }
+
+            Objects.SortByTag<ZmtPlotObject>((x, y) => x.Position - y.Position);
+
+            Objects.Refresh();
+        }
+
+        /// <summary>
+        /// Berechnungen hervorheben
+        /// </summary>
+        public void UpdateCalculation(ZmtCalculation observable)
+        {
+            foreach (var polygon in Objects.Cast<ZmtGphPolygonEdit>())
+            {
+                // alle Rahmen auf normal zurücksetzen
+                var frameBrush = 0;
+
+                // anschließend Rahmen bestimmter Figuren farbig markieren,
+                // wenn in Selection enthalten
+                if (observable.MvcContext.Selected.Contains(observable))
+                {
+                    if (observable.AttachedObject == polygon.Observable)
+                    {
+                        frameBrush = 32768;
+                    }
+                    else
+                    {
+                        var step = observable.Steps.Where(s => s.Object == polygon.Observable).FirstOrDefault();
+                        if (step != null) switch (step.Operator)
+                            {
+                                case ZmtCalculationOperator.Plus: frameBrush = 32768; break;
+                                case ZmtCalculationOperator.Minus: frameBrush = 128; break;
+                            }
+                    }
+                }
+
+                polygon.Polygon.BorderDash.Brush.Color = frameBrush;
+            }
+
+            Objects.Refresh();
+        }
+
+        #region // Overrides für Mouse-Down-handler und Content
+
+        protected override IEnumerable<GphObject> GetContent()
+        {
+            return PolygonInsert.AsSingle<GphObject>().Cast<GphObject>().Union(Objects);
+        }
+
+        protected override bool DoHandleTake(DoublePoint position, GphScale scale)
+        {
+            if (!base.DoHandleLocate(position, scale))
+            {
+                // irgendein Objekt drüber?
+                base.UnSelectChildren(null);
+            }
+
+            return base.DoHandleTake(position, scale);
+        }
+
+        #endregion
+    }
+
+}

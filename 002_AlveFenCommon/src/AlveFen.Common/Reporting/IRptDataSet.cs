@@ -1,0 +1,11 @@
+namespace AlveFen.Common.Reporting
+{
+	public interface IRptDataSet
+	{
+		IRptRecord CurrentRecord { get; }
+
+		IRptDataSet CascadeDataSet(string datasetName);
+
+		bool ReadRecord();
+	}
+}

@@ -1,0 +1,7 @@
+namespace AlveFen.Common.Reporting
+{
+	public interface IRptRecord
+	{
+		object GetValue(string fieldName);
+	}
+}

@@ -1,0 +1,12 @@
+using AlveFen.System;
+using AlveFen.Common.Mvc;
+
+namespace AlveFen.Common.App
+{
+    public class AppActivationEvaluateOnlineViewModel:RichViewModel
+    {
+        public AppActivationEvaluateOnlineViewModel()
+        {
+        }
+    }
+}

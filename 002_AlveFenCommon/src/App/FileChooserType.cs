@@ -1,0 +1,9 @@
+using AlveFen.FFrx;
+
+namespace AlveFen.Common.App {
+  public enum FileChooserType {
+    OpenFile,
+    SaveFile,
+    OpenDirectory
+  }
+}

@@ -1,0 +1,9 @@
+using AlveFen.FFrx.Log;
+
+namespace AlveFen.Common.App {
+  public interface ILogger {
+    void Error(params object[] messages);
+    void Flush();
+    void Info(params object[] messages);
+  }
+}

@@ -1,0 +1,6 @@
+namespace AlveFen.Common.Graphics {
+  public class GphObjectList : GphObjectList<GphObject> {
+    public GphObjectList(GphObject parent = null, GphObject[] items = null) : base(parent, items) {
+    }
+  }
+}

@@ -1,0 +1,8 @@
+namespace AlveFen.Common.Geometry {
+  public enum PolygonClipperMethod {
+    Intersection,
+    Union,
+    Difference,
+    Segments
+  }
+}

@@ -1,0 +1,6 @@
+namespace AlveFen.Common.Geometry {
+  public enum SizeUnitCategory {
+    US,
+    DE
+  }
+}

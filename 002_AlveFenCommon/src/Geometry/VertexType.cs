@@ -1,0 +1,8 @@
+namespace AlveFen.Common.Geometry {
+  public enum VertexType {
+    Unknown,
+    Convex,
+    Concave,
+    Linear
+  }
+}

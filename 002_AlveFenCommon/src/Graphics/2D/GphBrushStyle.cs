@@ -1,0 +1,7 @@
+namespace AlveFen.Common.Graphics {
+  public enum GphBrushStyle {
+    Solid,
+    LinearGradient,
+    RadialGradient
+  }
+}

@@ -1,0 +1,9 @@
+namespace AlveFen.Common.Graphics {
+  public enum GphDashStyle {
+    Solid,
+    Dash,
+    DashDot,
+    DashDotDot,
+    Dot
+  }
+}

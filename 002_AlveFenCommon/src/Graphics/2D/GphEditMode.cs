@@ -1,0 +1,7 @@
+namespace AlveFen.Common.Graphics {
+  public enum GphEditMode {
+    None,
+    Move,
+    ClickSeries
+  }
+}

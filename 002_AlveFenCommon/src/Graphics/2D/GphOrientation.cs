@@ -1,0 +1,6 @@
+namespace AlveFen.Common.Graphics {
+  public enum GphOrientation {
+    Horizontal,
+    Vertical
+  }
+}

@@ -1,0 +1,7 @@
+namespace AlveFen.Common.Graphics {
+  public enum GphTextHorizontalAlignment {
+    Left,
+    Center,
+    Right
+  }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace AlveFen.Common.Mvc {
+  public interface IMvcWebController {
+    void Navigate(Uri url);
+  }
+}

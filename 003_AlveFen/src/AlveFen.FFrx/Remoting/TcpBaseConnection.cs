@@ -1,0 +1,136 @@
+using System;
+using System.Text;
+using System.Threading;
+
+namespace AlveFen.FFrx.Remoting
+{
+    public abstract class TcpBaseConnection : IRemoteConnection
+	{
+		private readonly SynchronizationContext sync;
+		private TcpPackage response;
+		private Func<byte[], byte[]> onResponse;
+
+		public abstract bool Connected { get; }
+		public abstract void Close();
+
+		protected TcpBaseConnection()
+		{
+			this.sync = SynchronizationContext.Current;
+		}
+
+		public Func<byte[], byte[]> OnResponse
+		{
+			set
+			{
+				if(onResponse != null)
+				{
+					throw new InvalidOperationException("Multiple Response-Listener!");
+				}
+				onResponse = value;
+			}
+		}
+
+		public byte[] Request(byte[] buffer)
+		{
+			var request = new TcpPackage(TcpPackage.TypeRQ, buffer);
+			this.Send(request.Decode());
+
+			var startTicks = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+			// secure wait for response
+			// for the case that response arrives immediately while processing method
+			while(response == null)
+			{
+				if((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - startTicks > 10000)
+					return new byte[0];
+			}
+
+			byte[] responseContent;
+			lock(response)
+			{
+				if(response.Id != request.Id)
+				{
+					throw new InvalidOperationException("Invalid Response-Id!");
+				}
+
+				responseContent = response.Content;
+				response = null;
+			}
+			return responseContent;
+		}
+
+		protected abstract int Receive(byte[] buffer);
+		protected abstract void Send(byte[] buffer);
+
+		protected void StartReceive()
+		{
+			var thread = new Thread(DoReceive);
+			thread.IsBackground = true;
+			thread.Start();
+		}
+
+		private void DoReceive()
+		{
+			int result;
+			do
+			{
+				var preamble = new byte[TcpPackage.PreambleSize];
+				result = this.Receive(preamble);
+				if(result == 0)
+				{
+					this.Close();
+					break;
+				}
+				if(result != TcpPackage.PreambleSize)
+				{
+					throw new InvalidOperationException("Invalid Preamble-Size!");
+				}
+
+				var package = new TcpPackage(preamble);
+
+				result = this.Receive(package.Content);
+				if(result == 0)
+				{
+					this.Close();
+					break;
+				}
+				if(result != package.Content.Length)
+				{
+					throw new InvalidOperationException("Invalid Package-Size!");
+				}
+
+				switch(package.Type)
+				{
+					case TcpPackage.TypeRQ:
+						this.sync.Post(DoResponse, package);
+						break;
+
+					case TcpPackage.TypeRP:
+						lock(package)
+						{
+							response = package;
+						}
+						break;
+
+					default: throw new InvalidOperationException("Invalid Package-Type!");
+				}
+			}
+			while(this.Connected && result != 0);
+		}
+
+		private void DoResponse(object request)
+		{
+			var requestPackage = (TcpPackage)request;
+			TcpPackage responsePackage;
+			if(this.onResponse != null)
+			{
+				responsePackage = new TcpPackage(TcpPackage.TypeRP, this.onResponse(requestPackage.Content));
+				this.Send(responsePackage.Decode());
+			}
+			else
+			{
+				responsePackage = new TcpPackage(TcpPackage.TypeRP, Encoding.UTF8.GetBytes("unhandled"));
+				this.Send(responsePackage.Decode());
+			}
+		}
+	}
+}

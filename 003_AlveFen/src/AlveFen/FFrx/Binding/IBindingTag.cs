@@ -1,0 +1,7 @@
+namespace AlveFen.FFrx.Binding
+{
+    public interface IBindingTag
+    {
+        void Update(BindingDestination destination);
+    }
+}

@@ -1,0 +1,7 @@
+namespace AlveFen.FFrx.Common
+{
+    public interface IComposite
+    {
+        object Parent { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlveFen.FFrx.Common
+{
+    public interface IValueAccessGetter
+    {
+        bool CanReadValueAccess { get; }
+
+        object ValueAccess { get; }
+    }
+}

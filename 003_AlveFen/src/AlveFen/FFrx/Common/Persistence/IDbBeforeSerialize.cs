@@ -1,0 +1,7 @@
+namespace AlveFen.FFrx.Common.Persistence
+{
+    public interface IDbBeforeSerialize
+    {
+        void DbBeforeSerialize(SerializeStatus serializeStatus);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace AlveFen.FFrx.Common.Persistence
+{
+    public interface IDbLazy
+    {
+        void RegisterDbLazy(Action callback);
+    }
+}

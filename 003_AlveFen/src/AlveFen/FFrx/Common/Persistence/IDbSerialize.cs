@@ -1,0 +1,7 @@
+namespace AlveFen.FFrx.Common.Persistence
+{
+    public interface IDbSerialize
+    {
+        void DbSerialize(SerializeStatus serializeStatus);
+    }
+}

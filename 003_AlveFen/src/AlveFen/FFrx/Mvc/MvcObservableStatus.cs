@@ -1,0 +1,11 @@
+namespace AlveFen.FFrx.Mvc
+{
+    public enum MvcObservableStatus
+    {
+        Add,
+        Refresh,
+        Remove,
+        Select,
+        UnSelect
+    }
+}

@@ -1,0 +1,4 @@
+namespace AlveFen.FFrx.Mvc
+{
+    public delegate void UndoCallback(UndoStep undoStep);
+}

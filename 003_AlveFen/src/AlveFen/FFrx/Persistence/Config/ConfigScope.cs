@@ -1,0 +1,8 @@
+namespace AlveFen.FFrx.Persistence.Config
+{
+	public enum ConfigScope
+	{
+		Global,
+		User
+	}
+}

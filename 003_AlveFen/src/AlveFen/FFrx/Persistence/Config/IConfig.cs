@@ -1,0 +1,7 @@
+namespace AlveFen.FFrx.Persistence.Config
+{
+    public interface IConfig : IConfigSection
+    {
+        IConfig ChangeTo(ConfigScope newScope, ConfigPermission newPermission);
+    }
+}

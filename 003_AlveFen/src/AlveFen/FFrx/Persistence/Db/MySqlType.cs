@@ -1,0 +1,9 @@
+namespace AlveFen.FFrx.Persistence.Db
+{
+    public enum MySqlType
+    {
+        Unknown,
+        MySql,
+        MariaDb
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlveFen.Product.Covermat.Controller
+{
+	public enum CMatPlotMode
+	{
+		None,
+		Move,
+		InsertPolygon
+	}
+}

@@ -1,0 +1,71 @@
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Attributes;
+using AlveFen.Common.Geometry;
+using AlveFen.Common.BinPacking1D;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace AlveFen.Product.Covermat.Model
+{
+    [Entity]
+    public class CMatCuttingVariantSegment
+    {
+        private BinPacker1DVariantSegment<CMatBin, CMatSegmentVariant> segmentvariant;
+
+        public CMatCuttingVariantSegment(BinPacker1DVariantSegment<CMatBin, CMatSegmentVariant> segmentvariant)
+        {
+            this.segmentvariant = segmentvariant;
+        }
+
+        /// <summary>
+        /// Das Segment bzw. die Segmentvariante des Segmentes.
+        /// </summary>
+        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        public CMatSegmentVariant Segment
+        {
+            get { return segmentvariant.Segment; }
+        }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public int Position
+        {
+            get { return Segment.Position; }
+        }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public double Offset
+        {
+            get { return segmentvariant.Offset; }
+        }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public double Length
+        {
+            get { return Segment.Length; }
+        }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public double Width
+        {
+            get { return Segment.Width; }
+        }
+
+        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        public CMatMaterial Material
+        {
+            get { return Segment.Material; }
+        }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public DoublePoint Centroid
+        {
+            get { return new DoublePoint(Segment.Centroid.X + Offset, Segment.Centroid.Y); }
+        }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public IEnumerable<DoublePoint> Geometry
+        {
+            get { return Segment.Geometry.Select(p => new DoublePoint(p.X + Offset, p.Y)); }
+        }
+    }
+}

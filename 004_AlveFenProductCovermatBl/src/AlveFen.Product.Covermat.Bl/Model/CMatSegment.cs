@@ -1,0 +1,124 @@
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Attributes;
+using AlveFen.Common.Geometry;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using AlveFen.Common.BinPacking1D;
+
+namespace AlveFen.Product.Covermat.Model
+{
+    /// <summary>
+    /// Ein Segment ist der Bereich eines Materials zwischen zwei o. mehreren benachbarten Stützpunkten.
+    /// </summary>
+    [Entity]
+    public class CMatSegment // nicht von CMatItem ableiten, da kein Model-Element sondern Hilfsklasse
+    {
+        #region Konstruktor
+        internal CMatSegment(CMatMaterial material, IEnumerable<DoublePoint> points, IEnumerable<DoublePoint> basepoints)
+        {
+            this.Material = material;
+            this.Points = points.ToList();
+            this.Geometry = basepoints.Where(p => basepoints.GetVertexType(p) != VertexType.MiddlePoint).RoundPoints(10).ToList();
+            var bounds = Geometry.GetBounds();
+            this.Length = bounds.Width;
+            this.Width = bounds.Height;
+            this.Centroid = Points.GetCentroid();
+        }
+        #endregion
+
+        #region Persistente Eigenschaften
+        [Column(MetaUsage = MetaUsage.Private)]
+        public int Position
+        {
+            get { return Variante == null ? 0 : Variante.Position; }
+        }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public double Length { get; private set; }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public double Width { get; private set; }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public DoublePoint Centroid { get; private set; }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public IEnumerable<DoublePoint> Points { get; private set; }
+
+        [Column(MetaUsage = MetaUsage.Private)]
+        public IEnumerable<DoublePoint> Geometry { get; private set; }
+
+        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        public CMatMaterial Material { get; private set; }
+
+        public CMatProject ParentProject { get { return Material.ParentProject;} }
+
+        public AlveFen.FFrx.Mvc.MvcContext MvcContext { get { return Material.MvcContext; } }
+        #endregion
+
+        #region Query-Eigenschaften
+        /// <summary>
+        /// Die Segmentvariante des Segments
+        /// </summary>
+        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        public CMatSegmentVariant Variante { get; internal set; }
+        #endregion
+
+        #region Vergl. von 2 Segmenten
+        /// <summary>
+        /// Segmente vergleichen, statisch zum Sortieren
+        /// </summary>
+        public static int Compare(CMatSegment left, CMatSegment right)
+        {
+            // nicht vergleichbar sind null-Objekte
+            if (left == null || right == null)
+            {
+                if (left == right) return 0;
+                else if (left == null) return -1;
+                else return 1;
+            }
+
+            if (left.Material.Position.CompareTo(right.Material.Position) is var position && position != 0) return position;
+            else if (left.Points.GetBounds().Left.CompareTo(right.Points.GetBounds().Left) is var left1 && left1 != 0) return left1;
+            else if (left.Points.GetBounds().Top.CompareTo(right.Points.GetBounds().Top) is var top && top != 0) return top;
+            else return left.Length.CompareTo(right.Length);
+        }
+        /// <summary>
+        /// Dieses Segment mit einem anderen Segment vergleichen, zum Sortieren
+        /// </summary>
+        public int Compare(CMatSegment right)
+        {
+            return Compare(this, right);
+        }
+
+        #endregion
+
+        #region Einfügen und Entfernen
+        /// <summary>
+        /// Segment in die Datenhaltung (Liste) einfügen und zur Variante zufügen
+        /// </summary>
+        internal void Insert()
+        {
+            var mvccontext = MvcContext;
+            mvccontext?.UpdateObservers(this, AlveFen.FFrx.Mvc.MvcObservableStatus.Updating, null);
+            foreach (var item in ParentProject.SegmentVariants)
+            {
+                if (item.EqualsSegment(this)) item.AddSegment(this);
+            }
+            if (Variante == null) ParentProject.NewSegmentVariante(this).AddSegment(this);
+        }
+
+        /// <summary>
+        /// Segment aus der Datenhaltung (Liste) entfernen
+        /// </summary>
+        internal void Remove()
+        {
+            var mvccontext = MvcContext;
+            mvccontext?.UpdateObservers(this, AlveFen.FFrx.Mvc.MvcObservableStatus.Updating, null);
+            Variante.RemoveSegment(this);
+        }
+        #endregion
+    }
+}

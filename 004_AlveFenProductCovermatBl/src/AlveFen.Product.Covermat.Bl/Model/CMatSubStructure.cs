@@ -1,0 +1,24 @@
+using AlveFen.Common.Geometry;
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Attributes;
+using System.Collections.Generic;
+
+namespace AlveFen.Product.Covermat.Model
+{
+    [Entity(MetaUsage = MetaUsage.Private)]
+    [DiscriminatorValue("SubStructure", MetaUsage = MetaUsage.Private)]
+    public class CMatSubStructure : CMatCovering
+    {
+        internal override bool ContainsMaterial(CMatMaterial material)
+        {
+            return false;
+        }
+        internal override void RefreshMaterial(CMatMaterial material)
+        {
+        }
+        protected override IEnumerable<CMatSegment> ComputeSegments()
+        {
+            return new CMatSegment[0];
+        }
+    }
+}

@@ -1,0 +1,129 @@
+using AlveFen.Common.App;
+using AlveFen.Common.Graphics;
+using AlveFen.Common.Geometry;
+using AlveFen.FFrx.Mvc;
+using AlveFen.Product.Covermat.Model;
+using AlveFen.Product.Covermat.Controller;
+
+namespace AlveFen.Product.Covermat.ViewModel
+{
+	/// <summary>
+	/// Represents the view model for a project.
+	/// </summary>
+	public class CMatProjectViewModel
+		: Common.Mvc.RichViewModel
+		, IMvcObserver<CMatProject>
+		, IMvcObserver<CMatPlot>
+	{
+		#region Update
+
+		void IMvcObserver<CMatProject>.Update(CMatProject observable, MvcObservableStatus status, object? details)
+		{
+			if (ReferenceEquals(observable, Observable) && (status == MvcObservableStatus.Updated))
+			{
+				Refresh();
+			}
+		}
+
+		void IMvcObserver<CMatPlot>.Update(CMatPlot observable, MvcObservableStatus status, object? details)
+		{
+			Update<CMatPlotViewModel>("Plots", observable, status, details);
+			if (status == MvcObservableStatus.Added)
+			{
+				Navigation.NavigateChild(typeof(CMatOverviewViewModel), false);
+			}
+		}
+
+		#endregion
+		#region Persistent
+
+		/// <summary>
+		/// Get the size scale.
+		/// </summary>
+		public GphScale Scale { get; private set; } = null!;
+
+		public CMatProjectContext ProjectContext
+		{
+			get
+			{
+				return AsDynamic.Observable.Parent;
+			}
+		}
+
+		#endregion
+		#region Navigation
+
+		public MvcViewModelNavigation Navigation { get; private set; } = null!;
+
+		#endregion
+
+		protected override void OnCreate()
+		{
+			base.OnCreate();
+
+			MvcContext = (CMatProjectContext)((CMatProject)Observable).Parent;
+
+			Scale = new();
+			Navigation = new(this);
+
+			AsDynamic.CloseCommand = new CMatProjectCommand("CmdDocumentClose") { TargetObject = this };
+			AsDynamic.ClosePageCommand = new CMatCommonCommand("CmdPageClose") { TargetObject = this };
+
+			UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.Length));
+			UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.Width));
+			RegisterValueInjection("SizeUnits.DisplayText",
+				(p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_LengthUnit_" + p.Id));
+			UpdateSet("AngleUnits", AngleUnit.GetSet());
+			RegisterValueInjection("AngleUnits.DisplayText",
+				(p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_AngleUnit_" + p.Id));
+
+			UpdateSingle<CMatOverviewViewModel>("Overview", this);
+			UpdateSingle<CMatPrintViewModel>("Print", this);
+			UpdateSingle<CMatMaterialsViewModel>("Materials", Observable);
+			UpdateSingle<CMatBinsViewModel>("Bins", Observable);
+			UpdateSingle<CMatSegmentVariantsViewModel>("SegmentVariants", Observable);
+			UpdateSingle<CMatCuttingViewModel>("Cutting", Observable);
+
+			Refresh();
+
+			Navigation.NavigateChild(typeof(CMatOverviewViewModel), false);
+
+			AppController.GetInstance().UIMediator.CultureChanged += OnCultureChanged;
+		}
+
+		protected override void OnDestroy()
+		{
+			AppController.GetInstance().UIMediator.CultureChanged -= OnCultureChanged;
+			base.OnDestroy();
+		}
+
+		private void OnCultureChanged(string culture)
+		{
+			UpdateSet("SizeUnits", true);
+			UpdateSet("AngleUnits", true);
+		}
+
+		private void Refresh()
+		{
+			UpdateFields(false);
+			AsDynamic.Title = ProjectContext.FileName;
+
+			RefreshScale();
+
+			if (Parent is CMatMainViewModel parentViewModel)
+			{
+				parentViewModel.RefreshTitle();
+			}
+		}
+
+		private void RefreshScale()
+		{
+			var observable = (CMatProject)Observable;
+			Scale.Compute(
+				observable.UnitSettings.ScaleDividend,
+				observable.UnitSettings.ScaleDivisor,
+				observable.UnitSettings.ScaleSize, // scaleSize
+				observable.UnitSettings.SizeUnit.InInch);
+		}
+	}
+}

@@ -1,0 +1,29 @@
+using AlveFen.FFrx.Mvc;
+using AlveFen.Common.Mvc;
+using AlveFen.Common.Doc;
+using AlveFen.Product.Covermat.Model;
+
+namespace AlveFen.Product.Covermat.ViewModel
+{
+    public abstract class CMatCoveringViewModel : RichViewModel, IMvcObserver<CMatCovering>
+    {
+        void IMvcObserver<CMatCovering>.Update(CMatCovering observable, MvcObservableStatus status, object details)
+        {
+            if ((object)observable != (object)Observable || status != MvcObservableStatus.Changed)
+                return;
+            UpdateFields(false);
+            UpdateSet("BarrierObjects", true);
+        }
+        protected override void OnCreate()
+        {
+            base.OnCreate();
+            RegisterValueInjection("Materials", (p, v) => GetSomeParent<CMatProjectViewModel>().AsDynamic.Materials.Materials);
+            CMatCovering covering = Observable as CMatCovering;
+            RegisterSynchronizedSet<MvcViewModel>(GetSomeParent<CMatPlotViewModel>().GetChildren("Objects"), "BarrierObjects");
+            RegisterValueInjection("BarrierObjects.IsVisible", (p, v) => ((dynamic)p).Observable != covering.AttachedObject);
+            RegisterValueInjection("BarrierObjects.IsChecked", (p, v) =>
+                covering.GetBarrierStatus(((dynamic)p).Observable),
+                (p, v) =>  covering.SetBarrierStatus(((dynamic)p).Observable, (bool)v));
+        }
+    }
+}

@@ -1,0 +1,50 @@
+namespace AlveFen.Product.Covermat.Model
+{
+    using Common;
+    using Common.BinPacking1D;
+    using Common.Objects;
+    using FFrx.Common;
+    using FFrx.Common.Attributes;
+    using System;
+    using System.Linq;
+
+    public abstract class CMatItem : DataObject, IBinPacker1DItem
+    {
+        [Column(XtDataType.Int32, MetaUsage.Write)]
+        public int Position
+        {
+            get
+            {
+                return GetSiblingItems(true).PositionOf(this);
+            }
+        }
+
+        [Column(XtDataType.String, 100, MetaUsage.Edit | MetaUsage.Aggregate)]
+        [InitValueExpression("p => p.Caption + \" \" + p.Position.ToString()")]
+        public string Name { get; protected set; } // 名称（自动生成：类型+序号）
+
+        [Column(XtDataType.Double, MetaUsage.Write)]
+        [InitValue(100)]
+        public double Length { get; protected set; } // 长度
+
+        [Column(XtDataType.Int32, MetaUsage.Write)]
+        public int Count { get; protected set; } // 数量
+
+        [Column(XtDataType.Boolean, MetaUsage.Write)]
+        public bool UnlimitCount { get { return (Count == 0); } } // 不限数量
+
+        [ManyToOne(false, MetaUsage.Read)]
+        public CMatProject ParentProject { get { return Parent as CMatProject; } } // 此对象的顶级项目
+
+        [ManyToOne(false, MetaUsage.Aggregate)]
+        public CMatMaterial Material { get; protected set; } // 材料
+
+        public abstract string Caption { get; }
+
+        public override void Insert()
+        {
+            Material = ParentProject.DefaultMaterial;
+            base.Insert();
+        }
+    }
+}

@@ -1,0 +1,95 @@
+namespace AlveFen.Product.Covermat.Model
+{
+    using Common;
+    using Common.App;
+    using Common.Objects;
+    using FFrx.Common;
+    using FFrx.Common.Attributes;
+    using System;
+    using System.Linq;
+
+    [Entity(MetaUsage.Aggregate)]
+    public class CMatMaterial : DataObject
+    {
+        [Column(XtDataType.String, MetaUsage.Read)]
+        public string Caption
+        {
+            get { return AppController.GetInstance().UIMediator.GetResourceString("Label_Material", ""); }
+        }
+
+        [Column(XtDataType.Int32, MetaUsage.Write)]
+        public int Position
+        {
+            get { return ParentProject.Materials.PositionOf(this); }
+        }
+
+        [Column(XtDataType.String, 100, MetaUsage.Edit | MetaUsage.Aggregate)]
+        [InitValueExpression("p => p.Caption + \" \" + p.Position.ToString()")]
+        public string Name { get; internal set; } // 名称（自动生成：类型+序号）
+
+        [Column(XtDataType.Boolean, MetaUsage.Write)]
+        [InitValueExpression("p => p.Position = 1")]
+        public bool Default
+        {
+            get { return ((ParentProject != null)
+                && (ParentProject.DefaultMaterial == this)); }
+            internal set
+            {
+                if (ParentProject == null)
+                    return;
+
+                if (value)
+                {
+                    CMatMaterial defaultMaterial = ParentProject.DefaultMaterial;
+                    if ((defaultMaterial != null) && (defaultMaterial != this))
+                        defaultMaterial.Change(() => ParentProject.DefaultMaterial = null);
+                    ParentProject.DefaultMaterial = this;
+                }
+                else if (ParentProject.DefaultMaterial == this)
+                    ParentProject.DefaultMaterial = null;
+            }
+        }
+
+        [Column(XtDataType.Int32, MetaUsage.Write)]
+        [InitValue(0x13458B)]
+        public int Color { get; protected set; } // 颜色
+
+        [Column(XtDataType.Double, MetaUsage.Write)]
+        [InitValue(20)]
+        public double Width { get; protected set; } // 幅宽
+
+        [Column(XtDataType.Double, MetaUsage.Write)]
+        [InitValue(1)]
+        public double Depth { get; protected set; } // 厚度
+
+        [Column(XtDataType.Double, MetaUsage.Write)]
+        public double CutWidth { get; protected set; } // 裁切量
+
+        [ManyToOne(false, MetaUsage.Read)]
+        public CMatProject ParentProject { get { return Parent as CMatProject; } } // 此对象的顶级项目
+
+        protected override void DoActiveChanged(bool isNew)
+        {
+            base.DoActiveChanged(isNew);
+
+            if (!IsActive)
+                Compute();
+
+            RefreshSiblingItems(true, true);
+        }
+
+        protected override void DoCompute()
+        {
+            base.DoCompute();
+
+            foreach (CMatCovering o in ParentProject.Coverings.Where(c => c.ContainsMaterial(this)))
+            {
+                o.RefreshMaterial(this);
+                o.Compute();
+            }
+
+            foreach (CMatBin o in ParentProject.Bins.Where(b => b.Material == this))
+                o.RefreshObserver();
+        }
+    }
+}

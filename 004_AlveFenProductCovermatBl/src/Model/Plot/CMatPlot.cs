@@ -1,0 +1,56 @@
+namespace AlveFen.Product.Covermat.Model
+{
+    using Common;
+    using Common.Geometry;
+    using Common.Objects;
+    using FFrx.Common;
+    using FFrx.Common.Attributes;
+    using System;
+    using System.Collections.Generic;
+
+    [Entity(MetaUsage.Aggregate)]
+    public class CMatPlot : DataObject
+    {
+        [Column(XtDataType.String, 100, MetaUsage.Edit | MetaUsage.Aggregate)]
+        public string Name { get; protected set; } // 名称
+
+        [Column(XtDataType.Double, MetaUsage.Write)]
+        [InitValue(1000)]
+        public double Width { get; protected set; } // 幅宽
+
+        [Column(XtDataType.Double, MetaUsage.Write)]
+        [InitValue(800)]
+        public double Height { get; protected set; } // 高度
+
+        [ManyToOne(false, MetaUsage.Read)]
+        public CMatProject ParentProject { get { return Parent as CMatProject; } } // 此对象的顶级项目
+
+        [OneToMany(true, MetaUsage.Aggregate)]
+        public IEnumerable<CMatPlotObject> Objects { get; protected set; } // 对象
+
+        [OneToMany(true, MetaUsage.Aggregate)]
+        public IEnumerable<CMatPlotLayer> Layers { get; protected set; } // 图层
+
+        public CMatPlotPolygon AddPolygon(IEnumerable<DoublePoint> points)
+        {
+            return MetaSession.InsertReferenceInstance<CMatPlotPolygon>(this,
+                p => p.InsertPoints(points), 0);
+        }
+
+        protected override void DoActiveChanged(bool isNew)
+        {
+            base.DoActiveChanged(isNew);
+
+            RefreshSiblingItems(true, true);
+        }
+
+        protected override void DoCompute()
+        {
+            base.DoCompute();
+
+            if (ContainsChangeUsage(MetaUsage.Delete))
+                foreach (CMatPlotObject o in Objects)
+                    o.Compute();
+        }
+    }
+}

@@ -1,0 +1,48 @@
+namespace AlveFen.Product.Covermat.Model
+{
+    using Common;
+    using Common.App;
+    using Common.Objects;
+    using FFrx.Common;
+    using FFrx.Common.Attributes;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    [Entity(MetaUsage.Aggregate)]
+    public class CMatPlotLayer : DataObject
+    {
+        [Column(XtDataType.String, MetaUsage.Read)]
+        public string Caption
+        {
+            get { return AppController.GetInstance().UIMediator.GetResourceString("Label_PlotLayer", ""); }
+        }
+
+        [Column(XtDataType.Int32, MetaUsage.Write)]
+        public int Position
+        {
+            get { return ParentPlot.Layers.PositionOf(this); }
+        }
+
+        [ManyToOne(false, MetaUsage.Read)]
+        public CMatPlot ParentPlot { get { return Parent as CMatPlot; } } // 此对象所属的图样
+
+        [OneToMany(true, MetaUsage.Aggregate)]
+        public IEnumerable<CMatCovering> Coverings { get; protected set; } // 覆盖
+
+        public CMatCovering CoveringByPlotObject(CMatPlotObject plotObject)
+        {
+            return (from c in Coverings where c.AttachedObject == plotObject select c).SingleOrDefault();
+        }
+
+        protected override void DoActiveChanged(bool isNew)
+        {
+            base.DoActiveChanged(isNew);
+
+            RefreshSiblingItems(true, true);
+
+            foreach (CMatCovering o in Coverings)
+                o.Compute();
+        }
+    }
+}

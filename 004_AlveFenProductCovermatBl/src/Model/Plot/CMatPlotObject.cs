@@ -1,0 +1,100 @@
+namespace AlveFen.Product.Covermat.Model
+{
+    using Common;
+    using Common.App;
+    using Common.Geometry;
+    using Common.Objects;
+    using FFrx.Common;
+    using FFrx.Common.Attributes;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    [XmlAttribute]
+    [DiscriminatorColumn(XtDataType.String, MetaUsage.Aggregate)]
+    public abstract class CMatPlotObject : DataObject
+    {
+        [Component(MetaUsage.Aggregate)]
+        public abstract IEnumerable<DoublePoint> Points { get; }
+
+        [Column(XtDataType.String, MetaUsage.Read)]
+        public string Caption
+        {
+            get { return AppController.GetInstance().UIMediator.GetResourceString("Label_PlotObject", ""); }
+        }
+
+        [Column(XtDataType.Int32, MetaUsage.Write)]
+        public int Position
+        {
+            get { return ParentPlot.Objects.PositionOf(this); }
+        }
+
+        [Column(XtDataType.String, 100, MetaUsage.Edit | MetaUsage.Aggregate)]
+        [InitValueExpression("p => p.Caption + \" \" + p.Position.ToString()")]
+        public string Name { get; internal set; } // 名称
+
+        [ManyToOne(false, MetaUsage.Read)]
+        public CMatPlot ParentPlot { get { return Parent as CMatPlot; } } // 此对象所属的图样
+
+        public CMatProject ParentProject { get { return ParentPlot.ParentProject; } } // 此对象的顶级项目
+
+        [OneToMany(false, MetaUsage.Read)]
+        public IEnumerable<CMatCovering> Coverings // 覆盖
+        {
+            get { return ParentPlot.Layers.Select(l => l.CoveringByPlotObject(this)).Where(o => o != null); }
+        }
+
+        public IEnumerable<CMatPlotObject> OtherObjects
+        {
+            get { return ParentPlot.Objects.Where(p => p != this); }
+        }
+
+        protected override void DoActiveChanged(bool isNew)
+        {
+            base.DoActiveChanged(isNew);
+
+            if (!IsActive)
+            {
+                RemoveCoverings();
+                ComputeOtherObjects();
+            }
+
+            RefreshSiblingItems(true, true);
+        }
+
+        protected override void DoCompute()
+        {
+            base.DoCompute();
+
+            if (ContainsChangeUsage(MetaUsage.Delete))
+                return;
+
+            ComputeCoverings();
+            if (IsChanging)
+                ComputeOtherObjects();
+        }
+
+        private void ComputeOtherObjects()
+        {
+            foreach (CMatPlotObject o in OtherObjects)
+            {
+                o.ComputeCoverings();
+                o.RefreshObserver();
+            }
+        }
+
+        private void ComputeCoverings()
+        {
+            foreach (CMatCovering o in Coverings)
+                o.Compute();
+        }
+
+        private void RemoveCoverings()
+        {
+            foreach (CMatCovering o in Coverings)
+                o.OnRemoveObject();
+
+            ParentProject.Compute();
+        }
+    }
+}

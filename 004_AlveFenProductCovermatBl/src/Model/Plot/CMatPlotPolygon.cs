@@ -1,0 +1,80 @@
+namespace AlveFen.Product.Covermat.Model
+{
+    using Common;
+    using Common.Geometry;
+    using Common.Objects;
+    using FFrx.Common;
+    using FFrx.Common.Attributes;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    [Entity(MetaUsage.Aggregate)]
+    [DiscriminatorValue("Polygon", MetaUsage.Aggregate)]
+    public class CMatPlotPolygon : CMatPlotObject
+    {
+        [OneToMany(true, MetaUsage.Aggregate)]
+        [ReferenceTarget(typeof(CMatPlotPolygonVertex))]
+        public IEnumerable<CMatPlotPolygonVertex> Vertexes { get; protected set; }
+
+        [Component(MetaUsage.Aggregate)]
+        public override IEnumerable<DoublePoint> Points
+        {
+            get { return Vertexes.Select(e => e.Point); }
+        }
+
+        public void InsertPoints(IEnumerable<DoublePoint> points, MetaUsage usage = MetaUsage.Edit)
+        {
+            BeginChange(MetaUsage.Edit);
+            try
+            {
+                foreach (DoublePoint p in points)
+                    MetaSession.InsertReferenceInstance<CMatPlotPolygonVertex>(this,
+                        e => e.Point = p, -1);
+            }
+            finally
+            {
+                EndChange();
+            }
+        }
+
+        public void ChangePoints(IEnumerable<DoublePoint> points, MetaUsage usage = MetaUsage.Edit)
+        {
+            if (points.CompareX(Points))
+                return;
+
+            BeginChange(MetaUsage.Edit);
+            try
+            {
+                List<CMatPlotPolygonVertex> dest = Vertexes.ToList();
+                List<DoublePoint> source = points.ToList();
+                for (int i = 0; i < source.Count; i++)
+                {
+                    if (i < dest.Count)
+                        dest[i].ChangePoint(source[i]);
+                    else
+                    {
+                        InsertPoints(points.Skip(i), usage);
+                        break;
+                    }
+                }
+                for (int i = source.Count; i < dest.Count; i++)
+                    dest[i].Delete();
+            }
+            finally
+            {
+                EndChange();
+            }
+        }
+
+        protected override void DoActiveChanged(bool isNew)
+        {
+            base.DoActiveChanged(isNew);
+
+            if (!isNew && IsActive)
+                foreach (CMatCovering o in ParentPlot.ParentProject.Coverings)
+                    if (o.BarrierObjects.Contains(this))
+                        o.Compute();
+        }
+    }
+}

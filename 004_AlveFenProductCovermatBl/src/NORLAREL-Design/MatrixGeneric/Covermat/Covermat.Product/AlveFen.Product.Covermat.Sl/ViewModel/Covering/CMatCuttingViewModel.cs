@@ -1,0 +1,94 @@
+using System;
+using AlveFen.Common.Graphics;
+using AlveFen.Common.Mvc;
+using AlveFen.FFrx.Mvc;
+using AlveFen.Product.Covermat.Model;
+using static System.Linq.EnumerableExtension;
+using CMatProj = AlveFen.Product.Covermat.Model.CMatProject;
+using CMatSegVariant = AlveFen.Product.Covermat.Model.CMatSegmentVariant;
+using CMatSegVariantGeometry = AlveFen.Product.Covermat.Graphics.CMatGphSegment;
+using CMatCuttingVar = AlveFen.Product.Covermat.Model.CMatCuttingVariant;
+using CMatCuttingVarGeometry = AlveFen.Product.Covermat.Graphics.CMatGphCuttingVariant;
+
+namespace AlveFen.Product.Covermat.ViewModel
+{
+    /// <summary>
+    /// Visualisation des débits
+    /// </summary>
+    public class CMatCuttingViewModel : RichViewModel, IMvcObserver<CMatProj>
+    {
+        void IMvcObserver<CMatProj>.Update(
+            CMatProj observable, MvcObservableStatus status, object details)
+        {
+            if (Observable == observable && status == MvcObservableStatus.Ready)
+            {
+                ReplaceSet("CuttingVariants", observable.CuttingVariants);
+                foreach (MvcViewModel item in GetChildren("CuttingVariants"))
+                {
+                    item.AsDynamic.Graphics = new CMatCuttingVarGeometry(
+                        (CMatCuttingVar)item.Observable
+                        );
+                }
+
+                ReplaceSet(
+                    "UncutSegmentVariants",
+                    observable.UncutSegmentVariants
+                    );
+                foreach (MvcViewModel item in GetChildren("UncutSegmentVariants"))
+                {
+                    item.AsDynamic.Graphics = new CMatSegVariantGeometry(
+                        ((CMatUncutSegmentVariant)item.Observable).SegmentVariant
+                        );
+                }
+
+                AsDynamic.UncutSegmentVariantsVisible =
+                    !observable.UncutSegmentVariants.IsEmpty();
+            }
+        }
+
+
+        #region Scale
+
+        public GphScale Scale
+        {
+            get { return GetSomeParent<CMatProjectViewModel>().Scale; }
+        }
+
+        #endregion
+
+
+        protected override void OnCreate()
+        {
+            base.OnCreate();
+
+            RegisterValueInjection("CuttingVariants.Scale", (p, v) => Scale);
+
+            RegisterValueInjection(
+                "UncutSegmentVariants.Length", (p, v) => Math.Round((double)v, 2)
+                );
+            RegisterValueInjection(
+                "UncutSegmentVariants.Scale", (p, v) => Scale
+                );
+
+            ((IMvcObserver<CMatProj>)this).Update(
+                (CMatProj)Observable, MvcObservableStatus.Ready, null
+                );
+
+            GetSomeParent<CMatProjectViewModel>().Scale.Changed += OnScaleChanged;
+        }
+
+
+        protected override void OnDestroy()
+        {
+            GetSomeParent<CMatProjectViewModel>().Scale.Changed -= OnScaleChanged;
+
+            base.OnDestroy();
+        }
+
+
+        private void OnScaleChanged(object sender)
+        {
+            UpdateAllSets(true);
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using AlveFen.Common.Geometry;
+using AlveFen.Common.Graphics;
+using AlveFen.Common.Mvc;
+using AlveFen.FFrx.Mvc;
+using AlveFen.Product.Covermat.Model;
+using static System.Math;
+using CMatProj = AlveFen.Product.Covermat.Model.CMatProject;
+using CMatSegVariant = AlveFen.Product.Covermat.Model.CMatSegmentVariant;
+using CMatSegVariantGeometry = AlveFen.Product.Covermat.Graphics.CMatGphSegment;
+
+namespace AlveFen.Product.Covermat.ViewModel
+{
+    /// <summary>
+    /// Visualisation de l'échelle des longueurs de coupe
+    /// </summary>
+    /// <remarks>
+    /// Voir la doc d'usage de cette classe-ViewModel dans la
+    /// classe <see cref="CMatCoveringViewModel"/>
+    /// </remarks>
+    public class CMatSegmentVariantsViewModel : RichViewModel, IMvcObserver<CMatProj>
+    {
+        void IMvcObserver<CMatProj>.Update(
+            CMatProj observable, MvcObservableStatus status, object details)
+        {
+            if (Observable == observable && status == MvcObservableStatus.Ready)
+            {
+                ReplaceSet("SegmentVariants", observable.SegmentVariants);
+                foreach (MvcViewModel item in GetChildren("SegmentVariants"))
+                {
+                    item.AsDynamic.Graphics = new CMatSegVariantGeometry(
+                        item.Observable as CMatSegVariant
+                        );
+                }
+            }
+        }
+
+
+        #region Scale
+
+        public GphScale Scale
+        {
+            get { return GetSomeParent<CMatProjectViewModel>().Scale; }
+        }
+
+        #endregion
+
+
+        protected override void OnCreate()
+        {
+            RegisterValueInjection(
+                "SegmentVariants.Length"
+                , (p, v) => Round((double)v, 2)
+                );
+            RegisterValueInjection(
+                "SegmentVariants.Scale"
+                , (p, v) => Scale
+                );
+            RegisterValueInjection(
+                "SegmentVariants.Geometry"
+                , (p, v) => (((dynamic)p).Observable.Geometry as IEnumerable<DoublePoint>)
+                    .RoundPoints(2).ToStringX()
+                );
+
+            ((IMvcObserver<CMatProj>)this).Update(
+                (CMatProj)Observable, MvcObservableStatus.Ready, null
+                );
+
+            GetSomeParent<CMatProjectViewModel>().Scale.Changed += OnScaleChanged;
+
+        }
+
+
+        protected override void OnDestroy()
+        {
+            GetSomeParent<CMatProjectViewModel>().Scale.Changed -= OnScaleChanged;
+
+            base.OnDestroy();
+        }
+
+
+        private void OnScaleChanged(object sender)
+        {
+            UpdateAllSets(true);
+        }
+    }
+}

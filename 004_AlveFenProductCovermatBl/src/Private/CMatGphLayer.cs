@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.Linq;
+
+using AlveFen.FFrx.Converters;
+using AlveFen.FFrx.Mvc;
+
+using AlveFen.Common.Geometry;
+using AlveFen.Common.Graphics;
+
+using AlveFen.Product.Covermat.Model;
+
+namespace AlveFen.Product.Covermat.Graphics
+{
+    public class CMatGphPlotLayer : GphObjectSet
+    {
+        private GphDimensionSet dimensions;
+
+        public CMatGphPlotLayer(CMatPlotLayer observable)
+        {
+            this.Observable = observable;
+            this.Tag = observable;
+
+            this.Coverings = new GphObjectList<CMatGphCovering>(this);
+
+            this.IsObservableSelected = false;
+
+            this.dimensions = new GphDimensionSet(GphPosition.TopBottom | GphPosition.LeftRight);
+            this.dimensions.MultipleObjects = this.Coverings.SelectMany(c => c.Objects.Cast<GphPolygon>()).Select(o => o.Points);
+            this.dimensions.Visibility = GphVisibility.CheckOnly;
+        }
+
+        public CMatPlotLayer Observable { get; private set; }
+
+        public bool IsObservableSelected { get; set; }
+
+        //  Objects
+
+        public GphObjectList<GphObject> Objects
+        {
+            get
+            {
+                if (this.TryFindSomeParent<CMatGphPlot>(out var parent))
+                {
+                    return parent.Objects;
+                }
+                else
+                {
+                    return null;
+                }
+            }
+        }
+
+        //  Coverings
+
+        public GphObjectList<CMatGphCovering> Coverings { get; private set; }
+
+        //  Services
+
+        public static int Compare(CMatGphPlotLayer left, CMatGphPlotLayer right)
+        {
+            var value = left.Observable.Position.CompareTo(right.Observable.Position);
+            return value;
+        }
+
+        public void UpdateCovering(CMatCovering observable, MvcObservableStatus status)
+        {
+            if (this.Observable == observable.ParentLayer)
+            {
+                switch (status)
+                {
+                    case MvcObservableStatus.New:
+                        this.Coverings.Add(new CMatGphCovering(observable));
+                        break;
+
+                    case MvcObservableStatus.Change: 
+                        if (this.Coverings.TryFindAndRemove(observable))
+                        {
+                            this.Coverings.Add(new CMatGphCovering(observable));
+                        }
+                        break;
+
+                    case MvcObservableStatus.Unset:
+                        this.Coverings.TryFindAndRemove(observable);
+                        break;
+                }
+
+                this.Coverings.Sort(CMatGphCovering.Compare);
+
+                this.Coverings.Refresh();
+            }
+        }
+        //  Overrides
+
+        protected override IEnumerable<GphObject> GetContent()
+        {
+            var objects = this.Coverings.Cast<GphObject>();
+
+            if (this.Objects != null)
+            {
+                objects = objects.Union(this.Objects);
+            }
+
+            return objects;
+        }
+
+        protected override void DoRender(IGphOutput output)
+        {
+            base.DoRender(output);
+
+            this.dimensions.Render(output);
+        }
+    }
+}

@@ -1,0 +1,175 @@
+using AlveFen.Common.Geometry;
+using AlveFen.Common.Graphics;
+
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Linq;
+
+namespace AlveFen.Wpf.Graphics
+{
+	class DrawingGraphicsOutput : GphBaseOutput
+	{
+		public DrawingGraphicsOutput(System.Drawing.Graphics graphics, GphScale scale = null, GphVisibility visibility = GphVisibility.All)
+		{
+			Graphics = graphics;
+			Scale = scale;
+			Visibility = visibility;
+		}
+
+		public System.Drawing.Graphics Graphics { get; private set; }
+
+		public override void DrawLine(GphLine line)
+		{
+			Graphics.DrawLine(ConvertPen(line.Dash), ConvertPoint(line.Line.Point1), ConvertPoint(line.Line.Point2));
+		}
+
+		public override void DrawRectangle(GphRectangle rectangle)
+		{
+			DoubleRect rect = rectangle.Rect;
+			if (!rectangle.FillBrush.IsEmpty) {
+				Graphics.FillRectangle(ConvertBrush(rectangle.FillBrush), (float)rect.Left, (float)rect.Top, (float)rect.Width, (float)rect.Height);
+			}
+			if (!rectangle.BorderDash.Brush.IsEmpty) {
+				Graphics.DrawRectangle(ConvertPen(rectangle.BorderDash), (float)rect.Left, (float)rect.Top, (float)rect.Width, (float)rect.Height);
+			}
+		}
+		public override void DrawEllipse(GphEllipse ellipse)
+		{
+		}
+
+		public override void DrawPolygon(GphPolygon polygon)
+		{
+			if (!polygon.FillBrush.IsEmpty) {
+				Graphics.FillPolygon(ConvertBrush(polygon.FillBrush), ConvertPoints(polygon.Points));
+			}
+			if (!polygon.BorderDash.Brush.IsEmpty) {
+				Graphics.DrawPolygon(ConvertPen(polygon.BorderDash), ConvertPoints(polygon.Points));
+			}
+		}
+
+		public override void DrawText(GphText text)
+		{
+			Graphics.DrawString(text.Text, new System.Drawing.Font(text.Font, (float)text.Size), ConvertBrush(text.Brush), ConvertTextPosition(text));
+		}
+
+		public override double GetTextWidth(GphText text)
+		{
+			return Graphics.MeasureString(text.Text, new System.Drawing.Font(text.Font, (float)text.Size)).Width;
+		}
+
+		public override double GetTextHeight(GphText text)
+		{
+			return Graphics.MeasureString(text.Text, new System.Drawing.Font(text.Font, (float)text.Size)).Height;
+		}
+
+		protected System.Drawing.Color ConvertColor(int color)
+		{
+			byte[] bytes = BitConverter.GetBytes(color);
+			return System.Drawing.Color.FromArgb(bytes[0], bytes[1], bytes[2]);
+		}
+
+		private PointF ConvertPoint(DoublePoint PointF)
+		{
+			return new PointF((float)ConvertX(PointF.X), (float)ConvertY(PointF.Y));
+		}
+
+		private PointF[] ConvertPoints(IEnumerable<DoublePoint> points)
+		{
+			return points.Select(p => { return ConvertPoint(p); }).ToArray();
+		}
+
+		private static Dictionary<string, System.Drawing.Brush> brushCache = new Dictionary<string, System.Drawing.Brush>();
+
+		private Brush ConvertBrush(GphBrush brush)
+		{
+			if (brush.Color == -1) {
+				return null;
+			}
+
+			string key = GetBrushKey(brush);
+
+			Brush res; 
+			if (!brushCache.TryGetValue(key, out res)) {
+				switch (brush.Style) {
+					case GphBrushStyle.Solid: {
+						res = new System.Drawing.SolidBrush(ConvertColor(brush.Color));
+					} break;
+					case GphBrushStyle.LinearGradient: case GphBrushStyle.LinearReflectedGradient: {
+						res = new System.Drawing.Drawing2D.LinearGradientBrush(new System.Drawing.Point(), new System.Drawing.Point(), ConvertColor(brush.Color), ConvertColor(brush.ColorTo));
+					} break;
+					default: {
+						throw new NotImplementedException(String.Format("GphBrushStyle {0} not implemented!", brush.Style.ToString()));
+					}
+				}
+				brushCache[key] = res;
+			}
+
+			return res;
+		}
+
+		private static Dictionary<string, System.Drawing.Pen> penCache = new Dictionary<string, System.Drawing.Pen>();
+
+		private System.Drawing.Pen ConvertPen(GphDash dash)
+		{
+			string key = GetDashKey(dash);
+
+			System.Drawing.Pen pen;
+			if (penCache.TryGetValue(key, out pen)) {
+				return pen;
+			}
+
+			pen = new Pen(ConvertBrush(dash.Brush), (float)ConvertPenThickness(dash));
+			switch (dash.Style) {
+				case GphDashStyle.Solid:
+					pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid; break;
+				case GphDashStyle.Dash:
+					pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash; break;
+				case GphDashStyle.DashDot:
+					pen.DashStyle = System.Drawing.Drawing2D.DashStyle.DashDot; break;
+				case GphDashStyle.DashDotDot:
+					pen.DashStyle = System.Drawing.Drawing2D.DashStyle.DashDotDot; break;
+				case GphDashStyle.Dot:
+					pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot; break;
+				default:
+					throw new NotImplementedException(String.Format("GphDashStyle {0} not implemented!", dash.Style.ToString()));
+			}
+
+			penCache[key] = pen;
+			return pen;
+		}
+
+		private PointF ConvertTextPosition(GphText text)
+		{
+			PointF origin = ConvertPoint(text.Origin);
+			switch (text.HorizontalAlignment) {
+				case GphTextHorizontalAlignment.Left: {
+				} break;
+				case GphTextHorizontalAlignment.Center: {
+						origin.X -= (float)(GetTextWidth(text) / 2);
+					} break;
+				case GphTextHorizontalAlignment.Right: {
+						origin.X -= (float)GetTextWidth(text);
+					} break;
+				default: {
+						throw new NotImplementedException(String.Format("GphHorizontalAlignment {0} not implemented!", text.HorizontalAlignment.ToString()));
+					}
+			};
+			switch (text.VerticalAlignment) {
+				case GphTextVerticalAlignment.Top: {
+				} break;
+				case GphTextVerticalAlignment.Center: {
+						origin.Y -= (float)(GetTextHeight(text) / 2);
+					} break;
+				case GphTextVerticalAlignment.Bottom: {
+						origin.Y -= (float)GetTextHeight(text);
+					} break;
+				default: {
+						throw new NotImplementedException(String.Format("GphVerticalAlignment {0} not implemented!", text.VerticalAlignment.ToString()));
+					}
+			};
+			return origin;
+		}
+	}
+}
