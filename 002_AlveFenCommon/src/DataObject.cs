@@ -134,8 +134,8 @@ namespace AlveFen.Common.Objects
                 return false;
             }
 
-            return MetaSession.TryGetEntity(Parent.GetType(), out MetaEntity parentEntity, MetaUsage.Xml | MetaUsage.View) &&
-                (reference = parentEntity.ReferenceForInstanceType(this, "", MetaUsage.Xml | MetaUsage.View)) != null;
+            return MetaSession.TryGetEntity(Parent.GetType(), out MetaEntity parentEntity, MetaUsage.Xml | MetaUsage.Internal) &&
+                (reference = parentEntity.ReferenceForInstanceType(this, "", MetaUsage.Xml | MetaUsage.Internal)) != null;
         }
 
         /// <summary>

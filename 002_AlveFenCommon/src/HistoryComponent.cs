@@ -36,28 +36,28 @@ namespace AlveFen.Common.Objects
         /// Atribui ou recupera data de criação do registro.
         /// </summary>
         /// <value>The created.</value>
-        [Column("", XtDataType.DateTime, 0, 0, false, false, true, MetaUsage.Xml | MetaUsage.View), XmlAttribute]
+        [Column("", XtDataType.DateTime, 0, 0, false, false, true, MetaUsage.Xml | MetaUsage.Internal), XmlAttribute]
         public DateTime Created { get; protected set; }
 
         /// <summary>
         /// Atribui ou recupera usuário de criação do registro.
         /// </summary>
         /// <value>The created user.</value>
-        [Column("", XtDataType.DateTime, 50, 0, false, false, true, MetaUsage.Xml | MetaUsage.View), XmlAttribute]
+        [Column("", XtDataType.DateTime, 50, 0, false, false, true, MetaUsage.Xml | MetaUsage.Internal), XmlAttribute]
         public string CreatedUser { get; protected set; }
 
         /// <summary>
         /// Atribui ou recupera data de modificação do registro.
         /// </summary>
         /// <value>The modified.</value>
-        [Column("", XtDataType.DateTime, 0, 0, false, false, true, MetaUsage.Xml | MetaUsage.View), XmlAttribute]
+        [Column("", XtDataType.DateTime, 0, 0, false, false, true, MetaUsage.Xml | MetaUsage.Internal), XmlAttribute]
         public DateTime Modified { get; protected set; }
 
         /// <summary>
         /// Atribui ou recupera usuário de modificação do registro.
         /// </summary>
         /// <value>The modified user.</value>
-        [Column("", XtDataType.DateTime, 50, 0, false, false, true, MetaUsage.Xml | MetaUsage.View), XmlAttribute]
+        [Column("", XtDataType.DateTime, 50, 0, false, false, true, MetaUsage.Xml | MetaUsage.Internal), XmlAttribute]
         public string ModifiedUser { get; protected set; }
         #endregion
 
@@ -70,13 +70,13 @@ namespace AlveFen.Common.Objects
         {
             switch (serializeStatus)
             {
-                case SerializeStatus.NewRecord:
+                case SerializeStatus.Insert:
 
                     this.Created = DateTime.Now;
                     this.CreatedUser = "Unknown";
                     break;
 
-                case SerializeStatus.UpdateRecord:
+                case SerializeStatus.Update:
                     
                     this.Modified = DateTime.Now;
                     this.ModifiedUser = "Unknown";

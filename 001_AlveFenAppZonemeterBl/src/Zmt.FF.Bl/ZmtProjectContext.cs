@@ -4,13 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using AlveFen.Common.App;
-using FFEntityFramework.Common;
-using FFEntityFramework.Common.Objects;
-using FFEntityFramework.Diagnostics;
-using FFEntityFramework.Persistence;
-using FFEntityFramework.Persistence.Xml;
-using FFEntityFramework.Mvc;
-using FFEntityFramework.Threading;
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Objects;
+using AlveFen.FFrx.Diagnostics;
+using AlveFen.FFrx.Persistence;
+using AlveFen.FFrx.Persistence.Xml;
+using AlveFen.FFrx.Mvc;
+using AlveFen.FFrx.Threading;
 using AlveFen.Common.Geometry;
 using AlveFen.App.Zonemeter.Model;
 using AlveFen.App.Zonemeter.Controller.Updates;
@@ -67,7 +67,7 @@ namespace AlveFen.App.Zonemeter.Controller
             if (observable != Project) { return; }
             switch (status)
             {
-                case MvcObservableStatus.Selected:
+                case MvcObservableStatus.Select:
                     DeployContext.Select(this);
                     if (Selected.SelectCount<ZmtPlot>(typeof(ZmtProject)) == 0)
                     {
@@ -83,7 +83,7 @@ namespace AlveFen.App.Zonemeter.Controller
                         }
                     }
                     break;
-                case MvcObservableStatus.UnSelected:
+                case MvcObservableStatus.UnSelect:
                     DeployContext.UnSelect(this);
                     break;
                 default:
@@ -104,13 +104,13 @@ namespace AlveFen.App.Zonemeter.Controller
                     {
                         switch (status)
                         {
-                            case MvcObservableStatus.Selected:
+                            case MvcObservableStatus.Select:
                                 if (Selected.Contains(ca.AttachedObject))
                                 {
                                     this.Select(ca, false);
                                 }
                                 break;
-                            case MvcObservableStatus.UnSelected:
+                            case MvcObservableStatus.UnSelect:
                                 if (Selected.Contains(ca))
                                 {
                                     this.UnSelect(ca);
@@ -119,7 +119,7 @@ namespace AlveFen.App.Zonemeter.Controller
                         }
                     }
                 }),
-                status == MvcObservableStatus.Selected || status == MvcObservableStatus.UnSelected);
+                status == MvcObservableStatus.Select || status == MvcObservableStatus.UnSelect);
         }
         void IMvcObserver<ZmtPlotObject>.Update(ZmtPlotObject observable, MvcObservableStatus status, object details)
         {
@@ -129,13 +129,13 @@ namespace AlveFen.App.Zonemeter.Controller
                 var ca = ly.CalculationByPlotObject(observable);
                 switch (status)
                 {
-                    case MvcObservableStatus.Updated:
+                    case MvcObservableStatus.Refresh:
                         this.UpdateObservers(ca, status, details);
                         break;
-                    case MvcObservableStatus.Selected:
+                    case MvcObservableStatus.Select:
                         this.Select(ca, false);
                         break;
-                    case MvcObservableStatus.UnSelected:
+                    case MvcObservableStatus.UnSelect:
                         if (Selected.Contains(ca))
                         {
                             this.UnSelect(ca);
@@ -148,7 +148,7 @@ namespace AlveFen.App.Zonemeter.Controller
         {
             switch (status)
             {
-                case MvcObservableStatus.Selected:
+                case MvcObservableStatus.Select:
                     this.Select(observable.ParentLayer);
                     this.Select(observable.AttachedObject);
                     break;
@@ -170,7 +170,7 @@ namespace AlveFen.App.Zonemeter.Controller
         }
         public bool HaveChanges
         {
-            get { return IsActive && (!expectedFileFormat.Compare(fileFormat) || MetaSession.HaveChanges(Project, MetaUsage.Deploying)); }
+            get { return IsActive && (!expectedFileFormat.Compare(fileFormat) || MetaSession.HaveChanges(Project, MetaUsage.Undo)); }
         }
         public ZmtProject Project { get; private set; }
         public string FilePath { get; private set; }
@@ -257,7 +257,7 @@ namespace AlveFen.App.Zonemeter.Controller
             using (var outStream = new FileStream(fileName, FileMode.Create)) { fileContent.Save(outStream); }
             fileFormat = expectedFileFormat;
             FilePath = fileName;
-            UpdateObservers(Project, MvcObservableStatus.Updated);
+            UpdateObservers(Project, MvcObservableStatus.Refresh);
             if (newFile)
             {
                 RecentDocuments.GetInstance().Add(FilePath);
@@ -304,14 +304,14 @@ namespace AlveFen.App.Zonemeter.Controller
         public void Show()
         {
             EnsureProject(false);
-            DeployContext.UpdateObservers(this, MvcObservableStatus.Visible);
-            this.ProvideObservers(Project, MvcObservableStatus.Visible);
+            DeployContext.UpdateObservers(this, MvcObservableStatus.Add);
+            this.ProvideObservers(Project, MvcObservableStatus.Add);
         }
         public void Hide()
         {
             EnsureProject();
-            this.UpdateObservers(Project, MvcObservableStatus.Hidden);
-            DeployContext.UpdateObservers(this, MvcObservableStatus.Hidden);
+            this.UpdateObservers(Project, MvcObservableStatus.Remove);
+            DeployContext.UpdateObservers(this, MvcObservableStatus.Remove);
         }
         public bool Close()
         {

@@ -1,4 +1,3 @@
-using AlveFen.System;
 using AlveFen.Common.Mvc;
 
 namespace AlveFen.Common.App

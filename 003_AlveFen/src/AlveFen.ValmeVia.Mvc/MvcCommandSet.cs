@@ -1,11 +1,11 @@
-using AlveFen.ValmeVia.Common;
+using AlveFen.FFrx.Common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-namespace AlveFen.ValmeVia.Mvc
+namespace AlveFen.FFrx.Mvc
 {
 	public class MvcCommandSet : IEnumerable<MvcCommand>
 	{
@@ -51,10 +51,10 @@ namespace AlveFen.ValmeVia.Mvc
 			get
 			{
 				Category result;
-				if (!categories.TryGetValue(category, out result))
+				if (!categories.TryGetValue(category + "|" + keys, out result))
 				{
 					result = new Category(this, category, keys);
-					categories.Add(category, result);
+					categories.Add(category + "|" + keys, result);
 				}
 				return result;
 			}

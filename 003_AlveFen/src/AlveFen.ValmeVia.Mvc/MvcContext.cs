@@ -1,15 +1,15 @@
-using AlveFen.ValmeVia.Common;
-using AlveFen.ValmeVia.Common.Objects;
-using AlveFen.ValmeVia.Diagnostics;
-using AlveFen.ValmeVia.MetaData;
-using AlveFen.ValmeVia.Threading;
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Objects;
+using AlveFen.FFrx.Diagnostics;
+using AlveFen.FFrx.MetaData;
+using AlveFen.FFrx.Threading;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 
-namespace AlveFen.ValmeVia.Mvc
+namespace AlveFen.FFrx.Mvc
 {
 	public class MvcContext : DisposableObject, IMvcObserverBinding
 	{
@@ -162,7 +162,7 @@ namespace AlveFen.ValmeVia.Mvc
 			return MapObserver(observer).Count > 0;
 		}
 
-		public bool UpdateObservers(object observable, MvcObservableStatus status, object details)
+		public bool UpdateObservers(object observable, MvcObservableStatus status, object details = null)
 		{
 			IMvcObservableBinding oobservable = null;
 			if (BindObservables && observable is IMvcObservableBinding)
@@ -218,7 +218,7 @@ namespace AlveFen.ValmeVia.Mvc
 			return result;
 		}
 
-		public void ProvideObservers(object observable, MvcObservableStatus status, object details)
+		public void ProvideObservers(object observable, MvcObservableStatus status, object details = null)
 		{
 			if (MetaSession == null)
 				throw new InvalidOperationException("To ProvideObservers there must be set a MetaSession!");

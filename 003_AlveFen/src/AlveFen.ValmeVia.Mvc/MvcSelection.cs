@@ -1,9 +1,9 @@
-using AlveFen.ValmeVia.Common;
+using AlveFen.FFrx.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace AlveFen.ValmeVia.Mvc
+namespace AlveFen.FFrx.Mvc
 {
 	public class MvcSelection : MvcSelection<object>
 	{

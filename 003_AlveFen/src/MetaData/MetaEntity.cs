@@ -85,7 +85,7 @@ namespace AlveFen.FFrx.MetaData
             result = default;
             if (!objectsByName.TryGetValue(name, out var r))
             {
-                r = Objects(usage).FirstOrDefault(o => o.Name == name);
+                r = Objects(MetaUsage.All).FirstOrDefault(o => o.Name == name);
                 objectsByName.Add(name, r);
             }
 

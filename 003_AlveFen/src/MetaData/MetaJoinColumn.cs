@@ -25,7 +25,7 @@ namespace AlveFen.FFrx.MetaData
         {
             Reference = reference;
 
-            joinColumnAttribute = (JoinColumnAttribute) metaAttribute;
+            joinColumnAttribute = attribute;
             metaAttribute = joinColumnAttribute;
             baseColumnAttribute = joinColumnAttribute;
         }

@@ -7,7 +7,7 @@ using System.Reflection;
 namespace AlveFen.FFrx.MetaData
 {
     [Entity("", MetaUsage.All)]
-    [DiscriminatorValue("MetaToOne", MetaUsage.All)]
+    [DiscriminatorValue("ManyToOne", MetaUsage.All)]
     public class MetaManyToOne : MetaReferenceObject
     {
         #region public fields

@@ -10,7 +10,7 @@ using System.Reflection;
 namespace AlveFen.FFrx.MetaData
 {
     [XmlAttribute]
-    [DiscriminatorColumn("Type", XtDataType.Int32)]
+    [DiscriminatorColumn("Type", XtDataType.String)]
     public abstract class MetaObject: IComposite
     {
         /// <summary>
@@ -124,7 +124,7 @@ namespace AlveFen.FFrx.MetaData
 
                 if (inv != null)
                 {
-                    InitValueExpression = global::System.Linq.Dynamic.DynamicExpression.ParseAndCompileLambda
+                    InitValueExpression = ParseAndCompileLambda
                     (
                         MemberInfo.DeclaringType,
                         inv.Expression
@@ -564,6 +564,17 @@ namespace AlveFen.FFrx.MetaData
                     valueSetter = (ref object instance, object value) => fieldInfo.SetValue(instance, value);
                 }
             }
+        }
+
+        /// <summary>
+        /// Übersetzt einen Lambda-Ausdruck "p => ..." (Dynamic LINQ) über eine Instanz von itType
+        /// </summary>
+        private static Delegate ParseAndCompileLambda(Type itType, string expression)
+        {
+            var arrow = expression.IndexOf("=>", StringComparison.Ordinal);
+            var parameter = Expression.Parameter(itType, arrow < 0 ? "it" : expression.Substring(0, arrow).Trim());
+            var body = arrow < 0 ? expression : expression.Substring(arrow + 2);
+            return System.Linq.Dynamic.Core.DynamicExpressionParser.ParseLambda(new[] { parameter }, (Type)null, body).Compile();
         }
 
         private delegate object ValueGetter(object instance);

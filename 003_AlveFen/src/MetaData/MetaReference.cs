@@ -7,7 +7,6 @@ using System.Text;
 using AlveFen.FFrx.Common.Attributes;
 using AlveFen.FFrx.Common;
 using AlveFen.FFrx.Common.Extension;
-using AlveFen.System;
 
 namespace AlveFen.FFrx.MetaData
 {
@@ -53,7 +52,7 @@ namespace AlveFen.FFrx.MetaData
 
         public bool Composite { get { return referenceAttribute.Composite; } }
 
-        public MetaEntity ReferenceEntity { get { return (Entity.Session.GetEntity(ReferenceType, MetaUsage.All)); } }
+        public MetaEntity ReferenceEntity { get { return (Entity.Session.TryGetEntity(ReferenceType, out var entity, MetaUsage.All) ? entity : null); } }
 
         public override MetaUsage Usage
         {

@@ -55,12 +55,12 @@ namespace AlveFen.Product.Covermat.Model
 
         //  Coverings
 
-        [OneToMany("", "", false, MetaUsage.Presentation)]
+        [OneToMany("", "", false, MetaUsage.Internal)]
         public IEnumerable<CMatCovering> Coverings => Plots.SelectMany(p => p.Layers).SelectMany(p => p.Coverings);
 
         //  SegmentVarients
 
-        [OneToMany("", "", true, MetaUsage.Presentation)]
+        [OneToMany("", "", true, MetaUsage.Internal)]
         public IEnumerable<CMatSegmentVariant> SegmentVariants => this.segmentVariants;
 
         internal CMatMaterial DefaultMaterial { get; set; }
@@ -73,7 +73,7 @@ namespace AlveFen.Product.Covermat.Model
             return segmentVariant;
         }
 
-        [OneToMany("", "", true, MetaUsage.Presentation)]
+        [OneToMany("", "", true, MetaUsage.Internal)]
         public IEnumerable<CMatCuttingVariant> CuttingVariants => this.cuttingVariants;
 
         public IEnumerable<CMatUncutSegmentVariant> UncutSegmentVariants => this.uncutSegmentVariants;
@@ -134,11 +134,11 @@ namespace AlveFen.Product.Covermat.Model
                         {
                             if (!this.MvcContext.Visible.Contains(segmentVariant))
                             {
-                                this.MvcContext.UpdateObservers(segmentVariant, MvcObservableStatus.New);
+                                this.MvcContext.UpdateObservers(segmentVariant, MvcObservableStatus.Add);
                             }
                             else
                             {
-                                this.MvcContext.UpdateObservers(segmentVariant, MvcObservableStatus.Change);
+                                this.MvcContext.UpdateObservers(segmentVariant, MvcObservableStatus.Refresh);
                             }
                         }
 
@@ -146,7 +146,7 @@ namespace AlveFen.Product.Covermat.Model
                         {
                             foreach (var segment in segmentVariant.Segments)
                             {
-                                this.MvcContext.UpdateObservers(segment, MvcObservableStatus.Change);
+                                this.MvcContext.UpdateObservers(segment, MvcObservableStatus.Refresh);
                             }
                         }
 
@@ -156,7 +156,7 @@ namespace AlveFen.Product.Covermat.Model
                     {
                         if (this.MvcContext != null)
                         {
-                            this.MvcContext.UpdateObservers(segmentVariant, MvcObservableStatus.Unset);
+                            this.MvcContext.UpdateObservers(segmentVariant, MvcObservableStatus.Remove);
                         }
 
                         this.segmentVariants.Remove(segmentVariant);
@@ -181,8 +181,8 @@ namespace AlveFen.Product.Covermat.Model
 
             if (this.MvcContext != null)
             {
-                this.MvcContext.UpdateObservers(cuttingVariants, MvcObservableStatus.New);
-                this.MvcContext.UpdateObservers(uncutSegmentVariants, MvcObservableStatus.New);
+                this.MvcContext.UpdateObservers(cuttingVariants, MvcObservableStatus.Add);
+                this.MvcContext.UpdateObservers(uncutSegmentVariants, MvcObservableStatus.Add);
             }
         }
 
@@ -197,8 +197,8 @@ namespace AlveFen.Product.Covermat.Model
             {
                 if (this.MvcContext != null)
                 {
-                    this.MvcContext.UpdateObservers(this.uncutSegmentVariants, MvcObservableStatus.Unset);
-                    this.MvcContext.UpdateObservers(this.cuttingVariants, MvcObservableStatus.Unset);
+                    this.MvcContext.UpdateObservers(this.uncutSegmentVariants, MvcObservableStatus.Remove);
+                    this.MvcContext.UpdateObservers(this.cuttingVariants, MvcObservableStatus.Remove);
                 }
 
                 this.cuttingVariants.Clear();

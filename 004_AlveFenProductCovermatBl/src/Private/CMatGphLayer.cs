@@ -68,18 +68,18 @@ namespace AlveFen.Product.Covermat.Graphics
             {
                 switch (status)
                 {
-                    case MvcObservableStatus.New:
+                    case MvcObservableStatus.Add:
                         this.Coverings.Add(new CMatGphCovering(observable));
                         break;
 
-                    case MvcObservableStatus.Change: 
+                    case MvcObservableStatus.Refresh: 
                         if (this.Coverings.TryFindAndRemove(observable))
                         {
                             this.Coverings.Add(new CMatGphCovering(observable));
                         }
                         break;
 
-                    case MvcObservableStatus.Unset:
+                    case MvcObservableStatus.Remove:
                         this.Coverings.TryFindAndRemove(observable);
                         break;
                 }

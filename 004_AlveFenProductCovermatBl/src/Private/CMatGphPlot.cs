@@ -43,7 +43,7 @@ namespace AlveFen.Product.Covermat.Graphics
         {
             switch (status)
             {
-                case MvcObservableStatus.New:
+                case MvcObservableStatus.Add:
                     if (observable is CMatPlotPolygon)
                     {
                         this.Objects.Add(new CMatGphPolygonEdit(observable as CMatPlotPolygon));
@@ -54,7 +54,7 @@ namespace AlveFen.Product.Covermat.Graphics
                     }
                     break;
 
-                case MvcObservableStatus.Change:
+                case MvcObservableStatus.Refresh:
                     if (observable is CMatPlotPolygon)
                     {
                         (this.Objects.Find(observable) as CMatGphPolygonEdit).Points = observable.Points;
@@ -65,7 +65,7 @@ namespace AlveFen.Product.Covermat.Graphics
                     }
                     break;
 
-                case MvcObservableStatus.Unset:
+                case MvcObservableStatus.Remove:
                     this.Objects.FindAndRemove(observable);
                     break;
 
@@ -80,22 +80,22 @@ namespace AlveFen.Product.Covermat.Graphics
         {
             switch (status)
             {
-                case MvcObservableStatus.New:
+                case MvcObservableStatus.Add:
                     this.Layers.Add(new CMatGphPlotLayer(observable));
                     break;
 
-                case MvcObservableStatus.Change:
+                case MvcObservableStatus.Refresh:
                     this.Layers.FindAndRemove(observable);
                     this.Layers.Add(new CMatGphPlotLayer(observable));
                     break;
 
-                case MvcObservableStatus.Unset:
+                case MvcObservableStatus.Remove:
                     this.Layers.FindAndRemove(observable);
                     break;
 
-                case MvcObservableStatus.Selected:
-                case MvcObservableStatus.Deselected:
-                    this.Layers.Find(observable).IsObservableSelected = (status == MvcObservableStatus.Selected);
+                case MvcObservableStatus.Select:
+                case MvcObservableStatus.UnSelect:
+                    this.Layers.Find(observable).IsObservableSelected = (status == MvcObservableStatus.Select);
                     break;
             }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using FFEntityFramework.Common.Collections;
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Common.Collections;
+using AlveFen.FFrx.Mvc;
 using AlveFen.App.Zonemeter.Controller;
 using AlveFen.App.Zonemeter.Model;
 using AlveFen.Common.App;
@@ -76,11 +76,11 @@ namespace AlveFen.App.Zonemeter.ViewModel
         {
             switch (status)
             {
-                case MvcObservableStatus.Initialized:
+                case MvcObservableStatus.Add:
                     observable.AddObserver(this);
                     break;
 
-                case MvcObservableStatus.Final:
+                case MvcObservableStatus.Remove:
                     observable.RemoveObserver(this);
                     break;
             }
@@ -95,11 +95,11 @@ namespace AlveFen.App.Zonemeter.ViewModel
 
             switch (status)
             {
-                case MvcObservableStatus.Initialized:
+                case MvcObservableStatus.Add:
                     pages.Add(source);
                     break;
 
-                case MvcObservableStatus.Final:
+                case MvcObservableStatus.Remove:
                     pages.Remove(source);
                     if (pages.IsEmpty())
                     {
@@ -107,7 +107,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
                     }
                     break;
 
-                case MvcObservableStatus.Modified:
+                case MvcObservableStatus.Select:
                     AsDynamic.SelectedPage = source;
                     HideWelcomePage();
                     break;

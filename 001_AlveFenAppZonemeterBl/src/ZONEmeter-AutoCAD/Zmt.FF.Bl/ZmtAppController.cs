@@ -1,11 +1,11 @@
 using System;
 using AlveFen.Common.App;
 using AlveFen.Common.Geometry;
-using FFEntityFramework.Common;
-using FFEntityFramework.Common.Objects;
-using FFEntityFramework.Mvc;
-using FFEntityFramework.Persistence;
-using FFEntityFramework.Persistence.Xml;
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Objects;
+using AlveFen.FFrx.Mvc;
+using AlveFen.FFrx.Persistence;
+using AlveFen.FFrx.Persistence.Xml;
 using AlveFen.App.Zonemeter.Model;
 using AlveFen.App.Zonemeter.ViewModel;
 

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FFEntityFramework.Common;
-using FFEntityFramework.Common.Objects;
-using FFEntityFramework.Mvc;
-using FFEntityFramework.Threading;
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Objects;
+using AlveFen.FFrx.Mvc;
+using AlveFen.FFrx.Threading;
 using AlveFen.Common.Graphics;
 using AlveFen.Common.Geometry;
 using AlveFen.App.Zonemeter.Controller;

@@ -4,7 +4,7 @@ using AlveFen.Common.Graphics;
 using AlveFen.Common.Geometry;
 using AlveFen.App.Zonemeter.Controller;  
 using AlveFen.App.Zonemeter.Model;
-using FFEntityFramework.Threading;
+using AlveFen.FFrx.Threading;
 
 namespace AlveFen.App.Zonemeter.Graphics
 {

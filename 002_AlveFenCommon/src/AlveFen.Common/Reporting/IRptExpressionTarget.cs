@@ -1,4 +1,4 @@
-using FFEntityFramework.Text;
+using AlveFen.FFrx.Text;
 
 namespace AlveFen.Common.Reporting
 {

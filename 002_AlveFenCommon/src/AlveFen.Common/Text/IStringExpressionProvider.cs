@@ -1,5 +1,5 @@
 using System.Data;
-using FFEntityFramework.Persistence.Db;
+using AlveFen.FFrx.Persistence.Db;
 
 namespace AlveFen.Common.Text
 {

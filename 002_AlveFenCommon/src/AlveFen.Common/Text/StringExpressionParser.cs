@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
-using FFEntityFramework.Persistence.Db;
-using FFEntityFramework.Text;
+using AlveFen.FFrx.Persistence.Db;
+using AlveFen.FFrx.Text;
 using AlveFen.Common.Persistence.Db;
 
 namespace AlveFen.Common.Text

@@ -4,7 +4,6 @@ using AlveFen.FFrx;
 using AlveFen.FFrx.Mvc;
 using AlveFen.FFrx.Persistence.Config;
 using AlveFen.Common.Mvc;
-using AlveFen.System;
 
 namespace AlveFen.Common.App
 {

@@ -10,7 +10,6 @@ using AlveFen.FFrx.Service;
 using AlveFen.Common.Service;
 using AlveFen.Common.Mvc;
 using AlveFen.Common.Data;
-using AlveFen.System;
 using System;
 using System.Linq;
 using System.Security.Cryptography;

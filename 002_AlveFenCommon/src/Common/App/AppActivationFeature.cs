@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using AlveFen.System;
 
 namespace AlveFen.Common.App
 {

@@ -6,7 +6,7 @@ namespace AlveFen.FFrx.Common
     {
         public static void Change(this IChangeControl source, Action change = null, MetaUsage usage = MetaUsage.Internal)
         {
-            source.BeginChange(MetaUsage.Internal);
+            source.BeginChange(usage);
             try
             {
                 if (change != null)

@@ -24,12 +24,12 @@ namespace AlveFen.FFrx.MetaData
         {
             get
             {
+                var dictInterface = MemberType.GetInterface(typeof(IDictionary<,>).Name);
+                if (dictInterface != null)
+                    return dictInterface.GetGenericArguments()[1];
                 var enumInterface = MemberType.GetInterface(typeof(IEnumerable<>).Name);
                 if (enumInterface != null)
                     return enumInterface.GetGenericArguments()[0];
-                var dictInterface = MemberType.GetInterface(typeof(IDictionary<,>).Name);
-                if (dictInterface != null)
-                    return dictInterface.GetGenericArguments()[0];
                 var typeArguments = MemberType.GetGenericArguments();
                 return MapReferenceType(typeArguments.Length > 0 ? typeArguments.Last() : null);
             }
@@ -106,7 +106,7 @@ namespace AlveFen.FFrx.MetaData
             if (IsCompatibleCollection(value))
                 return (bool)value.GetType().GetMethod("Contains").Invoke(value, new object[] { refInstance });
             if (IsCompatibleDictionary(value))
-                return (bool)value.GetType().GetMethod("Contains").Invoke(value, new object[] { GetReferenceInstanceKey(refInstance, false) });
+                return (bool)value.GetType().GetMethod("ContainsKey").Invoke(value, new object[] { GetReferenceInstanceKey(refInstance, false) });
             throw new InvalidOperationException("Unknown Set-Type!");
         }
 
@@ -126,7 +126,7 @@ namespace AlveFen.FFrx.MetaData
             else if (IsCompatibleCollection(value))
                 result = (bool)value.GetType().GetMethod("Remove").Invoke(value, new object[] { refInstance });
             else if (IsCompatibleDictionary(value))
-                result = (bool)value.GetType().GetMethod("Remove").Invoke(value, new object[] { GetReferenceInstanceKey(refInstance, false) });
+                result = (bool)value.GetType().GetMethod("Remove", new[] { value.GetType().GetGenericArguments()[0] }).Invoke(value, new object[] { GetReferenceInstanceKey(refInstance, false) });
             else
                 throw new InvalidOperationException("Unknown Set-Type!");
             return result;

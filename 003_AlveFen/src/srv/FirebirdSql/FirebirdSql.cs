@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Transactions;
 
-namespace AlveFen.ValmeVia.Persistence.Db
+namespace AlveFen.FFrx.Persistence.Db
 {
     /// <summary>
     /// SqlProvider for FirebirdClient
@@ -197,7 +197,7 @@ namespace AlveFen.ValmeVia.Persistence.Db
             return dmlInsert + " returning " + keyName;
         }
 
-        public override string GetDmlInsert(IEnumerable<AlveFen.ValmeVia.MetaData.MetaBaseColumn> columns, AlveFen.ValmeVia.MetaData.MetaBaseColumn autoGenerateColumn = null)
+        public override string GetDmlInsert(IEnumerable<AlveFen.FFrx.MetaData.MetaBaseColumn> columns, AlveFen.FFrx.MetaData.MetaBaseColumn autoGenerateColumn = null)
         {
             string autoGenerateSQL = "";
 

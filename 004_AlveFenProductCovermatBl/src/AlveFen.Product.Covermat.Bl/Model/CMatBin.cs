@@ -12,7 +12,7 @@ namespace AlveFen.Product.Covermat.Model
     /// <summary>
     /// Ein Rohmaterial ist eine Platte aus einem Material welches in Größe, Anzahl angeschnitten wird.
     /// </summary>
-    [Entity(MetaUsage = MetaUsage.Private)]
+    [Entity(MetaUsage = MetaUsage.All)]
     public class CMatBin : CMatItem, IBinPacker1DBin
     {
         [Column]
@@ -31,14 +31,14 @@ namespace AlveFen.Product.Covermat.Model
         /// Angeben, dass die der Zuschnitt immer genau in der gleichen Richtung erfolgen soll.<br/>
         /// Platzhalter für zukünftige Eigenschaften.
         /// </summary>
-        [Column(MetaUsage = MetaUsage.Private), InitValue(true)]
+        [Column(MetaUsage = MetaUsage.All), InitValue(true)]
         public bool StrictDirection { get; protected set; }
 
         /// <summary>
         /// Angeben, dass die der Zuschnitt immer genau parallel zu den Materialkanten erfolgen soll.<br/>
         /// Platzhalter für zukünftige Eigenschaften.
         /// </summary>
-        [Column(MetaUsage = MetaUsage.Private), InitValue(true)]
+        [Column(MetaUsage = MetaUsage.All), InitValue(true)]
         public bool StrictTop { get; protected set; }
 
         public IEnumerable<DoublePoint> Geometry

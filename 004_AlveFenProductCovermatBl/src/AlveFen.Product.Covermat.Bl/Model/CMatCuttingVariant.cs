@@ -29,31 +29,31 @@ namespace AlveFen.Product.Covermat.Model
             set { throw new NotSupportedException(); }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public int Position
         {
             get { return ParentProject.CuttingVariants.PositionOf(this); }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public int Count
         {
             get { return variant.Count; }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double Length
         {
             get { return Bin.Length; }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double Width
         {
             get { return Bin.Width; }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public IEnumerable<DoublePoint> Geometry
         {
             get { return Bin.Geometry; }
@@ -62,13 +62,13 @@ namespace AlveFen.Product.Covermat.Model
         /// <summary>
         /// Das übergeordnete Covermat-Projekt.
         /// </summary>
-        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        [ManyToOne(MetaUsage = MetaUsage.All)]
         public CMatProject ParentProject { get; private set; }
 
         /// <summary>
         /// Die "angeschnittene" Materialplatte.
         /// </summary>
-        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        [ManyToOne(MetaUsage = MetaUsage.All)]
         public CMatBin Bin
         {
             get { return variant.Bin; }
@@ -77,7 +77,7 @@ namespace AlveFen.Product.Covermat.Model
         /// <summary>
         /// Die Segmente auf dieser Materialplatte.
         /// </summary>
-        [OneToMany(MetaUsage = MetaUsage.Private, AutoManage = true)]
+        [OneToMany(MetaUsage = MetaUsage.All, AutoManage = true)]
         public IEnumerable<CMatCuttingVariantSegment> Segments { get; private set; }
     }
 }

@@ -20,49 +20,49 @@ namespace AlveFen.Product.Covermat.Model
         /// <summary>
         /// Das Segment bzw. die Segmentvariante des Segmentes.
         /// </summary>
-        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        [ManyToOne(MetaUsage = MetaUsage.All)]
         public CMatSegmentVariant Segment
         {
             get { return segmentvariant.Segment; }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public int Position
         {
             get { return Segment.Position; }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double Offset
         {
             get { return segmentvariant.Offset; }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double Length
         {
             get { return Segment.Length; }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double Width
         {
             get { return Segment.Width; }
         }
 
-        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        [ManyToOne(MetaUsage = MetaUsage.All)]
         public CMatMaterial Material
         {
             get { return Segment.Material; }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public DoublePoint Centroid
         {
             get { return new DoublePoint(Segment.Centroid.X + Offset, Segment.Centroid.Y); }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public IEnumerable<DoublePoint> Geometry
         {
             get { return Segment.Geometry.Select(p => new DoublePoint(p.X + Offset, p.Y)); }

@@ -7,10 +7,10 @@ using System;
 
 namespace AlveFen.Product.Covermat.Model
 {
-    [Entity(MetaUsage = MetaUsage.Private)]
+    [Entity(MetaUsage = MetaUsage.All)]
     public class CMatFlooringPartition : DataObject
     {
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public int Position
         {
             get { return ParentFlooring.Partitions.PositionOf(this); }
@@ -49,19 +49,19 @@ namespace AlveFen.Product.Covermat.Model
             get { return Width > 0 && Length >= 0 && CrossGap > (Length == 0 ? -1 : -Length); }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public bool LengthChained { get; protected set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double Length { get; protected set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double CrossGap { get; protected set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double LengthShift { get; protected set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double LengthShiftIncrement { get; protected set; }
 
         [Column]
@@ -99,10 +99,10 @@ namespace AlveFen.Product.Covermat.Model
             }
         }
 
-        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        [ManyToOne(MetaUsage = MetaUsage.All)]
         public CMatMaterial Material { get; internal set; }
 
-        [ManyToOne(MetaUsage = MetaUsage.Required)]
+        [ManyToOne(MetaUsage = MetaUsage.Internal)]
         public CMatFlooring ParentFlooring { get { return Parent as CMatFlooring; } }
 
         public void SetDefaultParams()
@@ -114,7 +114,7 @@ namespace AlveFen.Product.Covermat.Model
                 CrossGap = ParentFlooring.LengthGap;
                 LengthShift = 0.0;
                 LengthShiftIncrement = 0.0;
-            }, MetaUsage.Required);
+            }, MetaUsage.Undo);
         }
 
         public void ClearParams()
@@ -123,7 +123,7 @@ namespace AlveFen.Product.Covermat.Model
             {
                 Length = 0.0;
                 CrossGap = 0.0;
-            }, MetaUsage.Required);
+            }, MetaUsage.Undo);
         }
 
         public CMatFlooringPartition GetNextValidPartition(bool changesequence)

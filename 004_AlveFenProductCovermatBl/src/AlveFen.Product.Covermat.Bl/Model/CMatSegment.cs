@@ -29,28 +29,28 @@ namespace AlveFen.Product.Covermat.Model
         #endregion
 
         #region Persistente Eigenschaften
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public int Position
         {
             get { return Variante == null ? 0 : Variante.Position; }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double Length { get; private set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double Width { get; private set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public DoublePoint Centroid { get; private set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public IEnumerable<DoublePoint> Points { get; private set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public IEnumerable<DoublePoint> Geometry { get; private set; }
 
-        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        [ManyToOne(MetaUsage = MetaUsage.All)]
         public CMatMaterial Material { get; private set; }
 
         public CMatProject ParentProject { get { return Material.ParentProject;} }
@@ -62,7 +62,7 @@ namespace AlveFen.Product.Covermat.Model
         /// <summary>
         /// Die Segmentvariante des Segments
         /// </summary>
-        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        [ManyToOne(MetaUsage = MetaUsage.All)]
         public CMatSegmentVariant Variante { get; internal set; }
         #endregion
 
@@ -102,7 +102,7 @@ namespace AlveFen.Product.Covermat.Model
         internal void Insert()
         {
             var mvccontext = MvcContext;
-            mvccontext?.UpdateObservers(this, AlveFen.FFrx.Mvc.MvcObservableStatus.Updating, null);
+            mvccontext?.UpdateObservers(this, AlveFen.FFrx.Mvc.MvcObservableStatus.Add, null);
             foreach (var item in ParentProject.SegmentVariants)
             {
                 if (item.EqualsSegment(this)) item.AddSegment(this);
@@ -116,7 +116,7 @@ namespace AlveFen.Product.Covermat.Model
         internal void Remove()
         {
             var mvccontext = MvcContext;
-            mvccontext?.UpdateObservers(this, AlveFen.FFrx.Mvc.MvcObservableStatus.Updating, null);
+            mvccontext?.UpdateObservers(this, AlveFen.FFrx.Mvc.MvcObservableStatus.Remove, null);
             Variante.RemoveSegment(this);
         }
         #endregion

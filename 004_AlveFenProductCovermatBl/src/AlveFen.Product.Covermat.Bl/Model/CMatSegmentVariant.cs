@@ -38,33 +38,33 @@ namespace AlveFen.Product.Covermat.Model
         #endregion
 
         #region Persistente Eigenschaften
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public int Position { get; internal set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double Length { get; private set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public double Width { get; private set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public int Count
         {
             get => Segments.Count();
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public DoublePoint Centroid { get; private set; }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public IEnumerable<DoublePoint> Geometry { get; private set; }
 
-        [ManyToOne(MetaUsage = MetaUsage.Private)]
+        [ManyToOne(MetaUsage = MetaUsage.All)]
         public CMatMaterial Material { get; private set; }
         #endregion
 
         #region Associationen - Child-Items
-        [OneToMany(MetaUsage = MetaUsage.Private)]
+        [OneToMany(MetaUsage = MetaUsage.All)]
         public IEnumerable<CMatSegment> Segments
         {
             get { return segments; }

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 
 namespace AlveFen.Product.Covermat.Model
 {
-    [Entity(MetaUsage = MetaUsage.Private)]
-    [DiscriminatorValue("SubStructure", MetaUsage = MetaUsage.Private)]
+    [Entity(MetaUsage = MetaUsage.All)]
+    [DiscriminatorValue("SubStructure", MetaUsage = MetaUsage.All)]
     public class CMatSubStructure : CMatCovering
     {
         internal override bool ContainsMaterial(CMatMaterial material)

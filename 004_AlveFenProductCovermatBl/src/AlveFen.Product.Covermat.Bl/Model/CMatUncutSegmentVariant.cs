@@ -19,20 +19,20 @@ namespace AlveFen.Product.Covermat.Model
         /// <summary>
         /// Die Segmentvariante des Segmentes.
         /// </summary>
-        [Component(MetaUsage = MetaUsage.Private)]
+        [Component(MetaUsage = MetaUsage.All)]
         public CMatSegmentVariant SegmentVariant
         {
             get { return segmentAllocation.Segment; }
         }
 
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public int CountUsed
         {
             get { return segmentAllocation.CountUsed; }
         }
 
-        [Column(MetaUsage = MetaUsage.Private)]
+        [Column(MetaUsage = MetaUsage.All)]
         public int CountNeed
         {
             get { return segmentAllocation.CountNeed; }

@@ -9,7 +9,7 @@ namespace AlveFen.Product.Covermat.ViewModel
     {
         void IMvcObserver<CMatCovering>.Update(CMatCovering observable, MvcObservableStatus status, object details)
         {
-            if ((object)observable != (object)Observable || status != MvcObservableStatus.Changed)
+            if ((object)observable != (object)Observable || status != MvcObservableStatus.Refresh)
                 return;
             UpdateFields(false);
             UpdateSet("BarrierObjects", true);

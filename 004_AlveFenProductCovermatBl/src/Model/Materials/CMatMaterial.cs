@@ -3,31 +3,31 @@ namespace AlveFen.Product.Covermat.Model
     using Common;
     using Common.App;
     using Common.Objects;
-    using FFrx.Common;
-    using FFrx.Common.Attributes;
+    using AlveFen.FFrx.Common;
+    using AlveFen.FFrx.Common.Attributes;
     using System;
     using System.Linq;
 
-    [Entity(MetaUsage.Aggregate)]
+    [Entity(MetaUsage.All)]
     public class CMatMaterial : DataObject
     {
-        [Column(XtDataType.String, MetaUsage.Read)]
+        [Column(XtDataType.String, MetaUsage.Internal)]
         public string Caption
         {
             get { return AppController.GetInstance().UIMediator.GetResourceString("Label_Material", ""); }
         }
 
-        [Column(XtDataType.Int32, MetaUsage.Write)]
+        [Column(XtDataType.Int32, MetaUsage.All)]
         public int Position
         {
             get { return ParentProject.Materials.PositionOf(this); }
         }
 
-        [Column(XtDataType.String, 100, MetaUsage.Edit | MetaUsage.Aggregate)]
+        [Column(XtDataType.String, 100, MetaUsage.Undo | MetaUsage.All)]
         [InitValueExpression("p => p.Caption + \" \" + p.Position.ToString()")]
         public string Name { get; internal set; } // 名称（自动生成：类型+序号）
 
-        [Column(XtDataType.Boolean, MetaUsage.Write)]
+        [Column(XtDataType.Boolean, MetaUsage.All)]
         [InitValueExpression("p => p.Position = 1")]
         public bool Default
         {
@@ -50,22 +50,22 @@ namespace AlveFen.Product.Covermat.Model
             }
         }
 
-        [Column(XtDataType.Int32, MetaUsage.Write)]
+        [Column(XtDataType.Int32, MetaUsage.All)]
         [InitValue(0x13458B)]
         public int Color { get; protected set; } // 颜色
 
-        [Column(XtDataType.Double, MetaUsage.Write)]
+        [Column(XtDataType.Double, MetaUsage.All)]
         [InitValue(20)]
         public double Width { get; protected set; } // 幅宽
 
-        [Column(XtDataType.Double, MetaUsage.Write)]
+        [Column(XtDataType.Double, MetaUsage.All)]
         [InitValue(1)]
         public double Depth { get; protected set; } // 厚度
 
-        [Column(XtDataType.Double, MetaUsage.Write)]
+        [Column(XtDataType.Double, MetaUsage.All)]
         public double CutWidth { get; protected set; } // 裁切量
 
-        [ManyToOne(false, MetaUsage.Read)]
+        [ManyToOne(false, MetaUsage.Internal)]
         public CMatProject ParentProject { get { return Parent as CMatProject; } } // 此对象的顶级项目
 
         protected override void DoActiveChanged(bool isNew)

@@ -3,32 +3,32 @@ namespace AlveFen.Product.Covermat.Model
     using Common;
     using Common.Geometry;
     using Common.Objects;
-    using FFrx.Common;
-    using FFrx.Common.Attributes;
+    using AlveFen.FFrx.Common;
+    using AlveFen.FFrx.Common.Attributes;
     using System;
     using System.Collections.Generic;
 
-    [Entity(MetaUsage.Aggregate)]
+    [Entity(MetaUsage.All)]
     public class CMatPlot : DataObject
     {
-        [Column(XtDataType.String, 100, MetaUsage.Edit | MetaUsage.Aggregate)]
+        [Column(XtDataType.String, 100, MetaUsage.Undo | MetaUsage.All)]
         public string Name { get; protected set; } // 名称
 
-        [Column(XtDataType.Double, MetaUsage.Write)]
+        [Column(XtDataType.Double, MetaUsage.All)]
         [InitValue(1000)]
         public double Width { get; protected set; } // 幅宽
 
-        [Column(XtDataType.Double, MetaUsage.Write)]
+        [Column(XtDataType.Double, MetaUsage.All)]
         [InitValue(800)]
         public double Height { get; protected set; } // 高度
 
-        [ManyToOne(false, MetaUsage.Read)]
+        [ManyToOne(false, MetaUsage.Internal)]
         public CMatProject ParentProject { get { return Parent as CMatProject; } } // 此对象的顶级项目
 
-        [OneToMany(true, MetaUsage.Aggregate)]
+        [OneToMany(true, MetaUsage.All)]
         public IEnumerable<CMatPlotObject> Objects { get; protected set; } // 对象
 
-        [OneToMany(true, MetaUsage.Aggregate)]
+        [OneToMany(true, MetaUsage.All)]
         public IEnumerable<CMatPlotLayer> Layers { get; protected set; } // 图层
 
         public CMatPlotPolygon AddPolygon(IEnumerable<DoublePoint> points)

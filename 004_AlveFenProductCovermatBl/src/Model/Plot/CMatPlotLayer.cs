@@ -3,31 +3,31 @@ namespace AlveFen.Product.Covermat.Model
     using Common;
     using Common.App;
     using Common.Objects;
-    using FFrx.Common;
-    using FFrx.Common.Attributes;
+    using AlveFen.FFrx.Common;
+    using AlveFen.FFrx.Common.Attributes;
     using System;
     using System.Collections.Generic;
     using System.Linq;
 
-    [Entity(MetaUsage.Aggregate)]
+    [Entity(MetaUsage.All)]
     public class CMatPlotLayer : DataObject
     {
-        [Column(XtDataType.String, MetaUsage.Read)]
+        [Column(XtDataType.String, MetaUsage.Internal)]
         public string Caption
         {
             get { return AppController.GetInstance().UIMediator.GetResourceString("Label_PlotLayer", ""); }
         }
 
-        [Column(XtDataType.Int32, MetaUsage.Write)]
+        [Column(XtDataType.Int32, MetaUsage.All)]
         public int Position
         {
             get { return ParentPlot.Layers.PositionOf(this); }
         }
 
-        [ManyToOne(false, MetaUsage.Read)]
+        [ManyToOne(false, MetaUsage.Internal)]
         public CMatPlot ParentPlot { get { return Parent as CMatPlot; } } // 此对象所属的图样
 
-        [OneToMany(true, MetaUsage.Aggregate)]
+        [OneToMany(true, MetaUsage.All)]
         public IEnumerable<CMatCovering> Coverings { get; protected set; } // 覆盖
 
         public CMatCovering CoveringByPlotObject(CMatPlotObject plotObject)

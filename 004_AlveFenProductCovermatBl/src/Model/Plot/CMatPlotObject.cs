@@ -4,41 +4,41 @@ namespace AlveFen.Product.Covermat.Model
     using Common.App;
     using Common.Geometry;
     using Common.Objects;
-    using FFrx.Common;
-    using FFrx.Common.Attributes;
+    using AlveFen.FFrx.Common;
+    using AlveFen.FFrx.Common.Attributes;
     using System;
     using System.Collections.Generic;
     using System.Linq;
 
     [XmlAttribute]
-    [DiscriminatorColumn(XtDataType.String, MetaUsage.Aggregate)]
+    [DiscriminatorColumn(XtDataType.String, MetaUsage.All)]
     public abstract class CMatPlotObject : DataObject
     {
-        [Component(MetaUsage.Aggregate)]
+        [Component(MetaUsage.All)]
         public abstract IEnumerable<DoublePoint> Points { get; }
 
-        [Column(XtDataType.String, MetaUsage.Read)]
+        [Column(XtDataType.String, MetaUsage.Internal)]
         public string Caption
         {
             get { return AppController.GetInstance().UIMediator.GetResourceString("Label_PlotObject", ""); }
         }
 
-        [Column(XtDataType.Int32, MetaUsage.Write)]
+        [Column(XtDataType.Int32, MetaUsage.All)]
         public int Position
         {
             get { return ParentPlot.Objects.PositionOf(this); }
         }
 
-        [Column(XtDataType.String, 100, MetaUsage.Edit | MetaUsage.Aggregate)]
+        [Column(XtDataType.String, 100, MetaUsage.Undo | MetaUsage.All)]
         [InitValueExpression("p => p.Caption + \" \" + p.Position.ToString()")]
         public string Name { get; internal set; } // 名称
 
-        [ManyToOne(false, MetaUsage.Read)]
+        [ManyToOne(false, MetaUsage.Internal)]
         public CMatPlot ParentPlot { get { return Parent as CMatPlot; } } // 此对象所属的图样
 
         public CMatProject ParentProject { get { return ParentPlot.ParentProject; } } // 此对象的顶级项目
 
-        [OneToMany(false, MetaUsage.Read)]
+        [OneToMany(false, MetaUsage.Internal)]
         public IEnumerable<CMatCovering> Coverings // 覆盖
         {
             get { return ParentPlot.Layers.Select(l => l.CoveringByPlotObject(this)).Where(o => o != null); }

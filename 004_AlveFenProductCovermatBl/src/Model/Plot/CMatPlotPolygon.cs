@@ -3,29 +3,29 @@ namespace AlveFen.Product.Covermat.Model
     using Common;
     using Common.Geometry;
     using Common.Objects;
-    using FFrx.Common;
-    using FFrx.Common.Attributes;
+    using AlveFen.FFrx.Common;
+    using AlveFen.FFrx.Common.Attributes;
     using System;
     using System.Collections.Generic;
     using System.Linq;
 
-    [Entity(MetaUsage.Aggregate)]
-    [DiscriminatorValue("Polygon", MetaUsage.Aggregate)]
+    [Entity(MetaUsage.All)]
+    [DiscriminatorValue("Polygon", MetaUsage.All)]
     public class CMatPlotPolygon : CMatPlotObject
     {
-        [OneToMany(true, MetaUsage.Aggregate)]
+        [OneToMany(true, MetaUsage.All)]
         [ReferenceTarget(typeof(CMatPlotPolygonVertex))]
         public IEnumerable<CMatPlotPolygonVertex> Vertexes { get; protected set; }
 
-        [Component(MetaUsage.Aggregate)]
+        [Component(MetaUsage.All)]
         public override IEnumerable<DoublePoint> Points
         {
             get { return Vertexes.Select(e => e.Point); }
         }
 
-        public void InsertPoints(IEnumerable<DoublePoint> points, MetaUsage usage = MetaUsage.Edit)
+        public void InsertPoints(IEnumerable<DoublePoint> points, MetaUsage usage = MetaUsage.Undo)
         {
-            BeginChange(MetaUsage.Edit);
+            BeginChange(MetaUsage.Undo);
             try
             {
                 foreach (DoublePoint p in points)
@@ -38,12 +38,12 @@ namespace AlveFen.Product.Covermat.Model
             }
         }
 
-        public void ChangePoints(IEnumerable<DoublePoint> points, MetaUsage usage = MetaUsage.Edit)
+        public void ChangePoints(IEnumerable<DoublePoint> points, MetaUsage usage = MetaUsage.Undo)
         {
             if (points.CompareX(Points))
                 return;
 
-            BeginChange(MetaUsage.Edit);
+            BeginChange(MetaUsage.Undo);
             try
             {
                 List<CMatPlotPolygonVertex> dest = Vertexes.ToList();

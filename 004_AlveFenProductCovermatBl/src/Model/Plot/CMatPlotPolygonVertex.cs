@@ -3,13 +3,13 @@ namespace AlveFen.Product.Covermat.Model
     using Common;
     using Common.Geometry;
     using Common.Objects;
-    using FFrx.Common;
-    using FFrx.Common.Attributes;
+    using AlveFen.FFrx.Common;
+    using AlveFen.FFrx.Common.Attributes;
     using System;
     using System.Collections.Generic;
     using System.Linq;
 
-    [Entity(MetaUsage.Aggregate)]
+    [Entity(MetaUsage.All)]
     public class CMatPlotPolygonVertex : DataObject
     {
         private bool priorChange = false;
@@ -43,16 +43,16 @@ namespace AlveFen.Product.Covermat.Model
             }
         }
 
-        [Column(XtDataType.Int32, MetaUsage.Write)]
+        [Column(XtDataType.Int32, MetaUsage.All)]
         public int Position
         {
             get { return SiblingVertices.IndexOf(this) + 1; }
         }
 
-        [Component(MetaUsage.Aggregate)]
+        [Component(MetaUsage.All)]
         public DoublePoint Point { get; set; }
 
-        [Component("Next", MetaUsage.Read)]
+        [Component("Next", MetaUsage.Internal)]
         public DoublePoint NextPoint
         {
             get
@@ -61,7 +61,7 @@ namespace AlveFen.Product.Covermat.Model
             }
         }
 
-        [ManyToOne(false, MetaUsage.Read)]
+        [ManyToOne(false, MetaUsage.Internal)]
         public CMatPlotPolygon ParentPolygon { get { return Parent as CMatPlotPolygon; } } // 此对象所属的图元
 
         private IEnumerable<CMatPlotPolygonVertex> SiblingVertices
@@ -76,7 +76,7 @@ namespace AlveFen.Product.Covermat.Model
                 Prior.RefreshObserver(details);
         }
 
-        public bool ChangePoint(DoublePoint point, MetaUsage usage = MetaUsage.Edit)
+        public bool ChangePoint(DoublePoint point, MetaUsage usage = MetaUsage.Undo)
         {
             if (point != Point)
             {

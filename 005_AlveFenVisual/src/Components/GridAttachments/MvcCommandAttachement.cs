@@ -15,23 +15,23 @@ namespace AlveFen.Wpf.Common
         public static readonly DependencyProperty SourceProperty =
             DependencyProperty.RegisterAttached(
                "Source",
-               typeof(FFrx.Mvc.MvcCommand),
+               typeof(AlveFen.FFrx.Mvc.MvcCommand),
                typeof(MvcCommandAttachement),
                new FrameworkPropertyMetadata(null, SourceChanged));
 
-        public static FFrx.Mvc.MvcCommand GetSource(DependencyObject obj)
+        public static AlveFen.FFrx.Mvc.MvcCommand GetSource(DependencyObject obj)
         {
-            return (FFrx.Mvc.MvcCommand)obj.GetValue(SourceProperty);
+            return (AlveFen.FFrx.Mvc.MvcCommand)obj.GetValue(SourceProperty);
         }
 
-        public static void SetSource(DependencyObject obj, FFrx.Mvc.MvcCommand value)
+        public static void SetSource(DependencyObject obj, AlveFen.FFrx.Mvc.MvcCommand value)
         {
             obj.SetValue(SourceProperty, value);
         }
 
         static void SourceChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-			var source = e.NewValue as FFrx.Mvc.MvcCommand;
+			var source = e.NewValue as AlveFen.FFrx.Mvc.MvcCommand;
 			MvcViewCommand vm = null;
             string description = "";
             string shortcut = "";

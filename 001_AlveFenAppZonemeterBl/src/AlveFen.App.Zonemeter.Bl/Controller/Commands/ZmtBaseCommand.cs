@@ -1,4 +1,4 @@
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Mvc;
 
 using AlveFen.Common;
 using AlveFen.Common.Mvc;

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 
-using FFEntityFramework.Common;
-using FFEntityFramework.Common.Objects;
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Objects;
+using AlveFen.FFrx.Mvc;
 
 using AlveFen.Common;
 using AlveFen.Common.Geometry;
@@ -90,7 +90,7 @@ namespace AlveFen.App.Zonemeter.Controller
 						{
 							index = this.TargetCalculation.Steps.IndexOf(this.TargetStep) + 1;
 						}
-						var step = this.MvcContext.MetaSession.InsertReferenceInstance<ZmtCalculationStep>(this.TargetCalculation, null, index, "", MetaUsage.Complete);
+						var step = this.MvcContext.MetaSession.InsertReferenceInstance<ZmtCalculationStep>(this.TargetCalculation, null, index, "", MetaUsage.All);
 
 						this.MvcContext.Select(step, true);
 						break;

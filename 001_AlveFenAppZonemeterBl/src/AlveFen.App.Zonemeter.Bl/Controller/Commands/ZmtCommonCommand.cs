@@ -1,6 +1,6 @@
 using System.Linq;
 
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Mvc;
 
 using AlveFen.App.Zonemeter.ViewModel;
 

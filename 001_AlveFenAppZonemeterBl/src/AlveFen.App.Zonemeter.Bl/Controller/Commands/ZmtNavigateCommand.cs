@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 
-using FFEntityFramework.Common;
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Mvc;
 
 using AlveFen.Common;
 using AlveFen.Common.Mvc;

@@ -1,6 +1,6 @@
 using System;
 
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Mvc;
 
 using AlveFen.Common;
 using AlveFen.Common.Mvc;

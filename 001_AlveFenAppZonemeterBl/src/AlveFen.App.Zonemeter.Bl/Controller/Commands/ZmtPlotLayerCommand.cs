@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 
-using FFEntityFramework.Common;
-using FFEntityFramework.Common.Objects;
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Objects;
+using AlveFen.FFrx.Mvc;
 
 using AlveFen.Common;
 using AlveFen.Common.Geometry;
@@ -81,7 +81,7 @@ namespace AlveFen.App.Zonemeter.Controller
 			{
 				case CmdPlotLayerNew:
 					var plot = this.MvcContext.Selected.SelectSingle<ZmtPlot>();
-					var layer = this.MvcContext.MetaSession.InsertReferenceInstance<ZmtPlotLayer>(plot, null, -1, "", MetaUsage.Complete);
+					var layer = this.MvcContext.MetaSession.InsertReferenceInstance<ZmtPlotLayer>(plot, null, -1, "", MetaUsage.All);
 
 					this.MvcContext.Select(layer, true);
 					break;

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 
-using FFEntityFramework.Common;
-using FFEntityFramework.Common.Objects;
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Objects;
+using AlveFen.FFrx.Mvc;
 
 using AlveFen.Common;
 using AlveFen.Common.Geometry;
@@ -64,7 +64,7 @@ namespace AlveFen.App.Zonemeter.Controller
 				case CmdPlotPolygonVertexNew:
 					{
 						var newPoint = new DoubleLine(vertex.Point, vertex.Next.Point).Centroid;
-						this.ProjectContext.MetaSession.InsertReferenceInstance<ZmtPlotPolygonVertex>(vertex.ParentPolygon, (e) => { e.Point = newPoint; }, vertex.ParentPolygon.Vertexes.IndexOf(vertex) + 1, "", MetaUsage.Complete);
+						this.ProjectContext.MetaSession.InsertReferenceInstance<ZmtPlotPolygonVertex>(vertex.ParentPolygon, (e) => { e.Point = newPoint; }, vertex.ParentPolygon.Vertexes.IndexOf(vertex) + 1, "", MetaUsage.All);
 						break;
 					}
 				case CmdPlotPolygonVertexDelete:

@@ -11,10 +11,10 @@ namespace AlveFen.App.Zonemeter.ViewModel
 using Model = AlveFen.App.Zonemeter.Model;
 
 public class ZmtCalculationViewModel : RichViewModel,
-    FenneBex.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtProject>,
-    FenneBex.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtPlotObject>,
-    FenneBex.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtCalculation>,
-    FenneBex.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtCalculationStep>
+    AlveFen.FFrx.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtProject>,
+    AlveFen.FFrx.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtPlotObject>,
+    AlveFen.FFrx.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtCalculation>,
+    AlveFen.FFrx.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtCalculationStep>
 {
     #region IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtProject> Interface
 
@@ -30,11 +30,11 @@ public class ZmtCalculationViewModel : RichViewModel,
     /// <param name="details">
     /// The details by which the associated view model was updated or <c>null</c>.
     /// </param>
-    void FenneBex.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtProject>.Update(AlveFen.App.Zonemeter.Model.ZmtProject observable, FenneBex.Mvc.MvcObservableStatus status, object details)
+    void AlveFen.FFrx.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtProject>.Update(AlveFen.App.Zonemeter.Model.ZmtProject observable, AlveFen.FFrx.Mvc.MvcObservableStatus status, object details)
     {
         switch(status)
         {
-        case FenneBex.Mvc.MvcObservableStatus.DataModified:
+        case AlveFen.FFrx.Mvc.MvcObservableStatus.Refresh:
             this.UpdateField("ValueSizeUnit", false);
             break;
         }
@@ -54,16 +54,16 @@ public class ZmtCalculationViewModel : RichViewModel,
     /// <param name="details">
     /// The details by which the associated view model was updated or <c>null</c>.
     /// </param>
-    void FenneBex.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtPlotObject>.Update(AlveFen.App.Zonemeter.Model.ZmtPlotObject observable, FenneBex.Mvc.MvcObservableStatus status, object details)
+    void AlveFen.FFrx.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtPlotObject>.Update(AlveFen.App.Zonemeter.Model.ZmtPlotObject observable, AlveFen.FFrx.Mvc.MvcObservableStatus status, object details)
     {
         switch(status)
         {
-        case FenneBex.Mvc.MvcObservableStatus.DataCreate:
-        case FenneBex.Mvc.MvcObservableStatus.DataDelete:
+        case AlveFen.FFrx.Mvc.MvcObservableStatus.Add:
+        case AlveFen.FFrx.Mvc.MvcObservableStatus.Remove:
             this.RefreshObjects(true);
             break;
 
-        case FenneBex.Mvc.MvcObservableStatus.DataModified:
+        case AlveFen.FFrx.Mvc.MvcObservableStatus.Refresh:
             this.UpdateFields(true);
             break;
         }
@@ -83,9 +83,9 @@ public class ZmtCalculationViewModel : RichViewModel,
     /// <param name="details">
     /// The details by which the associated view model was updated or <c>null</c>.
     /// </param>
-    void FenneBex.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtCalculation>.Update(AlveFen.App.Zonemeter.Model.ZmtCalculation observable, FenneBex.Mvc.MvcObservableStatus status, object details)
+    void AlveFen.FFrx.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtCalculation>.Update(AlveFen.App.Zonemeter.Model.ZmtCalculation observable, AlveFen.FFrx.Mvc.MvcObservableStatus status, object details)
     {
-        if(status == FenneBex.Mvc.MvcObservableStatus.DataModified &&
+        if(status == AlveFen.FFrx.Mvc.MvcObservableStatus.Refresh &&
             observable.ParentLayer == ((Model.ZmtCalculation)this.Observable).ParentLayer)
         {
             this.RefreshObjects(false);
@@ -106,7 +106,7 @@ public class ZmtCalculationViewModel : RichViewModel,
     /// <param name="details">
     /// The details by which the associated view model was updated or <c>null</c>.
     /// </param>
-    void FenneBex.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtCalculationStep>.Update(AlveFen.App.Zonemeter.Model.ZmtCalculationStep observable, FenneBex.Mvc.MvcObservableStatus status, object details)
+    void AlveFen.FFrx.Mvc.IMvcObserver<AlveFen.App.Zonemeter.Model.ZmtCalculationStep>.Update(AlveFen.App.Zonemeter.Model.ZmtCalculationStep observable, AlveFen.FFrx.Mvc.MvcObservableStatus status, object details)
     {
         if(observable.ParentCalculation == this.Observable)
         {
@@ -232,14 +232,14 @@ public class ZmtCalculationViewModel : RichViewModel,
     /// </param>
     private void RefreshObjects(bool reload)
     {
-        foreach(FenneBex.Mvc.MvcViewModel viewModel in this.GetChildren("Steps"))
+        foreach(AlveFen.FFrx.Mvc.MvcViewModel viewModel in this.GetChildren("Steps"))
         {
             Model.ZmtCalculationStep step = viewModel.Observable as Model.ZmtCalculationStep;
             this.UpdateSet("Objects", false);
             if(reload == true)
             {
                 // Get the synchronized collection of child view model objects
-                FenneBex.Common.Collections.ObservableCollection<FenneBex.Mvc.MvcViewModel> viewModels =
+                AlveFen.FFrx.Common.Collections.ObservableCollection<AlveFen.FFrx.Mvc.MvcViewModel> viewModels =
                     viewModel.GetChildren("Objects");
                 viewModels.BeginSuppressNotifications();
                 viewModels.BeginSuppressNotifications();
@@ -247,12 +247,12 @@ public class ZmtCalculationViewModel : RichViewModel,
                 {
                     // Clear the collection
                     ((System.Collections.ObjectModel.Collection
-                        <FenneBex.Mvc.MvcViewModel>)viewModels).Clear();
+                        <AlveFen.FFrx.Mvc.MvcViewModel>)viewModels).Clear();
                     foreach(var result in
                         this.GetChildren("Objects").Where(o => step.CanAssignObject(
                         (Model.ZmtPlotObject)o.Observable)))
                         ((System.Collections.ObjectModel.Collection
-                        <FenneBex.Mvc.MvcViewModel>)viewModels).Add(result);
+                        <AlveFen.FFrx.Mvc.MvcViewModel>)viewModels).Add(result);
                 }
                 finally
                 {

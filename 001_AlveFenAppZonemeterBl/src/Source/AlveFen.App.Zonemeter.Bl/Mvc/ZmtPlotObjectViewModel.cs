@@ -1,4 +1,4 @@
-using FFEntityFramework.Mvc.Interface;
+using AlveFen.FFrx.Mvc.Interface;
 
 namespace AlveFen.App.Zonemeter.ViewModel
 {

@@ -1,4 +1,4 @@
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Mvc;
 namespace AlveFen.App.Zonemeter.ViewModel
 {
     public class ZmtPrintViewModel : AlveFen.Common.Mvc.RichViewModel

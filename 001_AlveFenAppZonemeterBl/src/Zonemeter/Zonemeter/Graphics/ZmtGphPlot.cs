@@ -6,7 +6,7 @@ using AlveFen.App.Zonemeter.Model;
 using AlveFen.Common.Framework;
 using AlveFen.Common.Geometry;
 using AlveFen.Common.Graphics;
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Mvc;
 
 namespace AlveFen.App.Zonemeter.Graphics
 {
@@ -31,7 +31,7 @@ namespace AlveFen.App.Zonemeter.Graphics
         {
             switch (status)
             {
-                case MvcObservableStatus.Inserted:
+                case MvcObservableStatus.Add:
                     {
                         if (observable is ZmtPlotPolygon)
                         {
@@ -41,7 +41,7 @@ namespace AlveFen.App.Zonemeter.Graphics
                     }
                     break;
 
-                case MvcObservableStatus.Updated:
+                case MvcObservableStatus.Refresh:
                     {
                         if (observable is ZmtPlotPolygon)
                         {
@@ -52,7 +52,7 @@ namespace AlveFen.App.Zonemeter.Graphics
                     }
                     break;
 
-                case MvcObservableStatus.Deleted:
+                case MvcObservableStatus.Remove:
                     {
                         // Graphical-Object finden und löschen
                         Objects.FindAndRemove(observable);

@@ -11,6 +11,7 @@ namespace AlveFen.FFrx.Common
         Database = 0x04,
         Xml = 0x08,
         All = 0x0F,
-        Persistent = 0x0C
+        Persistent = 0x0C,
+        Delete = 0x10
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
 
-namespace AlveFen.ValmeVia.Persistence.Db
+namespace AlveFen.FFrx.Persistence.Db
 {
     internal partial class DbQueryExpression : ExpressionVisitor
     {

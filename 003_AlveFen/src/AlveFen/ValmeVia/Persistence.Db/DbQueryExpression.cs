@@ -4,7 +4,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 
-namespace AlveFen.ValmeVia.Persistence.Db
+namespace AlveFen.FFrx.Persistence.Db
 {
     internal partial class DbQueryExpression : ExpressionVisitor
     {
@@ -393,8 +393,8 @@ namespace AlveFen.ValmeVia.Persistence.Db
                 var et = session.GetDbSerializer(type).Entity;
                 if (type == node.Member.DeclaringType)
                 {
-                    AlveFen.ValmeVia.MetaData.MetaBaseColumn mc;
-                    if (et.TryGetColumnByMemberInfo(node.Member, out mc, AlveFen.ValmeVia.Common.MetaUsage.Database))
+                    AlveFen.FFrx.MetaData.MetaBaseColumn mc;
+                    if (et.TryGetColumnByMemberInfo(node.Member, out mc, AlveFen.FFrx.Common.MetaUsage.Database))
                     {
                         Write(session.SqlProvider.MapColumnName(mc, true));
                     }

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 
-namespace AlveFen.ValmeVia.Persistence.Db
+namespace AlveFen.FFrx.Persistence.Db
 {
     /// <summary>
     /// Helper für SelectIndex(), SelectGenericIndex()

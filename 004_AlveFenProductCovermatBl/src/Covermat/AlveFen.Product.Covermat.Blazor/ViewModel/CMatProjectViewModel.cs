@@ -19,7 +19,7 @@ namespace AlveFen.Product.Covermat.ViewModel
 
 		void IMvcObserver<CMatProject>.Update(CMatProject observable, MvcObservableStatus status, object? details)
 		{
-			if (ReferenceEquals(observable, Observable) && (status == MvcObservableStatus.Updated))
+			if (ReferenceEquals(observable, Observable) && (status == MvcObservableStatus.Refresh))
 			{
 				Refresh();
 			}
@@ -28,7 +28,7 @@ namespace AlveFen.Product.Covermat.ViewModel
 		void IMvcObserver<CMatPlot>.Update(CMatPlot observable, MvcObservableStatus status, object? details)
 		{
 			Update<CMatPlotViewModel>("Plots", observable, status, details);
-			if (status == MvcObservableStatus.Added)
+			if (status == MvcObservableStatus.Add)
 			{
 				Navigation.NavigateChild(typeof(CMatOverviewViewModel), false);
 			}

@@ -56,7 +56,7 @@ namespace AlveFen.Product.Covermat.Controller
 
       switch (status)
       {
-        case MvcObservableStatus.Selected:
+        case MvcObservableStatus.Select:
           this.DeployContext.Select(this, true);
 
           // SelectDelayedFirstPlot
@@ -76,7 +76,7 @@ namespace AlveFen.Product.Covermat.Controller
           break;
 
 
-        case MvcObservableStatus.UnSelected:
+        case MvcObservableStatus.UnSelect:
           this.DeployContext.UnSelect(this);
           break;
       }
@@ -91,13 +91,13 @@ namespace AlveFen.Product.Covermat.Controller
       {
         switch (status)
         {
-          case MvcObservableStatus.Selected: // select, when attached object is selected
+          case MvcObservableStatus.Select: // select, when attached object is selected
             if (this.Selected.Contains(covering.AttachedObject))
               this.Select(covering, false);
             break;
 
 
-          case MvcObservableStatus.UnSelected: // unselect, when selected
+          case MvcObservableStatus.UnSelect: // unselect, when selected
             if (this.Selected.Contains(covering))
               this.UnSelect(covering);
             break;
@@ -117,15 +117,15 @@ namespace AlveFen.Product.Covermat.Controller
           if (covering != null) // considers temporary covering
             switch (status)
             {
-              case MvcObservableStatus.Changed:
+              case MvcObservableStatus.Refresh:
                 this.UpdateObservers(covering, status, details);
                 break;
 
-              case MvcObservableStatus.Selected:
+              case MvcObservableStatus.Select:
                 this.Select(covering, false);
                 break;
 
-              case MvcObservableStatus.UnSelected: // unselect, when selected
+              case MvcObservableStatus.UnSelect: // unselect, when selected
                 if (this.Selected.Contains(covering))
                   this.UnSelect(covering);
                 break;
@@ -140,7 +140,7 @@ namespace AlveFen.Product.Covermat.Controller
     {
       switch (status)
       {
-        case MvcObservableStatus.Selected:
+        case MvcObservableStatus.Select:
           {
             this.Select(observable.ParentLayer);
             this.Select(observable.AttachedObject);
@@ -197,7 +197,7 @@ namespace AlveFen.Product.Covermat.Controller
         // check update in (dirty)metasession
         if (this.lastUpdateObserverTicks != this.UpdateObserverTicks)
           this.haveChanges = this.IsActive &&
-            (!expectedFileFormat.Compare(this.fileFormat) || this.MetaSession.HaveChanges(this.Project, MetaUsage.Edit));
+            (!expectedFileFormat.Compare(this.fileFormat) || this.MetaSession.HaveChanges(this.Project, MetaUsage.Undo));
 
         return this.haveChanges;
       }
@@ -377,7 +377,7 @@ namespace AlveFen.Product.Covermat.Controller
       this.fileFormat = expectedFileFormat.TakeOver(this.fileFormat);
       this.FilePath = fileName;
 
-      this.UpdateObservers(this.Project, MvcObservableStatus.Changed);
+      this.UpdateObservers(this.Project, MvcObservableStatus.Refresh);
 
       if (!exists)
         RecentDocuments.GetInstance().Add(this.FilePath);
@@ -442,15 +442,15 @@ namespace AlveFen.Product.Covermat.Controller
     public void Show()
     {
       this.EnsureProject(false);
-      this.DeployContext.UpdateObservers(this, MvcObservableStatus.Visible);
-      this.ProvideObservers(this.Project, MvcObservableStatus.Visible);
+      this.DeployContext.UpdateObservers(this, MvcObservableStatus.Add);
+      this.ProvideObservers(this.Project, MvcObservableStatus.Add);
     }
 
     public void Hide()
     {
       this.EnsureProject(true);
-      this.UpdateObservers(this.Project, MvcObservableStatus.UnVisible);
-      this.DeployContext.UpdateObservers(this, MvcObservableStatus.UnVisible);
+      this.UpdateObservers(this.Project, MvcObservableStatus.Remove);
+      this.DeployContext.UpdateObservers(this, MvcObservableStatus.Remove);
     }
 
     public bool Close()

@@ -5,9 +5,9 @@ using AlveFen.Common.Geometry;
 using AlveFen.Common.Graphics;
 using AlveFen.App.Zonemeter.Graphics;
 using AlveFen.Common.Mvc;
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx.Mvc;
 using AlveFen.App.Zonemeter.Model;
-using FFEntityFramework.Common;
+using AlveFen.FFrx.Common;
 
 namespace AlveFen.App.Zonemeter.ViewModel
 {
@@ -162,7 +162,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
       private void OnParentScaleChanged(Object sender)
       {
          var scale = sender as GphScale;
-         Scale.BeginChange(MetaUsage.Stored);
+         Scale.BeginChange(MetaUsage.Internal);
          try
          {
             Scale.UnitDistance = scale.UnitDistance;
@@ -208,10 +208,10 @@ namespace AlveFen.App.Zonemeter.ViewModel
       {
          switch (status)
          {
-            case MvcObservableStatus.Updated:
-            case MvcObservableStatus.Updating:
-            case MvcObservableStatus.AboutToUpdate:
-            case MvcObservableStatus.AboutToUpdateAll:
+            case MvcObservableStatus.Refresh:
+            case MvcObservableStatus.Add:
+            case MvcObservableStatus.Select:
+            case MvcObservableStatus.UnSelect:
             {
                Graphics.UpdateCalculation(observable);
                break;

@@ -1,6 +1,6 @@
 using AlveFen.Common.Mvc;
-using FFEntityFramework;
-using FFEntityFramework.Mvc;
+using AlveFen.FFrx;
+using AlveFen.FFrx.Mvc;
 using AlveFen.App.Zonemeter.Model;
 
 namespace AlveFen.App.Zonemeter.ViewModel
@@ -12,7 +12,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
             if (observable == base.Observable)
             {
                 // Handle ZmtPlotLayer change
-                if (status == MvcObservableStatus.Modified)
+                if (status == MvcObservableStatus.Refresh)
                 {
                     base.UpdateFields(false);
                 }

@@ -8,7 +8,7 @@ using AlveFen.Common.App;
 using AlveFen.Common.Mvc;
 using AlveFen.Common.Geometry;
 using AlveFen.Common.Graphics;
-using FenneBex.Mvc;
+using AlveFen.FFrx.Mvc;
 
 namespace AlveFen.App.Zonemeter.ViewModel
 {
@@ -18,13 +18,13 @@ namespace AlveFen.App.Zonemeter.ViewModel
 	{
     void IMvcObserver<ZmtProject>.Update(ZmtProject observable, MvcObservableStatus status, object details)
     {
-      if(observable == Observable && status == MvcObservableStatus.Updated) Refresh();
+      if(observable == Observable && status == MvcObservableStatus.Refresh) Refresh();
     }
 
     void IMvcObserver<ZmtPlot>.Update( ZmtPlot observable, MvcObservableStatus status, object details)
     {
       Update<ZmtPlotViewModel>("Plots", observable, status, details);
-      if(status == MvcObservableStatus.Newborn) Navigation.NavigateChild(typeof(ZmtPlotViewModel), false);
+      if(status == MvcObservableStatus.Add) Navigation.NavigateChild(typeof(ZmtPlotViewModel), false);
     }
     public GphScale Scale
     {
@@ -62,7 +62,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
           (p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_AngleUnit_" + p.Id)
       );
 
-      UpdateSingle<ZmtPrintViewModel>("Print", null, MvcObservableStatus.Newborn);
+      UpdateSingle<ZmtPrintViewModel>("Print", null, MvcObservableStatus.Add);
       Refresh();
 
       AppController.GetInstance().UIMediator.CultureChanged += OnCultureChanged;

@@ -3,6 +3,7 @@ namespace AlveFen.FFrx.Persistence.Config
 	public enum ConfigScope
 	{
 		Global,
-		User
+		User,
+		All
 	}
 }

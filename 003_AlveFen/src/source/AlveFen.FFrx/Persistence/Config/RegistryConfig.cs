@@ -148,7 +148,7 @@ namespace AlveFen.FFrx.Persistence.Config
             {
                 pathKey.DeleteValue(name);
 
-                if (pathKey.SubKeyCount == 0 && !IsRoot)
+                if (pathKey.SubKeyCount == 0 && pathKey.ValueCount == 0 && !IsRoot)
                     parent.DeleteSection(SectionName);
             }
         }

@@ -154,7 +154,7 @@ namespace AlveFen.FFrx.Persistence.Config
                 }
 
                 if (Legacy != null && Legacy.Permission == ConfigPermission.ReadWrite)
-                    Legacy.DeleteSection(sectionName);
+                    Legacy.DeleteSection(fallbackName);
             }
         }
 
@@ -316,9 +316,12 @@ namespace AlveFen.FFrx.Persistence.Config
             {
                 Save();
 
-                FileSecurity fileSecurity = File.GetAccessControl(FileName);
-                fileSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.FullControl, AccessControlType.Allow));
-                File.SetAccessControl(FileName, fileSecurity);
+                if (OperatingSystem.IsWindows()) // file ACLs exist on Windows only
+                {
+                    FileSecurity fileSecurity = new FileInfo(FileName).GetAccessControl();
+                    fileSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.FullControl, AccessControlType.Allow));
+                    new FileInfo(FileName).SetAccessControl(fileSecurity);
+                }
             }
 
             return configurationNode;

@@ -78,13 +78,13 @@ namespace AlveFen.Product.Covermat.Model
                 if (GetBarrierStatus(barrier) == false && barrier != Parent)
                 {
                     change = true;
-                    MetaSession.AddReferenceInstance(this, barrier, -1, "BarrierObjects", MetaUsage.SaveFlags);
+                    MetaSession.AddReferenceInstance(this, barrier, -1, "BarrierObjects", MetaUsage.Persistent);
                 }
             }
             else
             {
                 // Remove barrier:
-                if (MetaSession.RemoveReferenceInstance(this, barrier, "BarrierObjects", MetaUsage.SaveFlags) == true)
+                if (MetaSession.RemoveReferenceInstance(this, barrier, "BarrierObjects", MetaUsage.Persistent) == true)
                 {
                     change = true;
                 }
@@ -129,7 +129,7 @@ namespace AlveFen.Product.Covermat.Model
         protected override void DoCompute()
         {
             base.DoCompute();
-            if (ContainsChangeUsage(MetaUsage.ReadWrite) == true)
+            if (ContainsChangeUsage(MetaUsage.Persistent) == true)
             {
                 return;
             }

@@ -13,7 +13,7 @@ namespace AlveFen.Product.Covermat.ViewModel {
 			MvcObservableStatus status, object details) {
 			// Alle observables müssen im Moment noch auf jeden Fall den ViewModels
 			// aller anderen Container bekannt gemacht werden (im CreateRoot())!
-			if(observable == Observable && status == MvcObservableStatus.Updated) {
+			if(observable == Observable && status == MvcObservableStatus.Refresh) {
 				UpdateFields();
 			}
 		}

@@ -20,7 +20,7 @@ namespace AlveFen.Product.Covermat.ViewModel
         void IMvcObserver<CMatProj>.Update(
             CMatProj observable, MvcObservableStatus status, object details)
         {
-            if (Observable == observable && status == MvcObservableStatus.Ready)
+            if (Observable == observable && status == MvcObservableStatus.Refresh)
             {
                 ReplaceSet("CuttingVariants", observable.CuttingVariants);
                 foreach (MvcViewModel item in GetChildren("CuttingVariants"))
@@ -71,7 +71,7 @@ namespace AlveFen.Product.Covermat.ViewModel
                 );
 
             ((IMvcObserver<CMatProj>)this).Update(
-                (CMatProj)Observable, MvcObservableStatus.Ready, null
+                (CMatProj)Observable, MvcObservableStatus.Refresh, null
                 );
 
             GetSomeParent<CMatProjectViewModel>().Scale.Changed += OnScaleChanged;

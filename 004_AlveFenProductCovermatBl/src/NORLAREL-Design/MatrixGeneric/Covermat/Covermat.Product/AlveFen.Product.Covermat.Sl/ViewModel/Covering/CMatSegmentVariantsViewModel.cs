@@ -23,7 +23,7 @@ namespace AlveFen.Product.Covermat.ViewModel
         void IMvcObserver<CMatProj>.Update(
             CMatProj observable, MvcObservableStatus status, object details)
         {
-            if (Observable == observable && status == MvcObservableStatus.Ready)
+            if (Observable == observable && status == MvcObservableStatus.Refresh)
             {
                 ReplaceSet("SegmentVariants", observable.SegmentVariants);
                 foreach (MvcViewModel item in GetChildren("SegmentVariants"))
@@ -63,7 +63,7 @@ namespace AlveFen.Product.Covermat.ViewModel
                 );
 
             ((IMvcObserver<CMatProj>)this).Update(
-                (CMatProj)Observable, MvcObservableStatus.Ready, null
+                (CMatProj)Observable, MvcObservableStatus.Refresh, null
                 );
 
             GetSomeParent<CMatProjectViewModel>().Scale.Changed += OnScaleChanged;
