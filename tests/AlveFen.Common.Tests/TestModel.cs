@@ -73,4 +73,11 @@ namespace AlveFen.Common.Tests
         [Column]
         public bool Filled { get; set; }
     }
+
+    [Entity]
+    public class TestLibrary : RichObservableObject
+    {
+        [OneToMany("", "Caption", true)]
+        public IDictionary<string, TestPlot> PlotsByCaption { get; protected set; }
+    }
 }

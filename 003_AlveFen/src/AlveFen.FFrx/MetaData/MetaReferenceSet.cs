@@ -24,7 +24,7 @@ namespace AlveFen.FFrx.MetaData
         {
             get
             {
-                var dictInterface = MemberType.GetInterface(typeof(IDictionary<,>).Name);
+                var dictInterface = MemberType.IsGenericType && MemberType.GetGenericTypeDefinition() == typeof(IDictionary<,>) ? MemberType : MemberType.GetInterface(typeof(IDictionary<,>).Name);
                 if (dictInterface != null)
                     return dictInterface.GetGenericArguments()[1];
                 var enumInterface = MemberType.GetInterface(typeof(IEnumerable<>).Name);

@@ -1,0 +1,331 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.MetaData;
+using AlveFen.FFrx.Mvc;
+using AlveFen.FFrx.Persistence.Config;
+using AlveFen.FFrx.Persistence.Xml;
+using AlveFen.FFrx.Threading;
+using Xunit;
+
+namespace AlveFen.Common.Tests
+{
+    public class FrameworkTests
+    {
+        private static readonly XNamespace XmlNs = "http://www.w3.org/XML/1998/namespace";
+
+        private static MetaSession CreateSession()
+        {
+            var session = new MetaSession();
+            session.RegisterEntities(typeof(TestProject).Assembly);
+            return session;
+        }
+
+        private static TestProject CreateProject(MvcContext context, out TestPlot plot)
+        {
+            var project = context.MetaSession.CreateInstance<TestProject>(context);
+            project.Name = "Hall";
+            plot = context.MetaSession.InsertReferenceInstance<TestPlot>(project);
+            var circle = context.MetaSession.InsertReferenceInstance<TestCircle>(plot, c => c.Size = 1.5);
+            context.MetaSession.InsertReferenceInstance<TestSquare>(plot, s => { s.Size = 2; s.Filled = true; });
+            plot.Highlighted = circle;
+            return project;
+        }
+
+        [Fact]
+        public void XmlSession_WritesAndReadsBackTheGraph_WithCrossReferenceById()
+        {
+            TestDispatchers.Start();
+            var context = new MvcContext(CreateSession());
+            var project = CreateProject(context, out var plot);
+            project.Origin.X = 10;
+            project.Origin.Y = -2.5;
+
+            var document = new XDocument();
+            new XmlSession(context.MetaSession).Serialize(document, project);
+
+            var root = document.Root;
+            Assert.Equal("TestProject", root.Name.LocalName);
+            Assert.Equal("Hall", (string)root.Attribute("Name"));
+            var shapes = root.Descendants("Shapes").Single().Elements().ToArray();
+            Assert.Equal(new[] { "Circle", "Square" }, shapes.Select(s => (string)s.Attribute("Type")));
+            var idref = (string)root.Descendants("Highlighted").Single().Elements().Single().Attribute(XmlNs + "idref");
+            Assert.Equal(idref, (string)shapes[0].Attribute(XmlNs + "id"));
+
+            var read = new XmlSession(context.MetaSession).Deserialize<TestProject>(XDocument.Parse(document.ToString()), context);
+            Assert.Equal("Hall", read.Name);
+            Assert.Equal(10, read.Origin.X);
+            Assert.Equal(-2.5, read.Origin.Y);
+            var readPlot = read.Plots.Single();
+            Assert.Same(read, readPlot.Parent);
+            Assert.Equal(new[] { 1.5, 2.0 }, readPlot.Shapes.Select(s => s.Size));
+            Assert.IsType<TestCircle>(readPlot.Shapes.First());
+            Assert.True(((TestSquare)readPlot.Shapes.Last()).Filled);
+            Assert.Same(readPlot.Shapes.First(), readPlot.Highlighted);
+        }
+
+        [Fact]
+        public void XmlSession_LeavesDeletedObjectsOut()
+        {
+            TestDispatchers.Start();
+            var context = new MvcContext(CreateSession());
+            var project = CreateProject(context, out var plot);
+            plot.Shapes.Last().Delete();
+
+            var document = new XDocument();
+            new XmlSession(context.MetaSession).Serialize(document, project);
+
+            Assert.Equal(new[] { "Circle" }, document.Root.Descendants("Shapes").Single().Elements().Select(s => (string)s.Attribute("Type")));
+        }
+
+        [Fact]
+        public void MetaSession_CreateInstance_AppliesInitValueAndInitValueExpression()
+        {
+            var session = CreateSession();
+            var project = session.CreateInstance<TestProject>();
+            project.Name = "Hall";
+
+            var plot = session.InsertReferenceInstance<TestPlot>(project);
+
+            Assert.Equal(3, project.Decimals);
+            Assert.Equal("Hall plot", plot.Title);
+            Assert.NotNull(project.Origin);
+        }
+
+        [Fact]
+        public void MetaSession_InsertReferenceInstance_PutsTheInstanceAtTheIndex()
+        {
+            var session = CreateSession();
+            var plot = session.InsertReferenceInstance<TestPlot>(session.CreateInstance<TestProject>());
+            var first = session.InsertReferenceInstance<TestCircle>(plot);
+            var last = session.InsertReferenceInstance<TestCircle>(plot);
+
+            var middle = session.InsertReferenceInstance<TestSquare>(plot, null, 1);
+
+            Assert.Equal(new TestShape[] { first, middle, last }, plot.Shapes);
+            Assert.Same(plot, middle.Parent);
+        }
+
+        [Fact]
+        public void MetaSession_KeyedReferenceSet_AddsAndRemovesByKeyColumn()
+        {
+            var session = CreateSession();
+            var library = session.CreateInstance<TestLibrary>();
+            var plot = session.CreateInstance<TestPlot>(session.CreateInstance<TestProject>());
+            plot.Caption = "Ground floor";
+
+            session.InsertReferenceInstance(library, plot);
+            Assert.Same(plot, library.PlotsByCaption["Ground floor"]);
+            Assert.Same(library, plot.Parent);
+
+            Assert.True(session.RemoveReferenceInstance(library, plot));
+            Assert.Empty(library.PlotsByCaption);
+        }
+
+        [Fact]
+        public void MetaSession_HaveChanges_AfterAChangeAndNotBefore()
+        {
+            TestDispatchers.Start();
+            var context = new MvcContext(CreateSession());
+            var project = CreateProject(context, out var plot);
+            Assert.True(context.MetaSession.HaveChanges(project, MetaUsage.Xml));
+
+            new XmlSession(context.MetaSession).Serialize(new XDocument(), project);
+            Assert.False(context.MetaSession.HaveChanges(project, MetaUsage.Xml));
+
+            plot.Shapes.First().Size = 4;
+            Assert.True(context.MetaSession.HaveChanges(project, MetaUsage.Xml));
+        }
+
+        private class ShapeObserver : IMvcObserver<TestShape>
+        {
+            public readonly List<string> Calls = new List<string>();
+
+            public void Update(TestShape observable, MvcObservableStatus status, object details)
+            {
+                Calls.Add(status + " " + observable.Size);
+            }
+        }
+
+        [Fact]
+        public void MvcContext_TellsTheObserverOfSelectUnselectAndUpdate()
+        {
+            TestDispatchers.Start();
+            var context = new MvcContext(CreateSession());
+            var observer = new ShapeObserver();
+            context.AddObserver(observer);
+            var project = CreateProject(context, out var plot);
+            var circle = plot.Shapes.First();
+            var square = plot.Shapes.Last();
+            observer.Calls.Clear();
+
+            context.Select(circle);
+            context.Select(square);
+            Assert.Equal(2, context.Selected.SelectCount<TestShape>());
+            context.UnSelect(circle);
+            circle.Change(() => circle.Size = 7);
+
+            Assert.Equal(new[] { "Select 1.5", "Select 2", "UnSelect 1.5", "Refresh 7" }, observer.Calls);
+            Assert.True(context.Visible.Contains(circle));
+            Assert.Equal(2, context.Visible.SelectCount<TestShape>());
+            Assert.Null(context.Selected.SelectSingle<TestShape>(typeof(TestPlot)));
+            context.Select(plot);
+            Assert.Same(square, context.Selected.SelectSingle<TestShape>(typeof(TestPlot)));
+        }
+
+        [Fact]
+        public void MvcContext_DeletedObjectLeavesVisibleAndSelected()
+        {
+            TestDispatchers.Start();
+            var context = new MvcContext(CreateSession());
+            var observer = new ShapeObserver();
+            context.AddObserver(observer);
+            var project = CreateProject(context, out var plot);
+            var circle = plot.Shapes.First();
+            context.Select(circle);
+            observer.Calls.Clear();
+
+            circle.Delete();
+
+            Assert.Equal(new[] { "UnSelect 1.5", "Remove 1.5" }, observer.Calls);
+            Assert.False(context.Visible.Contains(circle));
+            Assert.True(context.Selected.IsEmpty<TestShape>());
+        }
+
+        [Fact]
+        public void UndoManager_UndoesAndRedoesAChangeOfAColumn()
+        {
+            TestDispatchers.Start();
+            var context = new MvcContext(CreateSession());
+            context.UndoManager = new UndoManager(context.MetaSession);
+            var project = CreateProject(context, out var plot);
+            var circle = plot.Shapes.First();
+            context.UndoManager.Reset();
+
+            context.UndoManager.BeginProcess();
+            circle.Change(() => circle.Size = 9, MetaUsage.Undo);
+            context.UndoManager.EndProcess();
+
+            context.UndoManager.ExecuteUndo();
+            Assert.Equal(1.5, circle.Size);
+            Assert.True(context.UndoManager.HaveRedo());
+            context.UndoManager.ExecuteRedo();
+            Assert.Equal(9, circle.Size);
+            Assert.True(context.UndoManager.HaveUndo());
+        }
+
+        [Fact]
+        public void UndoManager_UndoesADeletion()
+        {
+            TestDispatchers.Start();
+            var context = new MvcContext(CreateSession());
+            context.UndoManager = new UndoManager(context.MetaSession);
+            var project = CreateProject(context, out var plot);
+            var circle = plot.Shapes.First();
+            context.UndoManager.Reset();
+
+            circle.Delete();
+            Assert.False(circle.IsActive);
+            context.UndoManager.ExecuteUndo();
+
+            Assert.True(circle.IsActive);
+            Assert.True(context.Visible.Contains(circle));
+        }
+
+        public class TestPlotCommand : MvcCommand
+        {
+            public static int Registered;
+
+            public TestPlotCommand(string key) : base(key)
+            {
+            }
+
+            public static void Register(MvcCommandSet commandSet)
+            {
+                Registered++;
+                commandSet.Add(new TestPlotCommand("CmdPlotNew"));
+                commandSet.Add(new TestPlotCommand("CmdPlotDelete"));
+            }
+
+            public override string Category => "Plot";
+
+            public int Executed { get; private set; }
+
+            protected override void DoExecute() => Executed++;
+        }
+
+        [Fact]
+        public void MvcCommandSet_RegisterCommands_CallsRegister_AndFindsByCategoryAndKey()
+        {
+            var commands = new MvcCommandSet();
+            var before = TestPlotCommand.Registered;
+
+            commands.RegisterCommands(typeof(TestPlotCommand).Assembly);
+
+            Assert.Equal(before + 1, TestPlotCommand.Registered);
+            Assert.True(commands.TryFindCommand("Plot", "CmdPlotDelete", out var command));
+            Assert.Equal("CmdPlotDelete", command.Key);
+            Assert.False(commands.TryFindCommand("Plot", "CmdPlotOpen"));
+            Assert.Single(commands["Plot", "CmdPlotNew"]);
+            Assert.Equal(2, commands["Plot"].Count());
+        }
+
+        [Fact]
+        public void MvcCommand_Execute_RunsOnTheWorkDispatcher()
+        {
+            TestDispatchers.Start();
+            var commands = new MvcCommandSet();
+            TestPlotCommand.Register(commands);
+            var command = (TestPlotCommand)commands["Plot"]["CmdPlotNew"];
+
+            command.Execute();
+
+            Assert.True(TestDispatchers.PumpUntil(() => command.Executed == 1));
+        }
+
+        [Fact]
+        public void XmlConfig_WritesASettingsFile_AndReadsItBack()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "alvefen-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var fileName = Path.Combine(folder, "Settings.config");
+                var config = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite);
+                config.GetSection("Main Window").WriteValue("Bounds", "10,20,300,400");
+                config.WriteValue("Rating", 4);
+
+                var reread = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite);
+                Assert.Equal("10,20,300,400", reread.GetSection("Main Window").ReadStringValue("Bounds"));
+                Assert.Equal(4, reread.ReadIntValue("Rating"));
+                Assert.Null(new XmlConfig(fileName, "other", ConfigScope.User, ConfigPermission.Read).ReadValue("Rating"));
+                Assert.Throws<ConfigPermissionException>(() =>
+                    new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.Read).WriteValue("Rating", 5));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void Dispatchers_RunInvokedWork_WhenStartedAndPumped()
+        {
+            TestDispatchers.Start();
+            var ranOnWorker = false;
+            var ranOnUI = false;
+
+            WorkDispatcher.GetInstance().Invoke(() =>
+            {
+                ranOnWorker = WorkDispatcher.GetInstance().ExecutingTaskId == Dispatcher.CurrentTaskId;
+                UIDispatcher.GetInstance().Invoke(() => ranOnUI = true);
+            });
+
+            Assert.True(TestDispatchers.PumpUntil(() => ranOnUI));
+            Assert.True(ranOnWorker);
+        }
+    }
+}
