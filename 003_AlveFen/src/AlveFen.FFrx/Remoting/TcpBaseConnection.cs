@@ -59,6 +59,22 @@ namespace AlveFen.FFrx.Remoting
 		}
 
 		protected abstract int Receive(byte[] buffer);
+
+		// TCP may deliver a package in parts: read until the buffer is full or the peer closes
+		private int ReceiveAll(byte[] buffer)
+		{
+			var total = 0;
+			while(total < buffer.Length)
+			{
+				var part = new byte[buffer.Length - total];
+				var result = this.Receive(part);
+				if(result == 0)
+					break;
+				Buffer.BlockCopy(part, 0, buffer, total, result);
+				total += result;
+			}
+			return total;
+		}
 		protected abstract void Send(byte[] buffer);
 
 		protected void StartReceive()
@@ -74,7 +90,7 @@ namespace AlveFen.FFrx.Remoting
 			do
 			{
 				var preamble = new byte[TcpPackage.PreambleSize];
-				result = this.Receive(preamble);
+				result = this.ReceiveAll(preamble);
 				if(result == 0)
 				{
 					this.Close();
@@ -87,7 +103,7 @@ namespace AlveFen.FFrx.Remoting
 
 				var package = new TcpPackage(preamble);
 
-				result = this.Receive(package.Content);
+				result = this.ReceiveAll(package.Content);
 				if(result == 0)
 				{
 					this.Close();
@@ -123,12 +139,12 @@ namespace AlveFen.FFrx.Remoting
 			TcpPackage responsePackage;
 			if(this.onResponse != null)
 			{
-				responsePackage = new TcpPackage(TcpPackage.TypeRP, this.onResponse(requestPackage.Content));
+				responsePackage = new TcpPackage(TcpPackage.TypeRP, requestPackage.Id, this.onResponse(requestPackage.Content));
 				this.Send(responsePackage.Decode());
 			}
 			else
 			{
-				responsePackage = new TcpPackage(TcpPackage.TypeRP, Encoding.UTF8.GetBytes("unhandled"));
+				responsePackage = new TcpPackage(TcpPackage.TypeRP, requestPackage.Id, Encoding.UTF8.GetBytes("unhandled"));
 				this.Send(responsePackage.Decode());
 			}
 		}

@@ -33,9 +33,14 @@ namespace AlveFen.FFrx.Remoting
 		}
 
 		public TcpPackage(byte type, byte[] content)
+			: this(type, ++ids, content)
+		{
+		}
+
+		public TcpPackage(byte type, long id, byte[] content)
 		{
 			this.type = type;
-			this.id = ++ids;
+			this.id = id;
 			this.content = content;
 		}
 
