@@ -1,4 +1,3 @@
-using AlveFen.FFrx.App;
 
 namespace AlveFen.Common.App {
   public enum AppActivationErrorKey {

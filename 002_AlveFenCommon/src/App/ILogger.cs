@@ -1,4 +1,3 @@
-using AlveFen.FFrx.Log;
 
 namespace AlveFen.Common.App {
   public interface ILogger {

@@ -1,5 +1,3 @@
-using AlveFen.FFrx.App;
-using AlveFen.FFrx.Log;
 using System;
 using System.Linq.Expressions;
 

@@ -171,7 +171,7 @@ namespace AlveFen.Common.App
         return false;
       }
 
-      if (!string.IsNullOrEmpty(FileExtension) && item is FileInfo && !(item as FileInfo).Name.EndsWith("." + FileExtension))
+      if (!string.IsNullOrEmpty(FileExtension) && item is FileInfo && !(item as FileInfo).Name.EndsWith("." + FileExtension.TrimStart('.')))
         return false;
 
       return true;

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using AlveFen.Common.Data;
 using AlveFen.Common.Mvc;
 using AlveFen.FFrx.Common.Attributes;
 using BFam = System.Reflection.BindingFlags;

@@ -1,15 +1,8 @@
 using AlveFen.FFrx;
-using AlveFen.FFrx.App;
-using AlveFen.FFrx.Data;
 using AlveFen.FFrx.Mvc;
-using AlveFen.FFrx.Mvc.View;
 using AlveFen.FFrx.Persistence;
 using AlveFen.FFrx.Persistence.Config;
-using AlveFen.FFrx.Persistence.Filesystem;
-using AlveFen.FFrx.Service;
-using AlveFen.Common.Service;
 using AlveFen.Common.Mvc;
-using AlveFen.Common.Data;
 using System;
 using System.Linq;
 using System.Security.Cryptography;

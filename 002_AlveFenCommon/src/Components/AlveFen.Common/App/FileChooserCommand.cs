@@ -45,7 +45,7 @@ namespace AlveFen.Common.App
                 case CmdFileChooserHome:
                     return this.ViewModel.CurrentDirectory != this.ViewModel.HomeDirectory;
                 case CmdFileChooserUp:
-                    return this.ViewModel.CurrentDirectory.Parent != null;
+                    return this.ViewModel.ParentDirectory != null;
                 case CmdFileChooserDown:
                     return this.ViewModel.Selected != null && this.ViewModel.Selected is DirectoryInfo;
                 case CmdFileChooserBack:
@@ -53,7 +53,7 @@ namespace AlveFen.Common.App
                 case CmdFileChooserNext:
                     return this.ViewModel.nextItems.Count > 0;
                 case CmdFileChooserOk:
-                    return this.ViewModel.CanExecuteOk();
+                    return this.ViewModel.CanExecuteOk(false);
                 case CmdFileChooserDeleteFile:
                     return this.ViewModel.CanDeleteFile();
                 case CmdFileChooserCancel:

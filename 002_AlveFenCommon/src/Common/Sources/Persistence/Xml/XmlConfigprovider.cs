@@ -1,6 +1,5 @@
 namespace AlveFen.Common.Persistence.Xml
 {
-    using AlveFen.Common.Tools;
     using AlveFen.FFrx.Common.Persistence;
     using AlveFen.FFrx.Persistence.Xml;
     using AlveFen.FFrx.MetaData;

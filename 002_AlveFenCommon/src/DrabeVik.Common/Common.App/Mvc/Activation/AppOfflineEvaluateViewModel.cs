@@ -2,12 +2,7 @@
 
 using System;
 using AlveFen.FFrx.Common;
-using AlveFen.FFrx.Data;
 using AlveFen.FFrx.Mvc;
-using AlveFen.FFrx.Private.Xeml;
-using AlveFen.System.Common.NamedPiping;
-using AlveFen.System.Common;
-using AlveFen.Xpressr;
 using AlveFen.Common.Mvc;
 
 #endregion

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AlveFen.Common.Mvc;
+using AlveFen.FFrx.Threading;
+
+namespace AlveFen.Common.App
+{
+    /// <summary>
+    /// The progress dialog's view model: its observable is the innermost running visible progress;
+    /// Start and Stop (on the UI dispatcher) show and hide the dialog.
+    /// </summary>
+    public class ProgressViewModel : RichViewModel
+    {
+        private static ProgressViewModel instance;
+        private readonly List<Progress> running = new List<Progress>();
+
+        private ProgressViewModel()
+            : base("Progress")
+        {
+            OnCreate();
+        }
+
+        public event Action Start;
+
+        public event Action Stop;
+
+        public static ProgressViewModel GetInstance()
+        {
+            return instance ?? (instance = new ProgressViewModel());
+        }
+
+        internal void Begin(Progress progress)
+        {
+            if (!progress.IsVisible)
+                return;
+            lock (running)
+                running.Add(progress);
+            UIDispatcher.GetInstance().Invoke(() =>
+            {
+                Observable = progress;
+                UpdateFields();
+                if (running.Count == 1)
+                    Start?.Invoke();
+            }, true);
+        }
+
+        internal void End(Progress progress)
+        {
+            lock (running)
+                if (!running.Remove(progress))
+                    return;
+            UIDispatcher.GetInstance().Invoke(() =>
+            {
+                Observable = running.LastOrDefault();
+                UpdateFields();
+                if (running.Count == 0)
+                    Stop?.Invoke();
+            }, true);
+        }
+    }
+}
