@@ -9,7 +9,7 @@ namespace AlveFen.Product.Covermat.Model
 {
     public class CMatUnitSettings
     {
-        [Column("", XtDataType.Int), InitValue(SizeUnitId.Millimeters)]
+        [Column("", XtDataType.Int), InitValue(SizeUnitId.mm)]
         public SizeUnitId SizeUnitId { get; protected set; }
 
         [OneToOne("", false)]
@@ -17,7 +17,7 @@ namespace AlveFen.Product.Covermat.Model
 
         //  AngleUnitId
 
-        [Column("", XtDataType.Int), InitValue(AngleUnitId.Degree)]
+        [Column("", XtDataType.Int), InitValue(AngleUnitId.dd)]
         public AngleUnitId AngleUnitId { get; protected set; }
 
         [OneToOne("", false)]

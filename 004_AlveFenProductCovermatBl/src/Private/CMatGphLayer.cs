@@ -24,9 +24,9 @@ namespace AlveFen.Product.Covermat.Graphics
 
             this.IsObservableSelected = false;
 
-            this.dimensions = new GphDimensionSet(GphPosition.TopBottom | GphPosition.LeftRight);
+            this.dimensions = new GphDimensionSet();
             this.dimensions.MultipleObjects = this.Coverings.SelectMany(c => c.Objects.Cast<GphPolygon>()).Select(o => o.Points);
-            this.dimensions.Visibility = GphVisibility.CheckOnly;
+            this.dimensions.Visibility = GphVisibility.Display;
         }
 
         public CMatPlotLayer Observable { get; private set; }

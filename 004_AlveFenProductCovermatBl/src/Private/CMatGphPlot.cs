@@ -118,7 +118,7 @@ namespace AlveFen.Product.Covermat.Graphics
         {
             var objects = this.PolygonInsert.AsSingle().Cast<GphObject>();
 
-            if ((this.SelectedLayer != null) && (this.Layers.Visibility > GphVisibility.Hidden))
+            if ((this.SelectedLayer != null) && (this.Layers.Visibility > GphVisibility.None))
             {
                 objects = objects.Union(this.SelectedLayer.AsSingle());
             }
@@ -140,14 +140,14 @@ namespace AlveFen.Product.Covermat.Graphics
 
         protected override bool DoHandleMove(DoublePoint position, GphScale scale)
         {
-            if (this.IsEditing) { this.Layers.Visibility = GphVisibility.Hidden; }
+            if (this.IsEditing) { this.Layers.Visibility = GphVisibility.None; }
 
             return base.DoHandleMove(position, scale);
         }
 
         protected override void DoEdited(bool isMoved)
         {
-            WorkDispatcher.GetInstance().Invoke(() => { this.Layers.Visibility = GphVisibility.Full; });
+            WorkDispatcher.GetInstance().Invoke(() => { this.Layers.Visibility = GphVisibility.All; });
 
             base.DoEdited(isMoved);
         }

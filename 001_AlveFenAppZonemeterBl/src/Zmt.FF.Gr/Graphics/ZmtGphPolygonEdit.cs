@@ -29,11 +29,11 @@ namespace AlveFen.App.Zonemeter.Graphics
             dimensions.SingleObject = Points;
             dimensions[GphPosition.Top].WithZeroPoint = true;
             dimensions[GphPosition.Right].WithZeroPoint = true;
-            dimensions.Visibility = GphVisibility.Selected;
+            dimensions.Visibility = GphVisibility.Display;
       
             caption = new GphText();
-            caption.HorizontalAlignment = GphTextHorizontalAlignment.Centered;
-            caption.VerticalAlignment = GphTextVerticalAlignment.Centered;
+            caption.HorizontalAlignment = GphTextHorizontalAlignment.Center;
+            caption.VerticalAlignment = GphTextVerticalAlignment.Center;
 
             Update();
         }

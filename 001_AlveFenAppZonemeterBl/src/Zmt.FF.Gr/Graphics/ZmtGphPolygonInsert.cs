@@ -23,7 +23,7 @@ namespace AlveFen.App.Zonemeter.Graphics
             dimensions.SingleObject = Points;
             dimensions[GphPosition.Top].WithZeroPoint = true;
             dimensions[GphPosition.Right].WithZeroPoint = true;
-            dimensions.Visibility = GphVisibility.Selected;
+            dimensions.Visibility = GphVisibility.Display;
         }
 
         public ZmtPlot Observable {get;private set;}

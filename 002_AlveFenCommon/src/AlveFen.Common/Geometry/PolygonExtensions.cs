@@ -23,7 +23,7 @@ namespace AlveFen.Common.Geometry
         /// <param name="tolerance">tolerance of search</param>
         /// <returns>true or false</returns>
         /// <param name="options">Custom equality check parameters</param>
-        /// <param name="roundFactor">Rounding decimal places, 0 - no rounding. Negatives value gives a rounding value outside the number. Ex: -1 to 10, -2 to 100</param>
+        /// <param name="roundFactor">Rounding decimal places (0 to 15) used with the Round option; 0 rounds to whole numbers.</param>
         public static bool CompareX(this IEnumerable<DoublePoint> source, IEnumerable<DoublePoint> polygon, double tolerance = 0, PolygonEqualityComparerOption options = PolygonEqualityComparerOption.None, int roundFactor = 0)
         {
             PolygonEqualityComparer pec = new PolygonEqualityComparer(options, roundFactor);
@@ -37,7 +37,7 @@ namespace AlveFen.Common.Geometry
         /// <param name="polygon">tested polygon</param>
         /// <param name="tolerance">Tolerance of search</param>
         /// <param name="options">Custom equality check parameters</param>
-        /// <param name="roundFactor">Rounding decimal places, 0 - no rounding. Negatives value gives a rounding value outside the number. Ex: -1 to 10, -2 to 100</param>
+        /// <param name="roundFactor">Rounding decimal places (0 to 15) used with the Round option; 0 rounds to whole numbers.</param>
         /// <returns>true or false</returns>
         public static bool ContainsX(this IEnumerable<IEnumerable<DoublePoint>> source, IEnumerable<DoublePoint> polygon, double tolerance = 0, PolygonEqualityComparerOption options = PolygonEqualityComparerOption.None, int roundFactor = 0)
         {

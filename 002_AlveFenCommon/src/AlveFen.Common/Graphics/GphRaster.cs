@@ -43,7 +43,8 @@ namespace AlveFen.Common.Graphics
 
         private void DoRender(IGphOutput output, bool horizontal)
         {
-            var offset = output.Scale != null ? (horizontal ? output.Scale.Origin.X : output.Scale.Origin.Y) : 0;
+            var offset = output.Scale != null ? (horizontal ? output.Scale.Origin.Y : output.Scale.Origin.X) : 0;
+            var start = output.Scale != null ? (horizontal ? output.Scale.Origin.X : output.Scale.Origin.Y) : 0;
             var max = (horizontal ? Height : Width) - offset;
             var length = horizontal ? Width : Height;
             var probe = output.Scale != null ? output.Scale.UnitSize : 1;
@@ -64,11 +65,11 @@ namespace AlveFen.Common.Graphics
                 }
                 if (horizontal)
                 {
-                    line.Line = new DoubleLine(-offset, p, -offset + length, p);
+                    line.Line = new DoubleLine(-start, p, -start + length, p);
                 }
                 else
                 {
-                    line.Line = new DoubleLine(p, -offset, p, -offset + length);
+                    line.Line = new DoubleLine(p, -start, p, -start + length);
                 }
                 line.Render(output);
             }

@@ -9,19 +9,20 @@ namespace AlveFen.Common.Graphics
 {
     public class GphSvgOutput : GphBaseOutput
     {
+        private static readonly XNamespace Svg = "http://www.w3.org/2000/svg";
         private readonly XElement defsNode;
         private readonly Dictionary<string, XElement> brushDefNodes;
 
         public GphSvgOutput(int width, int height)
         {
-            XElement svg = new XElement("svg");
+            XElement svg = new XElement(Svg + "svg");
             svg.Add(new XAttribute("width", width));
             svg.Add(new XAttribute("height", height));
             Output = new XDocument(svg);
             currentNode = svg;
 
 
-            defsNode = new XElement("defs");
+            defsNode = new XElement(Svg + "defs");
             currentNode.Add(defsNode);
             brushDefNodes = new Dictionary<string, XElement>();
         }
@@ -35,14 +36,14 @@ namespace AlveFen.Common.Graphics
             XElement element;
             if (ellipse.IsCircle)
             {
-                element = new XElement("circle");
+                element = new XElement(Svg + "circle");
                 element.Add(new XAttribute("cx", ConvertX(ellipse.Centroid.X)));
                 element.Add(new XAttribute("cy", ConvertY(ellipse.Centroid.Y)));
                 element.Add(new XAttribute("r", ConvertSize(ellipse.RadiusX)));
             }
             else
             {
-                element = new XElement("ellipse");
+                element = new XElement(Svg + "ellipse");
                 element.Add(new XAttribute("cx", ConvertX(ellipse.Centroid.X)));
                 element.Add(new XAttribute("cy", ConvertY(ellipse.Centroid.Y)));
                 element.Add(new XAttribute("rx", ConvertSize(ellipse.RadiusX)));
@@ -55,7 +56,7 @@ namespace AlveFen.Common.Graphics
 
         public override void DrawLine(GphLine line)
         {
-            XElement element = new XElement("line");
+            XElement element = new XElement(Svg + "line");
             element.Add(new XAttribute("x1", ConvertX(line.Line.Point1.X)));
             element.Add(new XAttribute("y1", ConvertY(line.Line.Point1.Y)));
             element.Add(new XAttribute("x2", ConvertX(line.Line.Point2.X)));
@@ -66,8 +67,8 @@ namespace AlveFen.Common.Graphics
 
         public override void DrawPolygon(GphPolygon polygon)
         {
-            XElement element = new XElement("polygon");
-            element.Add(new XAttribute("points", string.Join(" ", polygon.Points.Select(point => string.Format("{0},{1}", ConvertX(point.X), ConvertY(point.Y))))));
+            XElement element = new XElement(Svg + "polygon");
+            element.Add(new XAttribute("points", string.Join(" ", polygon.Points.Select(point => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", ConvertX(point.X), ConvertY(point.Y))))));
             AssignStroke(element, polygon.BorderDash);
             AssignFill(element, polygon.FillBrush);
             currentNode.Add(element);
@@ -75,7 +76,7 @@ namespace AlveFen.Common.Graphics
 
         public override void DrawRectangle(GphRectangle rectangle)
         {
-            XElement element = new XElement("rect");
+            XElement element = new XElement(Svg + "rect");
             element.Add(new XAttribute("x", ConvertX(rectangle.Rect.Left)));
             element.Add(new XAttribute("y", ConvertY(rectangle.Rect.Top)));
             element.Add(new XAttribute("width", ConvertSize(rectangle.Rect.Width)));
@@ -87,7 +88,7 @@ namespace AlveFen.Common.Graphics
 
         public override void DrawText(GphText text)
         {
-            XElement element = new XElement("text");
+            XElement element = new XElement(Svg + "text");
             element.Add(new XAttribute("x", ConvertX(text.Origin.X)));
             element.Add(new XAttribute("y", ConvertY(text.Origin.Y)));
             element.Add(new XAttribute("font-family", text.Font));
@@ -137,7 +138,7 @@ namespace AlveFen.Common.Graphics
 
         private XElement ConvertGradientStop(int? offset, int color, double opacity)
         {
-            XElement element = new XElement("stop");
+            XElement element = new XElement(Svg + "stop");
             if (offset != null)
                 element.Add(new XAttribute("offset", offset.Value + "%"));
             element.Add(new XAttribute("stop-color", GphColors.ColorToHEX(color)));
@@ -157,21 +158,22 @@ namespace AlveFen.Common.Graphics
                 switch (brush.Style)
                 {
                     case GphBrushStyle.Solid:
-                        element = new XElement("linearGradient");
+                        element = new XElement(Svg + "linearGradient");
                         element.Add(new XAttribute("id", key));
                         element.Add(ConvertGradientStop(null, brush.Color, brush.Opacity));
                         break;
                     case GphBrushStyle.LinearGradient:
-                        element = new XElement("linearGradient");
+                    case GphBrushStyle.LinearReflectedGradient:
+                        element = new XElement(Svg + "linearGradient");
                         element.Add(new XAttribute("id", key));
                         element.Add(new XAttribute("x1", "0%"), new XAttribute("y1", "0%"), new XAttribute("x2", "100%"), new XAttribute("y2", "0%"));
                         element.Add(ConvertGradientStop(0, brush.Color, brush.Opacity));
                         element.Add(ConvertGradientStop(100, brush.ColorTo, brush.Opacity));
                         break;
                     case GphBrushStyle.RadialGradient:
-                        element = new XElement("radialGradient");
+                        element = new XElement(Svg + "radialGradient");
                         element.Add(new XAttribute("id", key));
-                        element.Add(new XAttribute("x1", "0%"), new XAttribute("y1", "0%"), new XAttribute("x2", "100%"), new XAttribute("y2", "0%"));
+                        element.Add(new XAttribute("cx", "50%"), new XAttribute("cy", "50%"), new XAttribute("r", "50%"));
                         element.Add(ConvertGradientStop(0, brush.Color, brush.Opacity));
                         element.Add(ConvertGradientStop(100, brush.ColorTo, brush.Opacity));
                         break;

@@ -2,6 +2,7 @@ namespace AlveFen.Common.Graphics {
   public enum GphBrushStyle {
     Solid,
     LinearGradient,
-    RadialGradient
+    RadialGradient,
+    LinearReflectedGradient
   }
 }

@@ -15,7 +15,7 @@ namespace AlveFen.Common.Geometry
         {
             units = new List<AngleUnit>();
             units.Add(new AngleUnit() { Id = AngleUnitId.dd, Order = 1 });
-            units.Add(new AngleUnit() { Id = AngleUnitId.rad, Order = 1 });
+            units.Add(new AngleUnit() { Id = AngleUnitId.rad, Order = 2 });
         }
         #endregion
 
@@ -27,7 +27,7 @@ namespace AlveFen.Common.Geometry
 
         #region Properties
 
-        [Column("", XtDataType.STR, 3, 0, true)]
+        [Column("", XtDataType.String, 3, 0, true)]
         public AngleUnitId Id { get; private set; }
 
         [Column("")]

@@ -20,7 +20,7 @@ namespace AlveFen.Product.Covermat.Model
         {
             this.Material = material;
             this.Points = points.ToList();
-            this.Geometry = basepoints.Where(p => basepoints.GetVertexType(p) != VertexType.MiddlePoint).RoundPoints(10).ToList();
+            this.Geometry = basepoints.Where(p => basepoints.GetVertexType(p) != VertexType.Linear).RoundPoints(10).ToList();
             var bounds = Geometry.GetBounds();
             this.Length = bounds.Width;
             this.Width = bounds.Height;

@@ -20,11 +20,11 @@ namespace AlveFen.Product.Covermat.Graphics
             Polygon.BorderDash.Thickness = 2;
             SelectionGroup = GetType().Name;
 
-            dimensions = new GphDimensionSet(GphPosition.All);
+            dimensions = new GphDimensionSet();
             dimensions.SingleObject = Points;
             dimensions[GphPosition.Left].WithZeroPoint = true;
             dimensions[GphPosition.Bottom].WithZeroPoint = true;
-            dimensions.Visibility = GphVisibility.Selected;
+            dimensions.Visibility = GphVisibility.Display;
         }
 
         public CMatPlotPolygon Observable { get; private set; }

@@ -16,11 +16,11 @@ namespace AlveFen.Product.Covermat.Graphics
             Tag = observable;
             Polygon.BorderDash.Thickness = 2;
 
-            dimensions = new GphDimensionSet(GphPosition.All);
+            dimensions = new GphDimensionSet();
             dimensions.SingleObject = Points;
             dimensions[GphPosition.Left].WithZeroPoint = true;
             dimensions[GphPosition.Bottom].WithZeroPoint = true;
-            dimensions.Visibility = GphVisibility.Selected;
+            dimensions.Visibility = GphVisibility.Display;
         }
 
         public CMatPlot Observable { get; private set; }

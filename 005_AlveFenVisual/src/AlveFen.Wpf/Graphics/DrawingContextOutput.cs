@@ -245,7 +245,7 @@ namespace AlveFen.Wpf.Graphics
             if (text.Style.HasFlag(GphTextStyle.Underline))
                 result.SetTextDecorations(TextDecorations.Baseline);
 
-            if (text.Style.HasFlag(GphTextStyle.StrikeThrough))
+            if (text.Style.HasFlag(GphTextStyle.Strikeout))
                 result.SetTextDecorations(TextDecorations.Strikethrough);
 
             textCache.Add(key, result);
@@ -274,7 +274,7 @@ namespace AlveFen.Wpf.Graphics
             {
                 case GphTextVerticalAlignment.Top:
                     break;
-                case GphTextVerticalAlignment.Middle:
+                case GphTextVerticalAlignment.Center:
                     result.Y -= formattedtext.Height / 2;
                     break;
                 case GphTextVerticalAlignment.Bottom:

@@ -393,6 +393,11 @@ namespace AlveFen.Common.Geometry
                                 solutions.Add(new PolygonClipperSolution(new PolygonClipperPath(this, unusedClip)));
                                 success++;
                             }
+                            else if (unusedSubject.IsInside(unusedClip))
+                            {
+                                solutions.Add(new PolygonClipperSolution(new PolygonClipperPath(this, unusedSubject)));
+                                success++;
+                            }
                         }
                     }
 

@@ -11,7 +11,7 @@ namespace AlveFen.Common.Geometry
         private readonly bool forceSequence;
 
         private readonly bool round;
-        private readonly int roundFactor = 10;
+        private readonly int roundFactor;
 
         public PolygonEqualityComparer(PolygonEqualityComparerOption options = PolygonEqualityComparerOption.None, int roundFactor = 0)
         {
@@ -48,7 +48,7 @@ namespace AlveFen.Common.Geometry
             {
                 if (relatively)
                 {
-                    if (new DoubleVector(new DoublePoint(0, 0), leftList[i])
+                    if (!new DoubleVector(new DoublePoint(0, 0), leftList[i])
                         .Compare(new DoubleVector(new DoublePoint(0, 0), rightList[j]), tolerance))
                         return false;
                 }

@@ -69,8 +69,8 @@ namespace AlveFen.Product.Covermat.ViewModel
 			AsDynamic.CloseCommand = new CMatProjectCommand("CmdDocumentClose") { TargetObject = this };
 			AsDynamic.ClosePageCommand = new CMatCommonCommand("CmdPageClose") { TargetObject = this };
 
-			UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.Length));
-			UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.Width));
+			UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.US));
+			UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.DE));
 			RegisterValueInjection("SizeUnits.DisplayText",
 				(p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_LengthUnit_" + p.Id));
 			UpdateSet("AngleUnits", AngleUnit.GetSet());

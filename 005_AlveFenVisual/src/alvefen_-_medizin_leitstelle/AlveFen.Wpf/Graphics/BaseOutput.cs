@@ -7,7 +7,7 @@ namespace AlveFen.Wpf.Graphics {
     public abstract class BaseOutput {
         public BaseOutput() {
             Scale = null;
-            Visibility = GphVisibility.Always;
+            Visibility = GphVisibility.All;
 
             DeltaX = 0;
             DeltaY = 0;

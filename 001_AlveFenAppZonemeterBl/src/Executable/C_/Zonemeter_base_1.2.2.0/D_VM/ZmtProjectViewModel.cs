@@ -51,8 +51,8 @@ namespace AlveFen.App.Zonemeter.ViewModel
       AsDynamic.CloseCommand = new ZmtProjectCommand("CmdDocumentClose") {TargetObject = this};
       AsDynamic.ClosePageCommand = new ZmtCommonCommand("CmdPageClose") {TargetObject = this};
 
-      UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.English));
-      UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.Metric));
+      UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.US));
+      UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.DE));
       RegisterValueInjection("SizeUnits.DisplayText",
           (p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_LengthUnit_" + p.Id)
       );

@@ -60,8 +60,8 @@ namespace AlveFen.Product.Covermat.Model
             {
                 switch (this.ParentProject.UnitSettings.AngleUnitId)
                 {
-                    case AngleUnitId.Degrees: return this.Angle;
-                    case AngleUnitId.Radians: return RightAngledTriangle.RadiansToDegrees(this.Angle);
+                    case AngleUnitId.dd: return this.Angle;
+                    case AngleUnitId.rad: return RightAngledTriangle.RadiansToDegrees(this.Angle);
                     default:
                         throw new InvalidOperationException(String.Format("Unknown AngleUnitId: {0}!", this.ParentProject.UnitSettings.AngleUnitId));
                 }
@@ -75,8 +75,8 @@ namespace AlveFen.Product.Covermat.Model
             {
                 switch (this.ParentProject.UnitSettings.AngleUnitId)
                 {
-                    case AngleUnitId.Degrees: return RightAngledTriangle.DegreesToRadians(this.Angle);
-                    case AngleUnitId.Radians: return this.Angle;
+                    case AngleUnitId.dd: return RightAngledTriangle.DegreesToRadians(this.Angle);
+                    case AngleUnitId.rad: return this.Angle;
                     default:
                         throw new InvalidOperationException(String.Format("Unknown AngleUnitId: {0}!", this.ParentProject.UnitSettings.AngleUnitId));
                 }

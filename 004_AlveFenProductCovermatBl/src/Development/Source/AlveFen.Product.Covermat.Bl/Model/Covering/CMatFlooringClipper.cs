@@ -267,7 +267,7 @@ namespace AlveFen.Product.Covermat.Model
         {
             if ((this.MoveNextSegment(false) == true) || ((this.MoveNextLine() == true) && (this.MoveNextSegment(true) == true)))
             {
-                var segment = PolygonClipper.Execute(this.lclip, this.sclip, PolygonClipperMethod.Intersect).SelectPolygons().FirstOrDefault();
+                var segment = PolygonClipper.Execute(this.lclip, this.sclip, PolygonClipperMethod.Intersection).SelectPolygons().FirstOrDefault();
                 if (segment != null)
                 {
                     segment = segment.Select(p => this.TransformPointToOrigin(p)).ToList();
@@ -277,7 +277,7 @@ namespace AlveFen.Product.Covermat.Model
                     return this.MoveNext(true);
                 }
 
-                this.current = PolygonClipper.Execute(this.subjects, new[] { segment }, PolygonClipperMethod.Intersect).ExecuteSuccessivelyAsSubjects(this.barriers, PolygonClipperMethod.Diff).SelectPolygons();
+                this.current = PolygonClipper.Execute(this.subjects, new[] { segment }, PolygonClipperMethod.Intersection).ExecuteSuccessivelyAsSubjects(this.barriers, PolygonClipperMethod.Difference).SelectPolygons();
                 this.lfound = true;
                 return this.current.IsEmpty() == false ? true : this.MoveNext(true);
             }
