@@ -10,8 +10,6 @@ namespace AlveFen.FFrx.Mvc
     /// </summary>
     public abstract class MvcCommand : BindableObject
     {
-        private bool isEnabled;
-
         protected MvcCommand(string key, object targetObject = null)
         {
             Key = key;
@@ -30,16 +28,7 @@ namespace AlveFen.FFrx.Mvc
 
         public virtual string Category { get { return GetType().Name; } }
 
-        public bool IsEnabled
-        {
-            get { return isEnabled; }
-            private set
-            {
-                if (isEnabled == value) return;
-                isEnabled = value;
-                NotifyPropertyChanged(nameof(IsEnabled));
-            }
-        }
+        public bool IsEnabled { get { return CanExecute(); } }
 
         public virtual bool IsVisible { get { return true; } }
 
@@ -81,6 +70,7 @@ namespace AlveFen.FFrx.Mvc
             }, true);
         }
 
+        /// <summary>Tells the bound views to read IsEnabled, IsVisible and IsChecked anew.</summary>
         public void Refresh()
         {
             if (!NeedsRefresh())
@@ -88,7 +78,7 @@ namespace AlveFen.FFrx.Mvc
             BeginChange();
             try
             {
-                IsEnabled = CanExecute();
+                NotifyPropertyChanged(nameof(IsEnabled));
                 NotifyPropertyChanged(nameof(IsVisible));
                 NotifyPropertyChanged(nameof(IsChecked));
             }
