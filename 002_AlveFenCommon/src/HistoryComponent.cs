@@ -43,7 +43,7 @@ namespace AlveFen.Common.Objects
         /// Atribui ou recupera usuário de criação do registro.
         /// </summary>
         /// <value>The created user.</value>
-        [Column("", XtDataType.DateTime, 50, 0, false, false, true, MetaUsage.Xml | MetaUsage.Internal), XmlAttribute]
+        [Column("", XtDataType.String, 50, 0, false, false, true, MetaUsage.Xml | MetaUsage.Internal), XmlAttribute]
         public string CreatedUser { get; protected set; }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace AlveFen.Common.Objects
         /// Atribui ou recupera usuário de modificação do registro.
         /// </summary>
         /// <value>The modified user.</value>
-        [Column("", XtDataType.DateTime, 50, 0, false, false, true, MetaUsage.Xml | MetaUsage.Internal), XmlAttribute]
+        [Column("", XtDataType.String, 50, 0, false, false, true, MetaUsage.Xml | MetaUsage.Internal), XmlAttribute]
         public string ModifiedUser { get; protected set; }
         #endregion
 

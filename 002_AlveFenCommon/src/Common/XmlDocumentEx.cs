@@ -114,7 +114,7 @@ namespace System.Xml
             do
             {
                 count++;
-                backupFilename = directory + "\\" + title + ".bak" + (count>1 ? "." + count.ToString() : "") + ext;
+                backupFilename = Path.Combine(directory, title + ".bak" + (count>1 ? "." + count.ToString() : "") + ext);
             } while(File.Exists(backupFilename));
 
             return backupFilename;

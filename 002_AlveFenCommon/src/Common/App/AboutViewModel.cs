@@ -150,7 +150,7 @@ namespace AlveFen.Common.App
             "service/product-review-online/",
             "identification_key=" + identification +
             "&rating=" + ProductRating.ToString() +
-            "&review=" + ProductReview,
+            "&review=" + Uri.EscapeDataString(ProductReview ?? ""),
             true,
             20000
           );
