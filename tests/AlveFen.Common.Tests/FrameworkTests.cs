@@ -150,14 +150,32 @@ namespace AlveFen.Common.Tests
             }
         }
 
-        [Fact]
-        public void MvcContext_TellsTheObserverOfSelectUnselectAndUpdate()
+        private static MvcContext StartObservedProject(out ShapeObserver observer, out TestPlot plot)
         {
             TestDispatchers.Start();
             var context = new MvcContext(CreateSession());
-            var observer = new ShapeObserver();
+            observer = new ShapeObserver();
             context.AddObserver(observer);
-            var project = CreateProject(context, out var plot);
+            CreateProject(context, out plot);
+            return context;
+        }
+
+        /// <summary>A project under an undo manager with no steps yet; answers the context and the project's circle.</summary>
+        private static MvcContext StartUndoableProject(out TestShape circle)
+        {
+            TestDispatchers.Start();
+            var context = new MvcContext(CreateSession());
+            context.UndoManager = new UndoManager(context.MetaSession);
+            CreateProject(context, out var plot);
+            circle = plot.Shapes.First();
+            context.UndoManager.Reset();
+            return context;
+        }
+
+        [Fact]
+        public void MvcContext_TellsTheObserverOfSelectUnselectAndUpdate()
+        {
+            var context = StartObservedProject(out var observer, out var plot);
             var circle = plot.Shapes.First();
             var square = plot.Shapes.Last();
             observer.Calls.Clear();
@@ -179,11 +197,7 @@ namespace AlveFen.Common.Tests
         [Fact]
         public void MvcContext_DeletedObjectLeavesVisibleAndSelected()
         {
-            TestDispatchers.Start();
-            var context = new MvcContext(CreateSession());
-            var observer = new ShapeObserver();
-            context.AddObserver(observer);
-            var project = CreateProject(context, out var plot);
+            var context = StartObservedProject(out var observer, out var plot);
             var circle = plot.Shapes.First();
             context.Select(circle);
             observer.Calls.Clear();
@@ -198,12 +212,7 @@ namespace AlveFen.Common.Tests
         [Fact]
         public void UndoManager_UndoesAndRedoesAChangeOfAColumn()
         {
-            TestDispatchers.Start();
-            var context = new MvcContext(CreateSession());
-            context.UndoManager = new UndoManager(context.MetaSession);
-            var project = CreateProject(context, out var plot);
-            var circle = plot.Shapes.First();
-            context.UndoManager.Reset();
+            var context = StartUndoableProject(out var circle);
 
             context.UndoManager.BeginProcess();
             circle.Change(() => circle.Size = 9, MetaUsage.Undo);
@@ -220,12 +229,7 @@ namespace AlveFen.Common.Tests
         [Fact]
         public void UndoManager_UndoesADeletion()
         {
-            TestDispatchers.Start();
-            var context = new MvcContext(CreateSession());
-            context.UndoManager = new UndoManager(context.MetaSession);
-            var project = CreateProject(context, out var plot);
-            var circle = plot.Shapes.First();
-            context.UndoManager.Reset();
+            var context = StartUndoableProject(out var circle);
 
             circle.Delete();
             Assert.False(circle.IsActive);
