@@ -8,7 +8,7 @@ namespace AlveFen.Common.App {
       Progress = progress;
       Progress.Start();
     }
-    public ProgressExecution(string resourceKey, string[] args, double count, bool isIndeterminate = false, bool canCancel = false, bool isVisible = true) {
+    public ProgressExecution(string resourceKey, string[] args, double count = 0, bool isIndeterminate = false, bool canCancel = false, bool isVisible = true) {
       var ui = AppController.GetInstance().UIMediator;
       var text = ui.GetResourceString(resourceKey, "");
       if(args != null)

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using AlveFen.Common.App;
+using AlveFen.FFrx.Persistence.Config;
+
+namespace AlveFen.Common.Tests
+{
+    /// <summary>
+    /// The test double of the user interface: resources answer their key, messages are recorded,
+    /// confirmations answer <see cref="ConfirmAnswer"/>, settings live in a temporary folder.
+    /// </summary>
+    public class TestUIMediator : IUIMediator
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "alvefen-app-" + Guid.NewGuid().ToString("N"));
+
+        public readonly List<string> Messages = new List<string>();
+
+        public bool ConfirmAnswer { get; set; }
+
+        public event Action<string> CultureChanged;
+
+        public event Action<object> OnRefreshAll;
+
+        public string ApplicationPath => Folder;
+
+        public Version ApplicationVersion => new Version(1, 0);
+
+        public IConfig CreateConfig(string applicationName, ConfigScope scope, ConfigPermission permission)
+        {
+            Directory.CreateDirectory(Folder);
+            return new XmlConfig(Path.Combine(Folder, "Settings.config"), "tester", scope, permission);
+        }
+
+        public void ShowMessage(string caption, string message, MessageType type = MessageType.None) => Messages.Add(message);
+
+        public void ShowMessageAsync(string caption, string message, MessageType type = MessageType.None) => Messages.Add(message);
+
+        public bool ConfirmMessage(string caption, string message, out bool canceled, MessageType type = MessageType.None)
+        {
+            canceled = false;
+            return ConfirmMessage(caption, message, type);
+        }
+
+        public bool ConfirmMessage(string caption, string message, MessageType type = MessageType.None)
+        {
+            Messages.Add(message);
+            return ConfirmAnswer;
+        }
+
+        public void ConfirmMessageAsync(Action<bool> onResult, string caption, string message, MessageType type = MessageType.None) =>
+            onResult(ConfirmMessage(caption, message, type));
+
+        public string GetResourceString(string key, string fallback = "") => key;
+
+        public void OpenURL(string url) => Messages.Add(url);
+
+        public bool OpenFile(string format, string ext, out string fileName) => throw new NotSupportedException();
+
+        public bool SaveFile(string format, string ext, out string fileName) => throw new NotSupportedException();
+
+        public void InitCulture() { }
+
+        public string[] GetAvailableCultures() => new[] { "en", "de" };
+
+        public string GetCultureDisplayName(string culture) => culture;
+
+        public string GetCulture() => "en";
+
+        public void SetCulture(string culture) => CultureChanged?.Invoke(culture);
+
+        public double InchInPixel() => 96;
+
+        public void RefreshAll() => OnRefreshAll?.Invoke(this);
+
+        public void ShowHelp() { }
+
+        public void ShowDiagnostics() { }
+
+        public void ApplicationBringToFront() { }
+
+        public void ApplicationExit() => Messages.Add("exit");
+    }
+}
