@@ -80,6 +80,22 @@ namespace AlveFen.Common.Tests
         }
 
         [Fact]
+        public void ActivationDialog_IsCreatedWithNoKeyHeld_AndItsOfflineActivationRefusesAWrongKey()
+        {
+            var app = TstAppController.Start();
+            app.Activation.Reset(true);
+
+            var dialog = AppActivationViewModel.GetInstance();
+            dialog.ActivateOnlineViewModel.LicenseKey = "ABCDE-FGHJK-LMNPQ-RSTUV-WXYZ2";
+            dialog.ActivateOfflineViewModel.ActivationKey = "ABCDE-FGHJK-LMNPQ-RSTUV-WXYZ2";
+            dialog.Commands["AppActivation"][AppActivationCommand.CmdActivationActivateOffline].Execute();
+
+            Assert.True(TestDispatchers.PumpUntil(() => dialog.Navigation.Current == dialog.ErrorViewModel));
+            Assert.True(dialog.ShowError);
+            Assert.Equal(AppActivationErrorKey.unknown_private_key, app.Activation.ErrorKey);
+        }
+
+        [Fact]
         public void Activation_NotActivated_CommandNeedingALicensedFeatureRefusesWithTheMessage()
         {
             var app = TstAppController.Start();

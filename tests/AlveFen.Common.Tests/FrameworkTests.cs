@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using AlveFen.FFrx.Common;
 using AlveFen.FFrx.MetaData;
@@ -227,6 +229,19 @@ namespace AlveFen.Common.Tests
         }
 
         [Fact]
+        public void UndoManager_ANewChangeAfterAnUndo_DropsTheRedo()
+        {
+            var context = StartUndoableProject(out var circle);
+            circle.Change(() => circle.Size = 9, MetaUsage.Undo);
+            context.UndoManager.ExecuteUndo();
+
+            circle.Change(() => circle.Size = 4, MetaUsage.Undo);
+            Assert.False(context.UndoManager.HaveRedo());
+            context.UndoManager.ExecuteRedo();
+            Assert.Equal(4, circle.Size);
+        }
+
+        [Fact]
         public void UndoManager_UndoesADeletion()
         {
             var context = StartUndoableProject(out var circle);
@@ -330,6 +345,31 @@ namespace AlveFen.Common.Tests
 
             Assert.True(TestDispatchers.PumpUntil(() => ranOnUI));
             Assert.True(ranOnWorker);
+        }
+
+        [Fact]
+        public void Dispatchers_AWorkTaskWithTheNumberOfTheUIThread_StillInvokesTheUI()
+        {
+            // Task ids and thread ids are separate counters: a task may carry the number of the UI thread.
+            int uiThread = 0, taskId = 0;
+            bool? invokeRequired = null;
+            var thread = new Thread(() =>
+            {
+                UIDispatcher.GetInstance().StartCurrentTask();
+                uiThread = Thread.CurrentThread.ManagedThreadId;
+                Task task;
+                do
+                    task = new Task(() => invokeRequired = UIDispatcher.GetInstance().InvokeRequired);
+                while (task.Id < uiThread);
+                taskId = task.Id;
+                task.RunSynchronously(TaskScheduler.Default);
+            });
+            thread.Start();
+            thread.Join();
+            TestDispatchers.Start();
+
+            Assert.Equal(uiThread, taskId);
+            Assert.True(invokeRequired);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace AlveFen.Common.App
 			base.RegisterValueInjection("ActivationKey5", (p, v) => (v == null || ((string)v).Length <= 5) ? v : ((string)v).Substring(0, 5));
 			base.RegisterValueInjection("ActivationKey", (p, v) => ((dynamic)p).ActivationKey1 + "-" + ((dynamic)p).ActivationKey2 + "-" + ((dynamic)p).ActivationKey3 + "-" + ((dynamic)p).ActivationKey4 + "-" + ((dynamic)p).ActivationKey5, (p, v) =>
 			{
-				string[] key = ((string)v).Split('-');
+				string[] key = ((string)v ?? "").Split('-');
 				for (int i = 0; i < key.Length; i++)
 					this["ActivationKey" + (i + 1)] = key[i];
 				return v;

@@ -16,6 +16,7 @@ namespace AlveFen.FFrx.Mvc
         private readonly Stack <UndoProcess> undoStack = new Stack<UndoProcess>();
         private readonly Stack <UndoProcess> redoStack = new Stack<UndoProcess>();
         private bool undoSwitch = true;
+        private bool executing;
 
         public UndoManager(MetaSession session)
         {
@@ -39,7 +40,11 @@ namespace AlveFen.FFrx.Mvc
             if (processNestingCount == 0)
             {
                 if (activeProcess.Count > 0)
+                {
+                    if (!executing)
+                        redoStack.Clear();
                     ActiveStack.Push(activeProcess);
+                }
 
                 activeProcess = null;
             }
@@ -99,6 +104,7 @@ namespace AlveFen.FFrx.Mvc
                 return;
 
             undoSwitch = !ReferenceEquals(stack, undoStack);
+            executing = true;
 
             try
             {
@@ -117,6 +123,7 @@ namespace AlveFen.FFrx.Mvc
             finally
             {
                 undoSwitch = true;
+                executing = false;
             }
         }
 

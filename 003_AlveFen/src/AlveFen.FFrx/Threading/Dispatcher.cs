@@ -30,7 +30,8 @@ namespace AlveFen.FFrx.Threading
 		{
 			get
 			{
-				return Task.CurrentId ?? Thread.CurrentThread.ManagedThreadId;
+				// thread ids negated: task ids and thread ids are separate counters
+				return Task.CurrentId ?? -Thread.CurrentThread.ManagedThreadId;
 			}
 		}
 

@@ -41,7 +41,7 @@ namespace AlveFen.Common.App
             RegisterValueInjection("EvaluationKey5", evalSeg, null);
             RegisterValueInjection("EvaluationKey", (p, v) => (p as dynamic).EvaluationKey1 + "-" + (p as dynamic).EvaluationKey2 + "-" + (p as dynamic).EvaluationKey3 + "-" + (p as dynamic).EvaluationKey4 + "-" + (p as dynamic).EvaluationKey5, (p, v) =>
            {
-               string[] segs = (v as string).Split('-');
+               string[] segs = (v as string ?? "").Split('-');
                for (int i = 0; i < segs.Length; i++)
                {
                    this["EvaluationKey" + (i + 1).ToString()] = segs[i];
