@@ -89,7 +89,7 @@ namespace AlveFen.Common.Tests
             Assert.Equal(new[] { "10", "20", "40", "60", "#000000" }, new[] { "x1", "y1", "x2", "y2", "stroke" }.Select(a => (string)line.Attribute(a)));
             var shape = root.Element(svg + "polygon");
             Assert.Equal("10,20 30,20 30,30", (string)shape.Attribute("points"));
-            Assert.Equal("url(#255#16711680#RadialGradient)", (string)shape.Attribute("fill"));
+            Assert.Equal("url(#255#16711680#RadialGradient#1)", (string)shape.Attribute("fill"));
             var gradient = root.Element(svg + "defs").Element(svg + "radialGradient");
             Assert.Equal("50%", (string)gradient.Attribute("r"));
             Assert.Equal(new[] { "#FF0000", "#0000FF" }, gradient.Elements(svg + "stop").Select(s => (string)s.Attribute("stop-color")));

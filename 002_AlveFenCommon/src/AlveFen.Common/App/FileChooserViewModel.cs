@@ -78,7 +78,7 @@ namespace AlveFen.Common.App
 
     public void OpenDirectory(DirectoryInfo directory)
     {
-      if (CurrentDirectory != directory)
+      if (CurrentDirectory?.FullName != directory?.FullName)
       {
         CurrentDirectory = directory;
         NotifyField("FilePath");

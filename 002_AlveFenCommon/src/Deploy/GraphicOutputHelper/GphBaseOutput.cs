@@ -127,7 +127,7 @@ namespace AlveFen.Common.Graphics
         /// Erzeugen eines Brush Internes Keys
         /// </summary>
         protected string GetBrushKey(GphBrush brush) {
-            return brush != null ? brush.Color + "#" + brush.ColorTo + "#" + brush.Style : "-";
+            return brush != null ? brush.Color + "#" + brush.ColorTo + "#" + brush.Style + "#" + brush.Opacity : "-";
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 using System.Xml.Linq;
@@ -92,7 +93,7 @@ namespace AlveFen.Common.Graphics
             element.Add(new XAttribute("x", ConvertX(text.Origin.X)));
             element.Add(new XAttribute("y", ConvertY(text.Origin.Y)));
             element.Add(new XAttribute("font-family", text.Font));
-            element.Add(new XAttribute("font-size", text.Size + "pt"));
+            element.Add(new XAttribute("font-size", text.Size.ToString(CultureInfo.InvariantCulture) + "pt"));
 
             if (text.Style.HasFlag(GphTextStyle.Bold))
                 element.Add(new XAttribute("font-weight", "bold"));
@@ -102,8 +103,8 @@ namespace AlveFen.Common.Graphics
             if (text.Style.HasFlag(GphTextStyle.Underline))
                 textDecoration = "underline";
             if (text.Style.HasFlag(GphTextStyle.Strikeout))
-                textDecoration += ",line-through";
-            textDecoration = textDecoration.Trim(',');
+                textDecoration += " line-through";
+            textDecoration = textDecoration.Trim();
             if (!string.IsNullOrEmpty(textDecoration))
                 element.Add(new XAttribute("text-decoration", textDecoration));
 

@@ -43,7 +43,7 @@ namespace AlveFen.Common.App
             switch (this.Key)
             {
                 case CmdFileChooserHome:
-                    return this.ViewModel.CurrentDirectory != this.ViewModel.HomeDirectory;
+                    return this.ViewModel.CurrentDirectory?.FullName != this.ViewModel.HomeDirectory?.FullName;
                 case CmdFileChooserUp:
                     return this.ViewModel.ParentDirectory != null;
                 case CmdFileChooserDown:
