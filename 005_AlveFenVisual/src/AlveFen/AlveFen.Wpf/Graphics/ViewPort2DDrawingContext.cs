@@ -15,5 +15,6 @@ namespace AlveFen.Wpf.Graphics
     Default,
     LeftTop,
     SlimToFit,
+    CenterToFit,
   }
 }

@@ -98,6 +98,14 @@ namespace AlveFen.Wpf.Common
             });
         }
 
+        public void ShowMessageAsync(string caption, string message, MessageType type = MessageType.None)
+        {
+            UIDispatcher.GetInstance().Invoke(() =>
+            {
+                System.Windows.MessageBox.Show(message, caption, System.Windows.MessageBoxButton.OK, MessageTypeToImage(type));
+            });
+        }
+
         public bool ConfirmMessage(string caption, string message, out bool canceled, MessageType type = MessageType.None)
         {
             bool cancel = false;
@@ -126,6 +134,14 @@ namespace AlveFen.Wpf.Common
             return UIDispatcher.GetInstance().Synchronize<bool>(() =>
             {
                 return System.Windows.MessageBox.Show(message, caption, System.Windows.MessageBoxButton.YesNo, MessageTypeToImage(type)) == System.Windows.MessageBoxResult.Yes;
+            });
+        }
+
+        public void ConfirmMessageAsync(Action<bool> onResult, string caption, string message, MessageType type = MessageType.None)
+        {
+            UIDispatcher.GetInstance().Invoke(() =>
+            {
+                onResult(System.Windows.MessageBox.Show(message, caption, System.Windows.MessageBoxButton.YesNo, MessageTypeToImage(type)) == System.Windows.MessageBoxResult.Yes);
             });
         }
 
@@ -321,7 +337,7 @@ namespace AlveFen.Wpf.Common
         {
             switch (type)
             {
-                case MessageType.Question:
+                case MessageType.Confirmation:
                     return System.Windows.MessageBoxImage.Question;
                 case MessageType.Information:
                     return System.Windows.MessageBoxImage.Asterisk;
