@@ -34,5 +34,9 @@ namespace AlveFen.Wpf.Common {
         private void OnStop() {
             Hide();
         }
+
+        private void OnCancel(object sender, RoutedEventArgs e) {
+            (ProgressViewModel.GetInstance().Observable as Progress)?.Cancel();
+        }
     }
 }
