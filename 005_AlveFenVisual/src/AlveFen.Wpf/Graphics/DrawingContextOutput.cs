@@ -53,19 +53,20 @@ namespace AlveFen.Wpf.Graphics
 
         public override void DrawLine(GphLine line)
         {
-            this.PushGuidline(line.Dash, line.Line.Point1);
-            this.PushGuidline(line.Dash, line.Line.Point2);
+            this.PushGuidline(line.Dash, line.Line.Point1, line.Line.Point2);
 
             DrawingContext.DrawLine(
                 this.ConvertPen(line.Dash),
                 this.ConvertPoint(line.Line.Point1),
                 this.ConvertPoint(line.Line.Point2));
+            DrawingContext.Pop();
         }
 
         public override void DrawRectangle(GphRectangle rectangle)
         {
-            this.PushGuidline(rectangle.BorderDash, rectangle.Rect.Left, rectangle.Rect.Top);
-            this.PushGuidline(rectangle.BorderDash, rectangle.Rect.Right, rectangle.Rect.Bottom);
+            this.PushGuidline(rectangle.BorderDash,
+                new AlveFen.Common.Geometry.DoublePoint(rectangle.Rect.Left, rectangle.Rect.Top),
+                new AlveFen.Common.Geometry.DoublePoint(rectangle.Rect.Right, rectangle.Rect.Bottom));
 
             DrawingContext.DrawRectangle(
                 this.ConvertBrush(rectangle.FillBrush),
@@ -75,6 +76,7 @@ namespace AlveFen.Wpf.Graphics
                     this.ConvertY(rectangle.Rect.Top),
                     this.ConvertSize(rectangle.Rect.Width),
                     this.ConvertSize(rectangle.Rect.Height)));
+            DrawingContext.Pop();
         }
 
         public override void DrawEllipse(GphEllipse ellipse)
@@ -89,8 +91,7 @@ namespace AlveFen.Wpf.Graphics
 
         public override void DrawPolygon(GphPolygon polygon)
         {
-            foreach (var p in polygon.Points)
-                this.PushGuidline(polygon.BorderDash, p);
+            this.PushGuidline(polygon.BorderDash, polygon.Points.ToArray());
 
             var segments = polygon.Points.Skip(1).Select(p => new LineSegment(this.ConvertPoint(p), isStroked: true)).ToArray();
             if (segments.Length > 0)
@@ -107,6 +108,7 @@ namespace AlveFen.Wpf.Graphics
                     this.ConvertPen(polygon.BorderDash),
                     geometry);
             }
+            DrawingContext.Pop();
         }
 
         public override void DrawText(GphText text)
@@ -200,7 +202,7 @@ namespace AlveFen.Wpf.Graphics
 
         private Pen ConvertPen(GphDash dash)
         {
-            var key = this.GetDashKey(dash);
+            var key = this.GetDashKey(dash) + "#" + this.ConvertPenThickness(dash);
             if (penCache.TryGetValue(key, out Pen cached))
                 return cached;
 
@@ -242,11 +244,13 @@ namespace AlveFen.Wpf.Graphics
             if (text.Style.HasFlag(GphTextStyle.Italic))
                 result.SetFontStyle(FontStyles.Italic);
 
+            var decorations = new TextDecorationCollection();
             if (text.Style.HasFlag(GphTextStyle.Underline))
-                result.SetTextDecorations(TextDecorations.Baseline);
+                decorations.Add(TextDecorations.Underline);
 
             if (text.Style.HasFlag(GphTextStyle.Strikeout))
-                result.SetTextDecorations(TextDecorations.Strikethrough);
+                decorations.Add(TextDecorations.Strikethrough);
+            result.SetTextDecorations(decorations);
 
             textCache.Add(key, result);
             return result;
@@ -287,17 +291,15 @@ namespace AlveFen.Wpf.Graphics
             return result;
         }
 
-        private void PushGuidline(GphDash dash, double x, double y)
+        /// <summary>
+        /// Snaps the next shape to the pixels of its points; popped after the shape is drawn
+        /// </summary>
+        private void PushGuidline(GphDash dash, params AlveFen.Common.Geometry.DoublePoint[] points)
         {
             var pt = this.ConvertPenThickness(dash) / 2;
             DrawingContext.PushGuidelineSet(new GuidelineSet(
-                new[]{ this.ConvertX(x) + pt },
-                new[]{ 0 + pt, this.ConvertY(y) + pt }));
-        }
-
-        private void PushGuidline(GphDash dash, AlveFen.Common.Geometry.DoublePoint point)
-        {
-            this.PushGuidline(dash, point.X, point.Y);
+                points.Select(p => this.ConvertX(p.X) + pt).ToArray(),
+                points.Select(p => this.ConvertY(p.Y) + pt).ToArray()));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace AlveFen.Wpf.Resources
     {
       RibbonToggleButton Sender = (RibbonToggleButton)sender;
 
-      Sender.GetBindingExpression( RibbonToggleButton.IsCheckedProperty ).UpdateTarget();
+      Sender.GetBindingExpression( RibbonToggleButton.IsCheckedProperty )?.UpdateTarget();
     }
   }
 }

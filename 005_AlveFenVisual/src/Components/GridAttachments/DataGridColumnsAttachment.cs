@@ -208,6 +208,12 @@ namespace AlveFen.Wpf.Common
                     {
                         CellTemplate.VisualTree.SetBinding(FrameworkElement.DataContextProperty, new Binding(text));
                     }
+                    else
+                    {
+                        var textBlock = new FrameworkElementFactory(typeof(TextBlock));
+                        textBlock.SetBinding(TextBlock.TextProperty, new Binding(text));
+                        CellTemplate = new DataTemplate() { VisualTree = textBlock };
+                    }
                 }
             }
 

@@ -33,6 +33,7 @@ namespace AlveFen.Wpf.Common
         {
 			var source = e.NewValue as AlveFen.FFrx.Mvc.MvcCommand;
 			MvcViewCommand vm = null;
+            string label = "";
             string description = "";
             string shortcut = "";
             string shortcutText = "";
@@ -42,7 +43,7 @@ namespace AlveFen.Wpf.Common
             {
                 vm = new MvcViewCommand(source);
 
-                uiMediator.GetResourceString("Label_" + source.Key, "");
+                label = uiMediator.GetResourceString("Label_" + source.Key, "");
                 description = uiMediator.GetResourceString("Description_" + source.Key, "");
                 shortcut = uiMediator.GetResourceString("Shortcut_" + source.Key, "");
                 shortcutText = "";
@@ -76,6 +77,12 @@ namespace AlveFen.Wpf.Common
             {
 				objCommand.SetValue(obj, vm, null);
             }
+
+			var objLabel = obj.GetType().GetProperty("Label") ?? obj.GetType().GetProperty("Header");
+			if (objLabel != null && !string.IsNullOrEmpty(label))
+			{
+				objLabel.SetValue(obj, label, null);
+			}
 
 			var objInputGestureText = obj.GetType().GetProperty("InputGestureText");
 			if (objInputGestureText != null)

@@ -106,7 +106,7 @@ namespace AlveFen.Wpf.Common {
                     }
                 } catch {
                 }
-                var message = e != null ? e.Message + Environment.NewLine + Environment.NewLine + e.Message : "";
+                var message = e != null ? e.Message + Environment.NewLine + Environment.NewLine + e.InnerException?.Message : "";
                 if (e != null && (Debugger.IsAttached || AppController.IsInstanceAssigned() && AppController.GetInstance().DebugMode)) {
                     message = e.ToString();
                 }

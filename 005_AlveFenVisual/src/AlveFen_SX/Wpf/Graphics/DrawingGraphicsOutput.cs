@@ -22,21 +22,33 @@ namespace AlveFen.Wpf.Graphics
 
 		public override void DrawLine(GphLine line)
 		{
+			if (line.Dash.Brush.IsEmpty) {
+				return;
+			}
 			Graphics.DrawLine(ConvertPen(line.Dash), ConvertPoint(line.Line.Point1), ConvertPoint(line.Line.Point2));
 		}
 
 		public override void DrawRectangle(GphRectangle rectangle)
 		{
 			DoubleRect rect = rectangle.Rect;
+			float left = (float)ConvertX(rect.Left), top = (float)ConvertY(rect.Top), width = (float)ConvertSize(rect.Width), height = (float)ConvertSize(rect.Height);
 			if (!rectangle.FillBrush.IsEmpty) {
-				Graphics.FillRectangle(ConvertBrush(rectangle.FillBrush), (float)rect.Left, (float)rect.Top, (float)rect.Width, (float)rect.Height);
+				Graphics.FillRectangle(ConvertBrush(rectangle.FillBrush), left, top, width, height);
 			}
 			if (!rectangle.BorderDash.Brush.IsEmpty) {
-				Graphics.DrawRectangle(ConvertPen(rectangle.BorderDash), (float)rect.Left, (float)rect.Top, (float)rect.Width, (float)rect.Height);
+				Graphics.DrawRectangle(ConvertPen(rectangle.BorderDash), left, top, width, height);
 			}
 		}
 		public override void DrawEllipse(GphEllipse ellipse)
 		{
+			PointF centroid = ConvertPoint(ellipse.Centroid);
+			float radiusX = (float)ConvertSize(ellipse.RadiusX), radiusY = (float)ConvertSize(ellipse.RadiusY);
+			if (!ellipse.FillBrush.IsEmpty) {
+				Graphics.FillEllipse(ConvertBrush(ellipse.FillBrush), centroid.X - radiusX, centroid.Y - radiusY, 2 * radiusX, 2 * radiusY);
+			}
+			if (!ellipse.BorderDash.Brush.IsEmpty) {
+				Graphics.DrawEllipse(ConvertPen(ellipse.BorderDash), centroid.X - radiusX, centroid.Y - radiusY, 2 * radiusX, 2 * radiusY);
+			}
 		}
 
 		public override void DrawPolygon(GphPolygon polygon)
@@ -56,12 +68,23 @@ namespace AlveFen.Wpf.Graphics
 
 		public override double GetTextWidth(GphText text)
 		{
-			return Graphics.MeasureString(text.Text, new System.Drawing.Font(text.Font, (float)text.Size)).Width;
+			return ConvertBackSize(MeasureText(text).Width);
 		}
 
 		public override double GetTextHeight(GphText text)
 		{
-			return Graphics.MeasureString(text.Text, new System.Drawing.Font(text.Font, (float)text.Size)).Height;
+			return ConvertBackSize(MeasureText(text).Height);
+		}
+
+		// in pixels of the bitmap; GetTextWidth/Height answer in model units, as the other outputs do
+		private SizeF MeasureText(GphText text)
+		{
+			return Graphics.MeasureString(text.Text, new System.Drawing.Font(text.Font, (float)text.Size));
+		}
+
+		private double ConvertBackSize(double size)
+		{
+			return Scale != null ? Scale.ConvertBackSize(size) : size;
 		}
 
 		protected System.Drawing.Color ConvertColor(int color)
@@ -113,7 +136,7 @@ namespace AlveFen.Wpf.Graphics
 
 		private System.Drawing.Pen ConvertPen(GphDash dash)
 		{
-			string key = GetDashKey(dash);
+			string key = GetDashKey(dash) + "#" + ConvertPenThickness(dash);
 
 			System.Drawing.Pen pen;
 			if (penCache.TryGetValue(key, out pen)) {
@@ -147,10 +170,10 @@ namespace AlveFen.Wpf.Graphics
 				case GphTextHorizontalAlignment.Left: {
 				} break;
 				case GphTextHorizontalAlignment.Center: {
-						origin.X -= (float)(GetTextWidth(text) / 2);
+						origin.X -= MeasureText(text).Width / 2;
 					} break;
 				case GphTextHorizontalAlignment.Right: {
-						origin.X -= (float)GetTextWidth(text);
+						origin.X -= MeasureText(text).Width;
 					} break;
 				default: {
 						throw new NotImplementedException(String.Format("GphHorizontalAlignment {0} not implemented!", text.HorizontalAlignment.ToString()));
@@ -160,10 +183,10 @@ namespace AlveFen.Wpf.Graphics
 				case GphTextVerticalAlignment.Top: {
 				} break;
 				case GphTextVerticalAlignment.Center: {
-						origin.Y -= (float)(GetTextHeight(text) / 2);
+						origin.Y -= MeasureText(text).Height / 2;
 					} break;
 				case GphTextVerticalAlignment.Bottom: {
-						origin.Y -= (float)GetTextHeight(text);
+						origin.Y -= MeasureText(text).Height;
 					} break;
 				default: {
 						throw new NotImplementedException(String.Format("GphVerticalAlignment {0} not implemented!", text.VerticalAlignment.ToString()));

@@ -243,7 +243,7 @@ namespace AlveFen.Wpf.Graphics
 					}
 					case ViewPort2DGraphicsAlignment.CenterToFit:
 					case ViewPort2DGraphicsAlignment.SlimToFit: {
-						return -OutputMeasure.Left;
+						return -OutputMeasure.Left * ZoomFactor;
 					}
 					default: {
 						throw new InvalidOperationException(String.Format("Unknown GraphicsAlignment '{0}'!", GraphicsAlignment));
@@ -268,7 +268,7 @@ namespace AlveFen.Wpf.Graphics
 					}
 					case ViewPort2DGraphicsAlignment.CenterToFit:
 					case ViewPort2DGraphicsAlignment.SlimToFit: {
-						return -OutputMeasure.Top;
+						return -OutputMeasure.Top * ZoomFactor;
 					}
 					default: {
 						throw new InvalidOperationException(String.Format("Unknown GraphicsAlignment '{0}'!", GraphicsAlignment));
@@ -316,7 +316,6 @@ namespace AlveFen.Wpf.Graphics
 		/// <param name="drawingContext">The drawing instructions for a specific element. This context is provided to the layout system.</param>
 		protected override void OnRender(DrawingContext drawingContext)
 		{
-			base.OnRender(drawingContext);
 			if (OutputDevice == ViewPort2DOutputDevice.DrawingContext && Graphics != null) {
 				// for Drawing mode we are ignoring Source and are painting direct to graphics context
 				RenderDrawingContext(drawingContext);
@@ -336,7 +335,7 @@ namespace AlveFen.Wpf.Graphics
 
 		private static void OnGraphicsEditPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
 		{
-			(obj as ViewPort2d).editor.Edit = e.NewValue as GphObject;
+			(obj as ViewPort2d).editor.Edit = e.NewValue as IGphEditable;
 		}
 
 		private static void OnGraphicsAlignmentPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
@@ -515,9 +514,9 @@ namespace AlveFen.Wpf.Graphics
 				DrawingContextOutput output = new DrawingContextOutput(dc, Scale, GphVisibility);
 
 				bool rendered = Render(output);
+				dc.Close();
 
 				if (rendered) {
-					dc.Close();
 					target.Render(dv);
 				}
 				else {

@@ -38,10 +38,15 @@ namespace AlveFen.Wpf.Graphics
 		private DoublePoint ConvertBackMousePosition(MouseEventArgs e, bool applyraster = true)
 		{
 			DoublePoint res;
+			Point position = e.GetPosition(UI);
+			if (UI is ViewPort2d viewPort) {
+				// the viewport shifts and zooms its output (GraphicsAlignment)
+				position = new Point((position.X - viewPort.DeltaX) / viewPort.ZoomFactor, (position.Y - viewPort.DeltaY) / viewPort.ZoomFactor);
+			}
 			if (Scale != null) {
-				res = new DoublePoint(Scale.ConvertBackX(e.GetPosition(UI).X), Scale.ConvertBackY(e.GetPosition(UI).Y));
+				res = new DoublePoint(Scale.ConvertBackX(position.X), Scale.ConvertBackY(position.Y));
 			} else {
-				res = new DoublePoint(e.GetPosition(UI).X, e.GetPosition(UI).Y);
+				res = new DoublePoint(position.X, position.Y);
 			}
 			if (applyraster && Raster > 0) {
 				res = res.ApplyRaster(Raster);

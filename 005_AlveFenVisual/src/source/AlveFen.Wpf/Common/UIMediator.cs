@@ -24,7 +24,7 @@ namespace AlveFen.Wpf.Common
 
         public string ApplicationPath
         {
-            get { return Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6); }
+            get { return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location); }
         }
 
         public Version ApplicationVersion
@@ -34,7 +34,7 @@ namespace AlveFen.Wpf.Common
 
         public void OpenURL(string url)
         {
-            Process.Start(url);
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
 
         public bool OpenFile(string format, string ext, out string fileName)
