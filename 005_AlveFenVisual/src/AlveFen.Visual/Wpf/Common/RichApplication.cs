@@ -50,6 +50,7 @@ namespace AlveFen.Wpf.Common {
             uiTimer.Start();
             
             InitAppController().Startup();
+            AppController.GetInstance().UIMediator.InitCulture();
             logger = AppController.GetInstance().CreateLogger(this);
             if (SplashScreen.Execute()) {
                 base.OnStartup(e);
