@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using AlveFen.Common.App;
+using AlveFen.Common.Persistence.Xml;
 using AlveFen.FFrx.Common;
 using AlveFen.FFrx.Common.Objects;
 using AlveFen.FFrx.Diagnostics;
@@ -179,11 +180,12 @@ namespace AlveFen.App.Zonemeter.Controller
             get
             {
                 string fileName = Path.GetFileName(FilePath);
-                if (string.IsNullOrEmpty(fileName)) { fileName = "new " + newcount; }
+                if (string.IsNullOrEmpty(fileName)) { fileName = "new " + newnumber; }
                 return fileName;
             }
         }
         private static int newcount = 0;
+        private int newnumber;
         public IEnumerable<ZmtProjectContext> ElseProjectContexts
         {
             get { return ProjectContexts.Where((ZmtProjectContext ct) => ct != this); }
@@ -196,7 +198,7 @@ namespace AlveFen.App.Zonemeter.Controller
         public void New()
         {
             if (Project != null) { Close(); }
-            newcount++;
+            newnumber = ++newcount;
             Project = MetaSession.CreateInstance<ZmtProject>(this);
             Project.Insert();
             var plot = MetaSession.InsertReferenceInstance<ZmtPlot>(Project, null, -1, "");
@@ -271,7 +273,7 @@ namespace AlveFen.App.Zonemeter.Controller
         {
             if (!PermitSaveToFile()) { return false; }
             string filePath = tryexisting ? FilePath : "";
-            if (string.IsNullOrEmpty(filePath) && !UIMediator.SaveFile(AppController.GetInstance().AppName + " Project", ZmtAppController.GetInstance().AppFileExtension, ref filePath))
+            if (string.IsNullOrEmpty(filePath) && !UIMediator.SaveFile(AppController.GetInstance().AppName + " Project", ZmtAppController.GetInstance().AppFileExtension, out filePath))
             {
                 return false;
             }
@@ -322,7 +324,7 @@ namespace AlveFen.App.Zonemeter.Controller
                         UIMediator.GetResourceString("Label_CmdDocumentSave", ""),
                         string.Format(UIMediator.GetResourceString("Message_Document_Save", ""), FileName),
                         out cancel,
-                        MessageType.Question))
+                        MessageType.Confirmation))
                 {
                     if (!SaveToFile(true)) { return false; }
                 }

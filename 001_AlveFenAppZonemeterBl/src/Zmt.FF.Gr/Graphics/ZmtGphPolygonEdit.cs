@@ -25,7 +25,7 @@ namespace AlveFen.App.Zonemeter.Graphics
             Polygon.BorderDash.Thickness = 2;
             SelectionGroup = GetType().Name;
 
-            dimensions = new GphDimensionSet(GphPosition.Right);
+            dimensions = new GphDimensionSet(GphPosition.Top | GphPosition.Right);
             dimensions.SingleObject = Points;
             dimensions[GphPosition.Top].WithZeroPoint = true;
             dimensions[GphPosition.Right].WithZeroPoint = true;

@@ -19,7 +19,7 @@ namespace AlveFen.App.Zonemeter.Graphics
             Tag = observable;
             Polygon.BorderDash.Thickness = 2;
 
-            dimensions = new GphDimensionSet(GphPosition.Right);
+            dimensions = new GphDimensionSet(GphPosition.Top | GphPosition.Right);
             dimensions.SingleObject = Points;
             dimensions[GphPosition.Top].WithZeroPoint = true;
             dimensions[GphPosition.Right].WithZeroPoint = true;
@@ -47,7 +47,7 @@ namespace AlveFen.App.Zonemeter.Graphics
             var points = Points.ToArray<DoublePoint>();
             WorkDispatcher.GetInstance().Invoke(new Action(() =>
                 {
-                    if (Points.Count() > 2) { Observable.AddPolygon(Points); }  // nur sinnvolle Polygone
+                    if (points.Count() > 2) { Observable.AddPolygon(points); }  // nur sinnvolle Polygone
                     ClearVertices();
                     IsSelected = false;
                     Refresh() ;

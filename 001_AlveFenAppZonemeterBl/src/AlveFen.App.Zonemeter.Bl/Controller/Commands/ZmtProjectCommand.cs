@@ -99,7 +99,7 @@ namespace AlveFen.App.Zonemeter.Controller
 					ZmtProjectContext.CloseAll();
 					break;
 				case "CmdDocumentSave":
-					this.ProjectContext.Save();
+					this.ProjectContext.Save(true);
 					break;
 				case "CmdDocumentSaveAs":
 					this.ProjectContext.SaveToFile(false);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using System.Xml.XPath;
+using AlveFen.Common.Persistence.Xml;
 
 namespace AlveFen.App.Zonemeter.Controller.Updates
 {
@@ -20,7 +21,7 @@ namespace AlveFen.App.Zonemeter.Controller.Updates
 			{
 				updates = new Dictionary<Version, ZmtFileUpdate>();
 
-				foreach (Type type in typeof(ZmtFileUpdate).GetAssembly().GetTypes().Where(t => !t.IsAbstract && typeof(ZmtFileUpdate).IsAssignableFrom(t)))
+				foreach (Type type in typeof(ZmtFileUpdate).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(ZmtFileUpdate).IsAssignableFrom(t)))
 				{
 					ZmtFileUpdate update = Activator.CreateInstance(type) as ZmtFileUpdate;
 

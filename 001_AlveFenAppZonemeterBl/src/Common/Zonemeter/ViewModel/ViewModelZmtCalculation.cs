@@ -197,13 +197,11 @@ public class ZmtCalculationViewModel : RichViewModel,
         this.RegisterValueInjection("Steps.CmdCalculationStepNew",
             (p, v) => v == null ?
             new Controller.ZmtCalculationStepCommand(
-            typeof(Controller.ZmtCalculationStepCommand),
-            "CmdCalculationStepNew", p.Observable) : v);
+            "CmdCalculationStepNew", p.Observable) { CommandSet = Controller.ZmtAppController.GetInstance().Commands } : v);
         this.RegisterValueInjection("Steps.CmdCalculationStepDelete",
             (p, v) => v == null ?
             new Controller.ZmtCalculationStepCommand(
-            typeof(Controller.ZmtCalculationStepCommand),
-            "CmdCalculationStepDelete", p.Observable) : v);
+            "CmdCalculationStepDelete", p.Observable) { CommandSet = Controller.ZmtAppController.GetInstance().Commands } : v);
     }
     #endregion
     #region Privates
@@ -241,7 +239,6 @@ public class ZmtCalculationViewModel : RichViewModel,
                 // Get the synchronized collection of child view model objects
                 AlveFen.FFrx.Common.Collections.ObservableCollection<AlveFen.FFrx.Mvc.MvcViewModel> viewModels =
                     viewModel.GetChildren("Objects");
-                viewModels.BeginSuppressNotifications();
                 viewModels.BeginSuppressNotifications();
                 try
                 {

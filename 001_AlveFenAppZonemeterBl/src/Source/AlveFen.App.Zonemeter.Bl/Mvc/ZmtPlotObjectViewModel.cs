@@ -1,4 +1,3 @@
-using AlveFen.FFrx.Mvc.Interface;
 
 namespace AlveFen.App.Zonemeter.ViewModel
 {

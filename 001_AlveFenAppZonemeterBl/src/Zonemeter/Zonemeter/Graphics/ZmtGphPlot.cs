@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using AlveFen.App.Zonemeter.Model;
-using AlveFen.Common.Framework;
 using AlveFen.Common.Geometry;
 using AlveFen.Common.Graphics;
 using AlveFen.FFrx.Mvc;

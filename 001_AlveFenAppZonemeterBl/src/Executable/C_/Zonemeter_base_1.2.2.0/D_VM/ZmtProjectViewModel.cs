@@ -34,7 +34,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
 
     public ZmtProjectContext ProjectContext
     {
-      get { return AsDynamic.Parent.Observable; }
+      get { return AsDynamic.Observable.Parent; }
     }
 
     public MvcViewModelNavigation Navigation
@@ -48,7 +48,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
       Scale = new GphScale();
       Navigation = new MvcViewModelNavigation(this);
 
-      AsDynamic.CloseCommand = new ZmtProjectCommand("CmdDocumentClose") {TargetObject = this};
+      AsDynamic.CloseCommand = new ZmtProjectCommand("CmdDocumentClose") {TargetObject = ProjectContext};
       AsDynamic.ClosePageCommand = new ZmtCommonCommand("CmdPageClose") {TargetObject = this};
 
       UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.US));
@@ -57,7 +57,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
           (p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_LengthUnit_" + p.Id)
       );
 
-      UpdateSet("AngleUnit", AngleUnit.GetSet());
+      UpdateSet("AngleUnits", AngleUnit.GetSet());
       RegisterValueInjection("AngleUnits.DisplayText",
           (p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_AngleUnit_" + p.Id)
       );
@@ -76,8 +76,8 @@ namespace AlveFen.App.Zonemeter.ViewModel
 
     private void OnCultureChanged(String culture)
     {
-      UpdateSet("SizeUnit", true);
-      UpdateSet("AngleUnit", true);
+      UpdateSet("SizeUnits", true);
+      UpdateSet("AngleUnits", true);
     }
 
     private void Refresh()

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using System.Linq;
+
+using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Attributes;
+
+using AlveFen.Common;
+using AlveFen.Common.Objects;
+
+namespace AlveFen.App.Zonemeter.Model
+{
+    [Entity(MetaUsage.All)]
+    public class ZmtPlotLayer : DataObject
+    {
+        [Column(XtDataType.Int32, MetaUsage.All)]
+        public int Position => this.ParentPlot.Layers.PositionOf(this);
+
+        [ManyToOne(false, MetaUsage.Internal)]
+        public ZmtPlot ParentPlot => this.Parent as ZmtPlot;
+
+        [OneToMany(true, MetaUsage.All)]
+        public IEnumerable<ZmtCalculation> Calculations { get; protected set; }
+
+        /// <summary>
+        /// The calculation of the plot object in this layer; the first request creates it.
+        /// </summary>
+        public ZmtCalculation CalculationByPlotObject(ZmtPlotObject plotObject)
+        {
+            return this.Calculations.Where(c => c.IsActive && c.AttachedObject == plotObject).SingleOrDefault()
+                ?? this.MetaSession.InsertReferenceInstance<ZmtCalculation>(this, c => c.AttachedObject = plotObject, -1, "", MetaUsage.All);
+        }
+
+        protected override void DoActiveChanged(bool isNew)
+        {
+            base.DoActiveChanged(isNew);
+
+            this.RefreshSiblingItems(true, true, false);
+        }
+    }
+}
