@@ -55,9 +55,12 @@ namespace AlveFen.Common.Tests
 
         public void OpenURL(string url) => Messages.Add(url);
 
-        public bool OpenFile(string format, string ext, out string fileName) => throw new NotSupportedException();
+        /// <summary>The file that the open and save dialogs answer; null cancels them.</summary>
+        public string FileName { get; set; }
 
-        public bool SaveFile(string format, string ext, out string fileName) => throw new NotSupportedException();
+        public bool OpenFile(string format, string ext, out string fileName) => (fileName = FileName) != null;
+
+        public bool SaveFile(string format, string ext, out string fileName) => (fileName = FileName) != null;
 
         public void InitCulture() { }
 

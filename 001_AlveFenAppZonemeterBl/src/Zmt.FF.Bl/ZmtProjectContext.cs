@@ -200,10 +200,10 @@ namespace AlveFen.App.Zonemeter.Controller
             if (Project != null) { Close(); }
             newnumber = ++newcount;
             Project = MetaSession.CreateInstance<ZmtProject>(this);
+            Show();
             Project.Insert();
             var plot = MetaSession.InsertReferenceInstance<ZmtPlot>(Project, null, -1, "");
             MetaSession.InsertReferenceInstance<ZmtPlotLayer>(plot, null, -1, "");
-            Show();
             Select();
         }
         public void OpenFromFile(string filePath)

@@ -24,7 +24,7 @@ namespace AlveFen.App.Zonemeter.Model
         public int Position => this.ParentPlot.Objects.PositionOf(this);
 
         [Column(XtDataType.String, 100, MetaUsage.All)]
-        [InitValueExpression("p => p.Caption + \" \" + (p.ParentPlot.Objects.Count() + 1).ToString()")]
+        [InitValueExpression("p => p.Caption + \" \" + (p.ParentPlot.Objects.Count() + 1)")]
         public string Name { get; set; }
 
         /// <summary>

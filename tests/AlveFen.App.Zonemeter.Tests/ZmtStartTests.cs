@@ -1,0 +1,40 @@
+using System.Linq;
+using AlveFen.App.Zonemeter.Controller;
+using AlveFen.App.Zonemeter.Model;
+using AlveFen.App.Zonemeter.ViewModel;
+using Xunit;
+
+namespace AlveFen.App.Zonemeter.Tests
+{
+    public class ZmtStartTests
+    {
+        [Fact]
+        public void Startup_RegistersEntitiesAndCommands_AndShowsTheWelcomePage()
+        {
+            var app = ZmtTestApp.Start();
+            ZmtTestApp.UI.ConfirmAnswer = false;
+            Assert.True(ZmtProjectContext.CloseAll());
+            ZmtTestApp.Settle();
+
+            Assert.True(app.MetaSession.TryGetEntity(typeof(ZmtCalculationStep), out _));
+            foreach (var category in new[] { "Common", "Project", "Navigate", "Plot", "PlotLayer", "PlotObject", "PlotPolygonVertex", "CalculationStep" })
+                Assert.NotEmpty(app.Commands[category]);
+            var main = ZmtMainViewModel.GetInstance();
+            Assert.Contains("ZONEmeter", (string)main.AsDynamic.Title);
+            Assert.IsType<ZmtWelcomeViewModel>(main.AsDynamic.SelectedPage);
+        }
+
+        [Fact]
+        public void New_GivesAProjectWithOnePlotAndOneLayer()
+        {
+            var context = ZmtTestApp.NewProject();
+
+            var plot = context.Project.Plots.Single();
+            Assert.Single(plot.Layers);
+            Assert.Contains(plot, context.Selected);
+            Assert.Contains(plot.Layers.Single(), context.Selected);
+            var page = ZmtMainViewModel.GetInstance().AsDynamic.SelectedPage;
+            Assert.IsType<ZmtProjectViewModel>(page);
+        }
+    }
+}
