@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using AlveFen.App.Zonemeter.Controller;
+using AlveFen.App.Zonemeter.Model;
+using AlveFen.Common.Geometry;
 using AlveFen.Common.App;
 using AlveFen.Common.Tests;
 using AlveFen.FFrx.Mvc;
@@ -60,10 +62,28 @@ namespace AlveFen.App.Zonemeter.Tests
             return ZmtProjectContext.SelectedProjectContext;
         }
 
+        /// <summary>A path for a document, in a folder of its own (not under the application's path, where nothing is saved).</summary>
         public static string TempFile(string name)
         {
-            Directory.CreateDirectory(UI.Folder);
-            return Path.Combine(UI.Folder, name);
+            var folder = Path.Combine(Path.GetTempPath(), "zonemeter-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, name);
+        }
+
+        /// <summary>Runs a change of the model on the work dispatcher, as the graphics and commands do, and waits for it.</summary>
+        public static void Work(Action action)
+        {
+            WorkDispatcher.GetInstance().Invoke(action);
+            Settle();
+        }
+
+        /// <summary>Adds a polygon of the given corners (x1, y1, x2, y2, ...) to the first plot, as the insert tool does.</summary>
+        public static ZmtPlotPolygon AddPolygon(ZmtProjectContext context, params double[] corners)
+        {
+            var points = Enumerable.Range(0, corners.Length / 2).Select(i => new DoublePoint(corners[2 * i], corners[2 * i + 1])).ToArray();
+            ZmtPlotPolygon polygon = null;
+            Work(() => polygon = context.Project.Plots.First().AddPolygon(points));
+            return polygon;
         }
     }
 }
