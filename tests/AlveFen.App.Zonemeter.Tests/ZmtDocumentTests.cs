@@ -57,5 +57,67 @@ namespace AlveFen.App.Zonemeter.Tests
             Assert.Equal(calculation.Result, read.Result, 9);
             Assert.False(opened.HaveChanges);
         }
+    
+        [Fact]
+        public void SaveAsSaveAllCloseAndCloseAll_AskAndWriteWhatChanged()
+        {
+            var context = ZmtTestApp.NewProject();
+            var path = ZmtTestApp.TempFile("Plan.zmp");
+            ZmtTestApp.UI.FileName = path;
+            ZmtTestApp.Execute("Project", "CmdDocumentSaveAs");
+            Assert.True(File.Exists(path));
+            Assert.False(ZmtTestApp.Command("Project", "CmdDocumentSaveAll").CanExecute());
+
+            ZmtTestApp.AddPolygon(context, 0, 0, 100, 0, 100, 100);
+            Assert.True(context.HaveChanges);
+            ZmtTestApp.Execute("Project", "CmdDocumentSaveAll");
+            Assert.False(context.HaveChanges);
+            Assert.Contains("ZmtPlotObject", File.ReadAllText(path));
+
+            ZmtTestApp.AddPolygon(context, 0, 0, 50, 0, 50, 50);
+            ZmtTestApp.Execute("Project", "CmdDocumentNew");
+            var newPath = ZmtTestApp.TempFile("New.zmp");
+            ZmtTestApp.UI.FileName = newPath;
+            ZmtTestApp.UI.Messages.Clear();
+            ZmtTestApp.UI.ConfirmAnswer = true;
+            Assert.True(ZmtProjectContext.CloseAll());
+            ZmtTestApp.Settle();
+
+            Assert.Equal(2, ZmtTestApp.UI.Messages.Count(m => m == "Message_Document_Save"));
+            Assert.Empty(ZmtProjectContext.ProjectContexts);
+            Assert.Equal(2, XDocument.Load(path).Descendants("ZmtPlotObject").Count(e => e.Parent.Name == "Objects"));
+            Assert.True(File.Exists(newPath));
+        }
+
+        [Theory]
+        [InlineData("1.0")]
+        [InlineData("1.1")]
+        public void Open_AnOlderFile_UpdatesIt_AndRewritesItAs1_2(string version)
+        {
+            ZmtTestApp.NewProject();
+            var path = ZmtTestApp.TempFile("Old.zmp");
+            File.WriteAllText(path, @"<?xml version=""1.0""?>
+<?ffe-format Product=""ZONEmeter"" Version=""1.2.0.0"" FileFormat=""zmp"" FileVersion=""" + version + @"""?>
+<ZmtProject Id=""1""><SizeUnitId>cm</SizeUnitId><Plots><ZmtPlot Id=""2"">
+  <Objects><ZmtPlotObject Type=""Polygon"" Id=""3""><Name>Room</Name><Vertexes>
+    <ZmtPlotPolygonVertex Id=""4""><X>0</X><Y>0</Y></ZmtPlotPolygonVertex>
+    <ZmtPlotPolygonVertex Id=""5""><X>200</X><Y>0</Y></ZmtPlotPolygonVertex>
+    <ZmtPlotPolygonVertex Id=""6""><X>200</X><Y>300</Y></ZmtPlotPolygonVertex></Vertexes></ZmtPlotObject></Objects>
+  <Layers><ZmtPlotLayer Id=""7""><Calculations><ZmtCalculation Id=""8""><SizeUnitId>m</SizeUnitId>
+    <AttachedObject><ZmtPlotObject Type=""Polygon"" Id=""3"" /></AttachedObject></ZmtCalculation></Calculations></ZmtPlotLayer></Layers>
+</ZmtPlot></Plots></ZmtProject>");
+            ZmtTestApp.UI.ConfirmAnswer = true;
+            ZmtTestApp.UI.FileName = path;
+
+            ZmtTestApp.Execute("Project", "CmdDocumentOpen");
+
+            var context = ZmtProjectContext.SelectedProjectContext;
+            var calculation = context.Project.Plots.Single().Layers.Single().Calculations.Single();
+            Assert.Equal("Room", calculation.AttachedObject.Name);
+            Assert.Equal(3, calculation.Value, 9); // 200 cm x 300 cm / 2 = 3 m²
+            Assert.True(XDocument.Load(path).TryReadFFEFormat(out var format));
+            Assert.Equal("1.2", format.FileVersion.ToString());
+            Assert.False(context.HaveChanges);
+        }
     }
 }

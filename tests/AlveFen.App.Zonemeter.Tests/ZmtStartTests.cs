@@ -2,6 +2,7 @@ using System.Linq;
 using AlveFen.App.Zonemeter.Controller;
 using AlveFen.App.Zonemeter.Model;
 using AlveFen.App.Zonemeter.ViewModel;
+using AlveFen.Common.App;
 using Xunit;
 
 namespace AlveFen.App.Zonemeter.Tests
@@ -35,6 +36,26 @@ namespace AlveFen.App.Zonemeter.Tests
             Assert.Contains(plot.Layers.Single(), context.Selected);
             var page = ZmtMainViewModel.GetInstance().AsDynamic.SelectedPage;
             Assert.IsType<ZmtProjectViewModel>(page);
+        }
+    
+        [Fact]
+        public void CommandLine_OpensAZmpFile_AndTheRecentDocumentsOpenItAgain()
+        {
+            var context = ZmtTestApp.NewProject();
+            var path = ZmtTestApp.TempFile("Office.zmp");
+            ZmtTestApp.UI.FileName = path;
+            ZmtTestApp.Execute("Project", "CmdDocumentSaveAs");
+            Assert.True(context.Close());
+
+            Assert.True(ZmtTestApp.Start().ExecuteCommandLineArgs(new[] { "-nosplash", path }));
+            ZmtTestApp.Settle();
+            Assert.Equal(path, ZmtProjectContext.SelectedProjectContext.FilePath);
+            Assert.Equal(path, RecentDocuments.GetInstance().Items.First());
+
+            Assert.True(ZmtProjectContext.SelectedProjectContext.Close());
+            RecentDocuments.GetInstance().Open(path);
+            ZmtTestApp.Settle();
+            Assert.Equal(path, ZmtProjectContext.SelectedProjectContext.FilePath);
         }
     }
 }
