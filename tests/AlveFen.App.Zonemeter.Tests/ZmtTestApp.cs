@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using AlveFen.App.Zonemeter.Controller;
 using AlveFen.App.Zonemeter.Model;
+using AlveFen.App.Zonemeter.ViewModel;
 using AlveFen.Common.Geometry;
 using AlveFen.Common.App;
 using AlveFen.Common.Tests;
@@ -75,6 +76,16 @@ namespace AlveFen.App.Zonemeter.Tests
         {
             WorkDispatcher.GetInstance().Invoke(action);
             Settle();
+        }
+
+        public static ZmtProjectViewModel ProjectPage(ZmtProjectContext context)
+        {
+            return (ZmtProjectViewModel)ZmtMainViewModel.GetInstance().GetChildren("Projects").Single(p => p.Observable == context.Project);
+        }
+
+        public static ZmtPlotViewModel PlotPage(ZmtProjectContext context)
+        {
+            return (ZmtPlotViewModel)ProjectPage(context).GetChildren("Plots").Single();
         }
 
         /// <summary>Adds a polygon of the given corners (x1, y1, x2, y2, ...) to the first plot, as the insert tool does.</summary>
