@@ -7,7 +7,7 @@ using AlveFen.FFrx.Persistence.Config;
 namespace AlveFen.Common.Tests
 {
     /// <summary>
-    /// The test double of the user interface: resources answer their key, messages are recorded,
+    /// The test double of the user interface: resources answer their key (prefixed by the culture, if it is not "en"), messages are recorded,
     /// confirmations answer <see cref="ConfirmAnswer"/>, settings live in a temporary folder.
     /// </summary>
     public class TestUIMediator : IUIMediator
@@ -51,7 +51,9 @@ namespace AlveFen.Common.Tests
         public void ConfirmMessageAsync(Action<bool> onResult, string caption, string message, MessageType type = MessageType.None) =>
             onResult(ConfirmMessage(caption, message, type));
 
-        public string GetResourceString(string key, string fallback = "") => key;
+        private string culture = "en";
+
+        public string GetResourceString(string key, string fallback = "") => culture == "en" ? key : culture + ":" + key;
 
         public void OpenURL(string url) => Messages.Add(url);
 
@@ -68,9 +70,9 @@ namespace AlveFen.Common.Tests
 
         public string GetCultureDisplayName(string culture) => culture;
 
-        public string GetCulture() => "en";
+        public string GetCulture() => culture;
 
-        public void SetCulture(string culture) => CultureChanged?.Invoke(culture);
+        public void SetCulture(string culture) => CultureChanged?.Invoke(this.culture = culture);
 
         public double InchInPixel() => 96;
 

@@ -1,0 +1,99 @@
+using System.Linq;
+using AlveFen.App.Zonemeter.Controller;
+using AlveFen.App.Zonemeter.ViewModel;
+using AlveFen.FFrx.Mvc;
+using Xunit;
+
+namespace AlveFen.App.Zonemeter.Tests
+{
+    public class ZmtPageTests
+    {
+        [Fact]
+        public void ProjectPage_ShowsTheScaleAndTheUnitLists_RetranslatedOnACultureChange()
+        {
+            var context = ZmtTestApp.NewProject();
+            var page = ZmtTestApp.ProjectPage(context);
+            var plotPage = ZmtTestApp.PlotPage(context);
+
+            Assert.Equal(context.FileName, (string)page.AsDynamic.Title);
+            Assert.True(page.Scale.UnitSize > 0);
+            Assert.Equal(page.Scale.UnitSize, plotPage.Scale.UnitSize);
+            Assert.Equal(5 * plotPage.Scale.UnitSize, plotPage.Scale.Origin.X);
+            Assert.Same(plotPage, page.Navigation.Current);
+            var mm = page.GetChildren("SizeUnits").Single(u => u.AsDynamic.Id.ToString() == "mm");
+            var degree = page.GetChildren("AngleUnits").First();
+            Assert.Equal("Label_UnitSettings_LengthUnit_mm", (string)mm.AsDynamic.DisplayText);
+            Assert.StartsWith("Label_UnitSettings_AngleUnit_", (string)degree.AsDynamic.DisplayText);
+
+            var told = 0;
+            mm.PropertyChanged += (s, e) => told += e.PropertyName == "DisplayText" ? 1 : 0;
+            degree.PropertyChanged += (s, e) => told += e.PropertyName == "DisplayText" ? 1 : 0;
+            try
+            {
+                ZmtTestApp.UI.SetCulture("de");
+                Assert.Equal(2, told);
+                Assert.Equal("de:Label_UnitSettings_LengthUnit_mm", (string)mm.AsDynamic.DisplayText);
+            }
+            finally
+            {
+                ZmtTestApp.UI.SetCulture("en");
+            }
+        }
+
+        [Fact]
+        public void Navigation_ToThePrintPreviewAndBack()
+        {
+            var context = ZmtTestApp.NewProject();
+            var page = ZmtTestApp.ProjectPage(context);
+
+            ZmtTestApp.Execute("Project", "CmdDocumentPrint");
+            var print = Assert.IsType<ZmtPrintViewModel>(page.Navigation.Current);
+            Assert.Equal("Output/Default.xaml", (string)print.AsDynamic.TemplateFileName);
+            Assert.Same(page, print.AsDynamic.PrintDataContext);
+            Assert.True(ZmtTestApp.Command("Navigate", "CmdNavigateToPrintPreview").IsChecked);
+            Assert.False(ZmtTestApp.Command("Navigate", "CmdNavigateToPrintPreview").CanExecute());
+
+            ZmtTestApp.Execute("Navigate", "CmdNavigateBack");
+            Assert.IsType<ZmtPlotViewModel>(page.Navigation.Current);
+        }
+
+        [Fact]
+        public void ClosePage_ClosesTheProjectsContext_AndTheWelcomePageComesBack()
+        {
+            var context = ZmtTestApp.NewProject();
+            var page = ZmtTestApp.ProjectPage(context);
+            MvcCommand close = page.AsDynamic.CloseCommand;
+            Assert.True(close.CanExecute());
+            MvcCommand closePage = page.AsDynamic.ClosePageCommand;
+
+            closePage.Execute();
+            ZmtTestApp.Settle();
+
+            Assert.Null(context.Project);
+            Assert.DoesNotContain(context, ZmtProjectContext.ProjectContexts);
+            var main = ZmtMainViewModel.GetInstance();
+            Assert.DoesNotContain(page, main.GetChildren("Pages"));
+            if (!ZmtProjectContext.ProjectContexts.Any())
+                Assert.IsType<ZmtWelcomeViewModel>(main.AsDynamic.SelectedPage);
+        }
+
+        [Fact]
+        public void UndoAndRedo_TakeBackAndRepeatAnEdit()
+        {
+            var context = ZmtTestApp.NewProject();
+            var polygon = ZmtTestApp.AddPolygon(context, 0, 0, 400, 0, 400, 300);
+            context.Select(polygon);
+            context.Select(polygon.Vertexes.First());
+            ZmtTestApp.Settle();
+            ZmtTestApp.Execute("PlotPolygonVertex", "CmdPlotPolygonVertexNew");
+            Assert.Equal(4, polygon.Points.Count());
+
+            ZmtTestApp.Execute("Common", "CmdUndo");
+            Assert.Equal(3, polygon.Points.Count());
+            Assert.Equal(3, ZmtTestApp.PlotPage(context).Graphics.Objects.Cast<AlveFen.App.Zonemeter.Graphics.ZmtGphPolygonEdit>().Single().Points.Count());
+
+            ZmtTestApp.Execute("Common", "CmdRedo");
+            Assert.Equal(4, polygon.Points.Count());
+        }
+    }
+}
