@@ -29,10 +29,11 @@ namespace AlveFen.App.Zonemeter.Tests
         {
             var context = ZmtTestApp.NewProject();
             var room = ZmtTestApp.AddPolygon(context, 0, 0, 4000, 0, 4000, 3000, 0, 3000); // mm
-            room.Depth = 2500;
-            var row = SelectCalculation(context, room, out var calculation).AsDynamic;
+            var calculationRow = SelectCalculation(context, room, out var calculation);
+            var row = calculationRow.AsDynamic;
 
             Assert.Equal(12.ToString("F2"), (string)row.Value);                 // 4 m x 3 m
+            Assert.Equal(12.ToString("F2"), (string)calculationRow.GetChildren("Objects").Single(o => o.Observable == room).AsDynamic.Value);
             Assert.Equal("m²", (string)row.SizeUnit);
             row.CalculationType = ZmtCalculationType.Perimeter;
             row.SizeUnitId = SizeUnitId.cm;
@@ -40,6 +41,7 @@ namespace AlveFen.App.Zonemeter.Tests
             Assert.Equal("cm", (string)row.SizeUnit);
             row.CalculationType = ZmtCalculationType.Volume;
             row.SizeUnitId = SizeUnitId.m;
+            ZmtTestApp.PlotPage(context).GetChildren("Objects").Single(o => o.Observable == room).AsDynamic.Depth = 2500.0; // mm
             Assert.Equal(30.ToString("F2"), (string)row.Value);                 // 12 m² x 2.5 m
             Assert.Equal("m³", (string)row.SizeUnit);
             row.CalculationType = ZmtCalculationType.Area;
@@ -90,6 +92,32 @@ namespace AlveFen.App.Zonemeter.Tests
             context.UnSelect(calculation);
             ZmtTestApp.Settle();
             Assert.Equal(0, ZmtTestApp.PlotPage(context).Graphics.Objects.Cast<AlveFen.App.Zonemeter.Graphics.ZmtGphPolygonEdit>().Single(e => e.Observable == pillar).Polygon.BorderDash.Brush.Color);
+        }
+
+        [Fact]
+        public void DeletingAnObject_TakesItsCalculationsAndTheStepsOfItAlong_AndUndoBringsThemBack()
+        {
+            var context = ZmtTestApp.NewProject();
+            var pillar = ZmtTestApp.AddPolygon(context, 1000, 1000, 1500, 1000, 1500, 1500, 1000, 1500);
+            var room = ZmtTestApp.AddPolygon(context, 0, 0, 4000, 0, 4000, 3000, 0, 3000);
+            SelectCalculation(context, room, out var roomCalculation);
+            ZmtTestApp.Work(() => context.MetaSession.InsertReferenceInstance<ZmtCalculationStep>(roomCalculation, s => { s.Object = pillar; s.Operator = ZmtCalculationOperator.Minus; }));
+            SelectCalculation(context, pillar, out var pillarCalculation);
+
+            ZmtTestApp.Execute("PlotObject", "CmdPlotObjectDelete");
+
+            Assert.False(pillarCalculation.IsActive);
+            Assert.False(roomCalculation.Steps.Single().IsActive);
+            Assert.Equal(12, roomCalculation.Result, 9);
+            var path = ZmtTestApp.TempFile("Without pillar.zmp");
+            ZmtTestApp.UI.FileName = path;
+            ZmtTestApp.Execute("Project", "CmdDocumentSaveAs");
+            Assert.DoesNotContain("Steps><ZmtCalculationStep", System.IO.File.ReadAllText(path).Replace(" ", "").Replace("\n", "").Replace("\r", ""));
+
+            ZmtTestApp.Execute("Common", "CmdUndo");
+            Assert.True(pillar.IsActive);
+            Assert.True(pillarCalculation.IsActive);
+            Assert.Equal(12 - 0.25, roomCalculation.Result, 9);
         }
     }
 }

@@ -65,13 +65,20 @@ namespace AlveFen.App.Zonemeter.Tests
             MvcCommand close = page.AsDynamic.CloseCommand;
             Assert.True(close.CanExecute());
             MvcCommand closePage = page.AsDynamic.ClosePageCommand;
+            var main = ZmtMainViewModel.GetInstance();
+            ZmtTestApp.UI.ConfirmAnswer = true;   // save the new project: the file dialog is cancelled, so is the close
+            ZmtTestApp.UI.FileName = null;
+            closePage.Execute();
+            ZmtTestApp.Settle();
+            Assert.NotNull(context.Project);
+            Assert.Same(page, main.AsDynamic.SelectedPage);
 
+            ZmtTestApp.UI.ConfirmAnswer = false;
             closePage.Execute();
             ZmtTestApp.Settle();
 
             Assert.Null(context.Project);
             Assert.DoesNotContain(context, ZmtProjectContext.ProjectContexts);
-            var main = ZmtMainViewModel.GetInstance();
             Assert.DoesNotContain(page, main.GetChildren("Pages"));
             if (!ZmtProjectContext.ProjectContexts.Any())
                 Assert.IsType<ZmtWelcomeViewModel>(main.AsDynamic.SelectedPage);

@@ -22,12 +22,16 @@ namespace AlveFen.App.Zonemeter.Model
         public IEnumerable<ZmtCalculation> Calculations { get; protected set; }
 
         /// <summary>
-        /// The calculation of the plot object in this layer; the first request creates it.
+        /// The calculation of the plot object in this layer; the first request creates it (none for a deleted object).
         /// </summary>
         public ZmtCalculation CalculationByPlotObject(ZmtPlotObject plotObject)
         {
-            return this.Calculations.Where(c => c.IsActive && c.AttachedObject == plotObject).SingleOrDefault()
-                ?? this.MetaSession.InsertReferenceInstance<ZmtCalculation>(this, c => c.AttachedObject = plotObject, -1, "", MetaUsage.All);
+            var calculation = this.Calculations.Where(c => c.IsActive && c.AttachedObject == plotObject).SingleOrDefault();
+            if (calculation == null && plotObject.IsActive)
+            {
+                calculation = this.MetaSession.InsertReferenceInstance<ZmtCalculation>(this, c => c.AttachedObject = plotObject, -1, "", MetaUsage.All);
+            }
+            return calculation;
         }
 
         protected override void DoActiveChanged(bool isNew)

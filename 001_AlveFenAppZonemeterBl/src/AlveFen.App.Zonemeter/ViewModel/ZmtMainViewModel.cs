@@ -153,7 +153,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
 
             if (project != null)
             {
-                project.ProjectContext.Close();
+                if (!project.ProjectContext.Close()) { return; }
             }
             else
             {

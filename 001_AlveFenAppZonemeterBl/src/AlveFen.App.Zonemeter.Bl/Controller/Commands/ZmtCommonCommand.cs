@@ -102,7 +102,7 @@ namespace AlveFen.App.Zonemeter.Controller
 			switch (this.Key)
 			{
 				case CmdPageClose:
-					ZmtMainViewModel.GetInstance().ClosePage(this.TargetObject as MvcViewModel);
+					DispatchUI(() => ZmtMainViewModel.GetInstance().ClosePage(this.TargetObject as MvcViewModel));
 					break;
 				case "CmdUndo":
 					this.ProjectContext.UndoManager.ExecuteUndo();
