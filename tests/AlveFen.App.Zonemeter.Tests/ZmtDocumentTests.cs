@@ -39,6 +39,8 @@ namespace AlveFen.App.Zonemeter.Tests
 
             Assert.Equal(path, context.FilePath);
             Assert.False(context.HaveChanges);
+            Assert.Equal("Flat.zmp", (string)ZmtTestApp.ProjectPage(context).AsDynamic.Title);
+            Assert.EndsWith(" - Flat.zmp", (string)AlveFen.App.Zonemeter.ViewModel.ZmtMainViewModel.GetInstance().AsDynamic.Title);
             var document = XDocument.Load(path);
             Assert.True(document.TryReadFFEFormat(out var format));
             Assert.Equal("ZONEmeter", format.Product);
