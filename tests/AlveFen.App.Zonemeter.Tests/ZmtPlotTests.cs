@@ -45,6 +45,9 @@ namespace AlveFen.App.Zonemeter.Tests
 
             Assert.Contains(polygon, context.Selected);
             Assert.Equal(new[] { P(50, 0), P(450, 0), P(450, 300), P(50, 300) }, polygon.Points);
+
+            ZmtTestApp.Execute("Common", "CmdUndo"); // the whole drag is one step
+            Assert.Equal(new[] { P(0, 0), P(400, 0), P(400, 300), P(0, 300) }, polygon.Points);
         }
 
         [Fact]

@@ -28,9 +28,21 @@ namespace AlveFen.App.Zonemeter.Model
         [OneToMany(true, MetaUsage.All)]
         public IEnumerable<ZmtPlotLayer> Layers { get; protected set; }
 
+        /// <summary>
+        /// Adds a polygon in front of the others, as one undo step (the insert tool calls it outside of a command).
+        /// </summary>
         public ZmtPlotPolygon AddPolygon(IEnumerable<DoublePoint> points)
         {
-            return this.MetaSession.InsertReferenceInstance<ZmtPlotPolygon>(this, p => p.InsertPoints(points), 0);
+            var undoManager = this.MvcContext?.UndoManager;
+            undoManager?.BeginProcess();
+            try
+            {
+                return this.MetaSession.InsertReferenceInstance<ZmtPlotPolygon>(this, p => p.InsertPoints(points), 0);
+            }
+            finally
+            {
+                undoManager?.EndProcess();
+            }
         }
     }
 }

@@ -37,6 +37,9 @@ namespace AlveFen.App.Zonemeter.Model
             }
         }
 
+        /// <summary>
+        /// Moves the vertexes to the points, as one undo step (the polygon editor calls it outside of a command).
+        /// </summary>
         public void ChangePoints(IEnumerable<DoublePoint> points)
         {
             if (points.SequenceEqual(this.Points))
@@ -44,6 +47,8 @@ namespace AlveFen.App.Zonemeter.Model
                 return;
             }
 
+            var undoManager = this.MvcContext?.UndoManager;
+            undoManager?.BeginProcess();
             this.BeginChange(MetaUsage.Undo);
             try
             {
@@ -69,6 +74,7 @@ namespace AlveFen.App.Zonemeter.Model
             finally
             {
                 this.EndChange();
+                undoManager?.EndProcess();
             }
         }
     }
