@@ -82,8 +82,7 @@ namespace AlveFen.App.Zonemeter.Tests
             ZmtTestApp.UI.FileName = newPath;
             ZmtTestApp.UI.Messages.Clear();
             ZmtTestApp.UI.ConfirmAnswer = true;
-            Assert.True(ZmtProjectContext.CloseAll());
-            ZmtTestApp.Settle();
+            ZmtTestApp.Execute("Project", "CmdDocumentCloseAll");
 
             Assert.Equal(2, ZmtTestApp.UI.Messages.Count(m => m == "Message_Document_Save"));
             Assert.Empty(ZmtProjectContext.ProjectContexts);
