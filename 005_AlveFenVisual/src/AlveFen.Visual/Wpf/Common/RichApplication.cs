@@ -50,6 +50,7 @@ namespace AlveFen.Wpf.Common {
             uiTimer.Start();
             
             InitAppController().Startup();
+            AppController.GetInstance().UIMediator.InitCulture();
             logger = AppController.GetInstance().CreateLogger(this);
             if (SplashScreen.Execute()) {
                 base.OnStartup(e);
@@ -106,7 +107,7 @@ namespace AlveFen.Wpf.Common {
                     }
                 } catch {
                 }
-                var message = e != null ? e.Message + Environment.NewLine + Environment.NewLine + e.Message : "";
+                var message = e != null ? e.Message + Environment.NewLine + Environment.NewLine + e.InnerException?.Message : "";
                 if (e != null && (Debugger.IsAttached || AppController.IsInstanceAssigned() && AppController.GetInstance().DebugMode)) {
                     message = e.ToString();
                 }
