@@ -1,0 +1,46 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Markup;
+using AlveFen.Common.App;
+
+namespace AlveFen.App.Zonemeter
+{
+    public partial class Views : ResourceDictionary
+    {
+        public Views()
+        {
+            InitializeComponent();
+        }
+
+        private void OnRecentDocumentClick(object sender, RoutedEventArgs e)
+        {
+            RecentDocuments.GetInstance().Open((string)((FrameworkContentElement)sender).DataContext);
+        }
+    }
+
+    /// <summary>
+    /// Loads a loose XAML file beside the program, such as the print template "Output/Default.xaml".
+    /// </summary>
+    public class XamlFileConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (!(value is string fileName))
+            {
+                return null;
+            }
+            using (var stream = File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName)))
+            {
+                return XamlReader.Load(stream);
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Binding.DoNothing;
+        }
+    }
+}
