@@ -54,15 +54,6 @@ namespace AlveFen.App.Zonemeter
             return button;
         }
 
-        private void OnPageSelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            // the commands act on the selected project: showing a project's tab selects its context
-            if (e.OriginalSource == pages)
-            {
-                (pages.SelectedItem as ZmtProjectViewModel)?.ProjectContext.Select();
-            }
-        }
-
         protected override void OnClosing(CancelEventArgs e)
         {
             e.Cancel = !ZmtAppController.GetInstance().CanShutdown();

@@ -41,6 +41,21 @@ namespace AlveFen.App.Zonemeter.Tests
         }
 
         [Fact]
+        public void SelectingAProjectsPage_PointsTheCommandsAtThatProject()
+        {
+            var first = ZmtTestApp.NewProject();
+            ZmtTestApp.Execute("Project", "CmdDocumentNew");
+            var second = ZmtProjectContext.SelectedProjectContext;
+            Assert.NotSame(first, second);
+
+            ZmtMainViewModel.GetInstance().AsDynamic.SelectedPage = ZmtTestApp.ProjectPage(first);
+            ZmtTestApp.Settle();
+
+            Assert.Same(first, ZmtProjectContext.SelectedProjectContext);
+            Assert.Same(first, ZmtTestApp.Start().Commands.Context);
+        }
+
+        [Fact]
         public void Navigation_ToThePrintPreviewAndBack()
         {
             var context = ZmtTestApp.NewProject();

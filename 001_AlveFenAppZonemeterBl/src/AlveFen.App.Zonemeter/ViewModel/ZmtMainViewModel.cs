@@ -58,6 +58,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
                                                                  if (v != null)
                                                                  {
                                                                      ((dynamic)v).IsSelected = true;
+                                                                     (v as ZmtProjectViewModel)?.ProjectContext.Select();
                                                                  }
 
                                                                  RefreshTitle(v as MvcViewModel);
