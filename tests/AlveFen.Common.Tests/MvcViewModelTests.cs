@@ -11,7 +11,7 @@ namespace AlveFen.Common.Tests
     public class MvcTestRoom : RichObservableObject
     {
         [Column]
-        public string Name { get; set; }
+        public string Name { get; internal set; }   // as the products' models: written through the view model
 
         [Column]
         public int Position { get; set; }

@@ -436,7 +436,7 @@ namespace AlveFen.FFrx.Mvc
             if (injection?.Setter != null)
                 value = injection.Setter(this, value);
             var property = observable is MvcViewModel ? null : FindProperty(observable, name);
-            if (property != null && property.GetSetMethod() != null)
+            if (property != null && property.GetSetMethod(true) != null)
             {
                 // in einer Änderung des Observables: Undo-Schritt und Meldung an die Observer
                 Action write = () => property.SetValue(observable, property.PropertyType.CastValue(value, property.PropertyType.IsNullable()));
