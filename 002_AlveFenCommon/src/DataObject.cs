@@ -325,7 +325,7 @@ namespace AlveFen.Common.Objects
         /// <param name="ignorethis">true to skip this instance; otherwise, false.</param>
         /// <param name="skiptothis">true to start at to this instance; otherwise, false.</param>
         /// <param name="compute">if true, Compute(), otherwise RefreshObserver().</param>
-        protected void RefreshSiblingItems(bool ignorethis, bool skiptothis, bool compute)
+        protected void RefreshSiblingItems(bool ignorethis, bool skiptothis, bool compute = false)
         {
             var items = GetSiblingItems(onlyactive: false);
 

@@ -574,7 +574,7 @@ namespace AlveFen.FFrx.MetaData
             var arrow = expression.IndexOf("=>", StringComparison.Ordinal);
             var parameter = Expression.Parameter(itType, arrow < 0 ? "it" : expression.Substring(0, arrow).Trim());
             var body = arrow < 0 ? expression : expression.Substring(arrow + 2);
-            return System.Linq.Dynamic.Core.DynamicExpressionParser.ParseLambda(new[] { parameter }, (Type)null, body).Compile();
+            return System.Linq.Dynamic.Core.DynamicExpressionParser.ParseLambda(new System.Linq.Dynamic.Core.ParsingConfig { AllowEqualsAndToStringMethodsOnObject = true }, new[] { parameter }, (Type)null, body).Compile();
         }
 
         private delegate object ValueGetter(object instance);

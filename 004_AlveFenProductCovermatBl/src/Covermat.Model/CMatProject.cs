@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using AlveFen.FFrx.Base;
 using AlveFen.FFrx.Common;
 using AlveFen.FFrx.Common.Attributes;
 using AlveFen.FFrx.Common.Objects;
-using AlveFen.FFrx.Converters;
 using AlveFen.FFrx.Diagnostics;
 using AlveFen.FFrx.Mvc;
 
@@ -14,11 +12,9 @@ using AlveFen.Common;
 using AlveFen.Common.App;
 using AlveFen.Common.Geometry;
 using AlveFen.Common.Objects;
-using AlveFen.Common.Product;
 using AlveFen.Common.BinPacking1D;
 
 using AlveFen.Product.Covermat.Controller;
-using AlveFen.Product.Covermat.Model.Contract;
 
 namespace AlveFen.Product.Covermat.Model
 {

@@ -9,7 +9,7 @@ namespace AlveFen.Product.Covermat.Model
 {
     public class CMatUnitSettings
     {
-        [Column("", XtDataType.Int), InitValue(SizeUnitId.mm)]
+        [Column("", XtDataType.Int32), InitValue(SizeUnitId.mm)]
         public SizeUnitId SizeUnitId { get; protected set; }
 
         [OneToOne("", false)]
@@ -17,7 +17,7 @@ namespace AlveFen.Product.Covermat.Model
 
         //  AngleUnitId
 
-        [Column("", XtDataType.Int), InitValue(AngleUnitId.dd)]
+        [Column("", XtDataType.Int32), InitValue(AngleUnitId.dd)]
         public AngleUnitId AngleUnitId { get; protected set; }
 
         [OneToOne("", false)]
@@ -32,22 +32,22 @@ namespace AlveFen.Product.Covermat.Model
 
         //  ScaleDividend
 
-        [Column("", XtDataType.Int), InitValue(1)]
+        [Column("", XtDataType.Int32), InitValue(1)]
         public int ScaleDividend { get; protected set; }
 
         //  ScaleDivisor
 
-        [Column("", XtDataType.Int), InitValue(50)]
+        [Column("", XtDataType.Int32), InitValue(50)]
         public int ScaleDivisor { get; protected set; }
 
         //  ScaleSize
 
-        [Column("", XtDataType.Int), InitValue(10)]
+        [Column("", XtDataType.Int32), InitValue(10)]
         public int ScaleSize { get; protected set; }
 
         //  ScaleRaster
 
-        [Column("", XtDataType.Int), InitValue(10)]
+        [Column("", XtDataType.Double), InitValue(10)]
         public double ScaleRaster { get; protected set; }
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using AlveFen.FFrx.Converters;
 
 using AlveFen.Common.App;
 using AlveFen.Common.Geometry;

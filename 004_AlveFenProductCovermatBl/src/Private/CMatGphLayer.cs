@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using AlveFen.FFrx.Converters;
 using AlveFen.FFrx.Mvc;
 
 using AlveFen.Common.Geometry;

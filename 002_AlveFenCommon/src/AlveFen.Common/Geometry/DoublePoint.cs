@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using AlveFen.FFrx.Common.Attributes;
 
 namespace AlveFen.Common.Geometry
 {
@@ -19,12 +20,14 @@ namespace AlveFen.Common.Geometry
             isSet = true;
         }
 
+        [Column]
         public double X
         {
             get { return x; }
             set { x = value; isSet = true; }
         }
 
+        [Column]
         public double Y
         {
             get { return y; }

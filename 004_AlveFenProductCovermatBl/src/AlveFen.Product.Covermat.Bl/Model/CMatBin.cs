@@ -1,7 +1,6 @@
 using AlveFen.FFrx.Common;
 using AlveFen.FFrx.Common.Attributes;
 using AlveFen.Common.Geometry;
-using AlveFen.Common.Calc;
 using AlveFen.Common.App;
 using AlveFen.Common.Objects;
 using AlveFen.Common.BinPacking1D;

@@ -1,6 +1,5 @@
 using System.Linq;
 using AlveFen.FFrx.Common;
-using AlveFen.FFrx.Common.Core;
 using AlveFen.FFrx.Mvc;
 using AlveFen.Product.Covermat.Model;
 

@@ -1,5 +1,6 @@
 using System;
 using AlveFen.FFrx.Mvc;
+using AlveFen.FFrx.Threading;
 using AlveFen.Product.Covermat.Model;
 
 namespace AlveFen.Product.Covermat.Controller
@@ -41,7 +42,7 @@ namespace AlveFen.Product.Covermat.Controller
 
 		protected override bool NeedsRefresh()
 		{
-			return UIDispatcher.IdleCount <= 10;
+			return UIDispatcher.GetInstance().IdleCount <= 10;
 		}
 
 		protected override bool DoCanExecute()

@@ -1,6 +1,5 @@
 using AlveFen.FFrx.Mvc;
 using AlveFen.Common.Mvc;
-using AlveFen.Common.Doc;
 using AlveFen.Product.Covermat.Model;
 
 namespace AlveFen.Product.Covermat.ViewModel

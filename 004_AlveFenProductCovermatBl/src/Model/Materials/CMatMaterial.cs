@@ -1,8 +1,8 @@
 namespace AlveFen.Product.Covermat.Model
 {
-    using Common;
-    using Common.App;
-    using Common.Objects;
+    using AlveFen.Common;
+    using AlveFen.Common.App;
+    using AlveFen.Common.Objects;
     using AlveFen.FFrx.Common;
     using AlveFen.FFrx.Common.Attributes;
     using System;
@@ -28,7 +28,7 @@ namespace AlveFen.Product.Covermat.Model
         public string Name { get; internal set; } // 名称（自动生成：类型+序号）
 
         [Column(XtDataType.Boolean, MetaUsage.All)]
-        [InitValueExpression("p => p.Position = 1")]
+        [InitValueExpression("p => p.Position == 1")]
         public bool Default
         {
             get { return ((ParentProject != null)

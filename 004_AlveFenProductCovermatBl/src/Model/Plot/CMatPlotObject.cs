@@ -1,9 +1,9 @@
 namespace AlveFen.Product.Covermat.Model
 {
-    using Common;
-    using Common.App;
-    using Common.Geometry;
-    using Common.Objects;
+    using AlveFen.Common;
+    using AlveFen.Common.App;
+    using AlveFen.Common.Geometry;
+    using AlveFen.Common.Objects;
     using AlveFen.FFrx.Common;
     using AlveFen.FFrx.Common.Attributes;
     using System;

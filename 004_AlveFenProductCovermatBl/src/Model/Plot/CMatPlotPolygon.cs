@@ -1,8 +1,8 @@
 namespace AlveFen.Product.Covermat.Model
 {
-    using Common;
-    using Common.Geometry;
-    using Common.Objects;
+    using AlveFen.Common;
+    using AlveFen.Common.Geometry;
+    using AlveFen.Common.Objects;
     using AlveFen.FFrx.Common;
     using AlveFen.FFrx.Common.Attributes;
     using System;

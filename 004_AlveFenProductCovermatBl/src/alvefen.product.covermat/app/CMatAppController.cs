@@ -23,7 +23,7 @@ namespace AlveFen.Product.Covermat.Controller
             {
                 instance = new CMatAppController();
             }
-            if (!instance.GetType().IsAssignableFrom(typeof(CMatAppController)))
+            if (!(instance is CMatAppController))
             {
                 throw new InvalidOperationException("Invalid AppObject-Instance!");
             }

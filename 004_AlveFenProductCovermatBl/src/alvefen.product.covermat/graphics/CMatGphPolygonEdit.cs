@@ -81,7 +81,7 @@ namespace AlveFen.Product.Covermat.Graphics
             
             if (p != null)
             {
-                Observable.MvcContext.UpdateSelection(p);
+                Observable.MvcContext.UpdateSelection(p, true);
             }
             else {
                 Observable.MvcContext.UnSelectAll(typeof(CMatPlotPolygonVertex));

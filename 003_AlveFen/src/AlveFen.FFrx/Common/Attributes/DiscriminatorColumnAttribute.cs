@@ -10,8 +10,9 @@ namespace AlveFen.FFrx.Common.Attributes
         {
         }
 
+        // unnamed, the discriminator column is called "Type", as the named ones are
         public DiscriminatorColumnAttribute(XtDataType dataType, MetaUsage usage)
-            : base("", dataType, 0, 0, false, false, false, usage)
+            : base("Type", dataType, 0, 0, false, false, false, usage)
         {
         }
     }

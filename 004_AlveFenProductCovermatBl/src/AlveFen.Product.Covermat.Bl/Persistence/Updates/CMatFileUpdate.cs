@@ -32,7 +32,7 @@ namespace AlveFen.Product.Covermat.Controller.Updates
 			{
 				updates = new Dictionary<Version, CMatFileUpdate>();
 
-				var updateTypes = typeof(CMatFileUpdate).GetAssembly().GetTypes()
+				var updateTypes = typeof(CMatFileUpdate).Assembly.GetTypes()
 					.Where(t => !t.IsAbstract && typeof(CMatFileUpdate).IsAssignableFrom(t));
 
 				foreach (Type updateType in updateTypes)

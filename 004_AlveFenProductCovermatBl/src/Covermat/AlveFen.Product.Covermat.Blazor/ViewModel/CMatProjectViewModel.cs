@@ -11,7 +11,7 @@ namespace AlveFen.Product.Covermat.ViewModel
 	/// Represents the view model for a project.
 	/// </summary>
 	public class CMatProjectViewModel
-		: Common.Mvc.RichViewModel
+		: AlveFen.Common.Mvc.RichViewModel
 		, IMvcObserver<CMatProject>
 		, IMvcObserver<CMatPlot>
 	{

@@ -11,14 +11,12 @@ using AlveFen.FFrx.Common;
 using AlveFen.FFrx.Threading;
 using AlveFen.FFrx.Diagnostics;
 using AlveFen.FFrx.Persistence.Xml;
-using AlveFen.FFrx.Persistence.Xml.FrxXmlCommon;
 using AlveFen.Common.Persistence.Xml;
 using AlveFen.Common.Mvc;
 using AlveFen.Common.App;
 
 using AlveFen.Product.Covermat.Model;
 using AlveFen.Product.Covermat.ViewModel;
-using AlveFen.Product.Covermat.VisualModel;
 using AlveFen.Product.Covermat.Common;
 using AlveFen.Product.Covermat.Controller.Updates;
 
@@ -157,6 +155,10 @@ namespace AlveFen.Product.Covermat.Controller
     #endregion
 
     #region Context
+
+    // command categories of the plot's objects and vertices
+    public const string PlotObject = "PlotObject";
+    public const string PlotPolygonVertex = "PlotPolygonVertex";
 
     public static IEnumerable<CMatProjectContext> ProjectContexts
     {

@@ -3,7 +3,6 @@ using AlveFen.Common.Graphics;
 using AlveFen.Common.Mvc;
 using AlveFen.FFrx.Mvc;
 using AlveFen.Product.Covermat.Model;
-using static System.Linq.EnumerableExtension;
 using CMatProj = AlveFen.Product.Covermat.Model.CMatProject;
 using CMatSegVariant = AlveFen.Product.Covermat.Model.CMatSegmentVariant;
 using CMatSegVariantGeometry = AlveFen.Product.Covermat.Graphics.CMatGphSegment;
