@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using AlveFen.Common.App;
+using AlveFen.Common.Geometry;
 using AlveFen.Common.Tests;
 using AlveFen.FFrx.Mvc;
 using AlveFen.Product.Covermat.Controller;
@@ -54,6 +55,10 @@ namespace AlveFen.Product.Covermat.Tests
                 catch (Exception e) { error = e; }
                 finally { done = true; }
             });
+            // the UI is pumped once the work is done, as a busy UI thread would (the model is not read half computed)
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!done && watch.ElapsedMilliseconds < 2000)
+                AlveFen.FFrx.Threading.Dispatcher.Sleep(1);
             Pump(() => done);
             Pump(() => false, 50);
             if (error != null)
@@ -73,10 +78,32 @@ namespace AlveFen.Product.Covermat.Tests
         /// <summary>A new project (New), selected, with the command set's context on it.</summary>
         public static CMatProjectContext NewProject()
         {
-            Run(RichCommandKeys.Project, "CmdDocumentNew");
+            Run("Project", "CmdDocumentNew");
             Pump(() => CMatProjectContext.SelectedProjectContext != null && CMatAppController.GetInstance().Commands.Context != null);
             return CMatProjectContext.SelectedProjectContext;
         }
+
+        /// <summary>
+        /// A new project with one material (20 wide), a 1000 x 500 rectangle selected in the first layer,
+        /// and a flooring on it whose first partition has the default length (100).
+        /// </summary>
+        public static CMatProjectContext FlooredProject()
+        {
+            var context = NewProject();
+            var plot = context.Project.Plots.First();
+            Run("Material", "CmdNew");
+            CMatPlotPolygon polygon = null;
+            Run(() => polygon = plot.AddPolygon(new[] { P(0, 0), P(1000, 0), P(1000, 500), P(0, 500) }));
+            Run(() => context.Select(polygon));
+            Run("Covering", "CmdCoveringCreateFlooring");
+            Run("Covering", "CmdFlooringPartitionNew");
+            return context;
+        }
+
+        public static DoublePoint P(double x, double y) => new DoublePoint(x, y);
+
+        public static CMatFlooring Flooring(CMatProjectContext context) =>
+            context.Project.Plots.First().Layers.First().Coverings.OfType<CMatFlooring>().Single();
 
         public static void CloseAll()
         {
@@ -84,11 +111,12 @@ namespace AlveFen.Product.Covermat.Tests
             Run(() => CMatProjectContext.CloseAll());
         }
 
-        public static string TempFile(string name) => Path.Combine(UI.Folder, name);
-    }
-
-    internal static class RichCommandKeys
-    {
-        public const string Project = "Project";
+        /// <summary>A path for a document, outside the application folder (files there are saved "as").</summary>
+        public static string TempFile(string name)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "cmat-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, name);
+        }
     }
 }

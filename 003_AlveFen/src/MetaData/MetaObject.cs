@@ -276,7 +276,8 @@ namespace AlveFen.FFrx.MetaData
                 return false;
             }
 
-            if (QueryIValueAccessSetter(instance, out var iValueAccessSetter))
+            // a value-typed member holds no value access: its getter (perhaps a computed one) is not asked
+            if (!MemberType.IsValueType && QueryIValueAccessSetter(instance, out var iValueAccessSetter))
             {
                 return (iValueAccessSetter.CanWriteValueAccess);
             }

@@ -52,6 +52,9 @@ namespace AlveFen.FFrx.MetaData
 
         public bool Composite { get { return referenceAttribute.Composite; } }
 
+        /// <summary>A computed reference (IsReadOnly in its attribute): no change of it is a change of the document.</summary>
+        public bool IsReadOnly { get { return referenceAttribute.IsReadOnly; } }
+
         public MetaEntity ReferenceEntity { get { return (Entity.Session.TryGetEntity(ReferenceType, out var entity, MetaUsage.All) ? entity : null); } }
 
         public override MetaUsage Usage

@@ -212,7 +212,7 @@ namespace AlveFen.Product.Covermat.Model
                         material = segmentVariant.Material;
 
                         binpacker = new BinPacker1D<CMatBin, CMatSegmentVariant>();
-                        binpacker.Bins.AddRange(this.Bins.Where(b => b.Material == material));
+                        binpacker.Bins.AddRange(this.Bins.Where(b => b.IsActive && b.Material == material));
                         binpacker.CutWidth = material.CutWidth;
                     }
 

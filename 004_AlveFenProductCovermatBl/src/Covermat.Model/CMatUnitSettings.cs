@@ -1,5 +1,6 @@
 using System.Linq;
 
+using AlveFen.FFrx.Common;
 using AlveFen.FFrx.Common.Attributes;
 using AlveFen.FFrx.Common.Objects;
 
@@ -12,7 +13,7 @@ namespace AlveFen.Product.Covermat.Model
         [Column("", XtDataType.Int32), InitValue(SizeUnitId.mm)]
         public SizeUnitId SizeUnitId { get; protected set; }
 
-        [OneToOne("", false)]
+        [OneToOne("", false, MetaUsage.Internal)]
         public SizeUnit SizeUnit => SizeUnit.GetSizeUnitById(this.SizeUnitId);
 
         //  AngleUnitId
@@ -20,7 +21,7 @@ namespace AlveFen.Product.Covermat.Model
         [Column("", XtDataType.Int32), InitValue(AngleUnitId.dd)]
         public AngleUnitId AngleUnitId { get; protected set; }
 
-        [OneToOne("", false)]
+        [OneToOne("", false, MetaUsage.Internal)]
         public AngleUnit AngleUnit
         {
             get => AngleUnit.GetSet().Where(u => u.Id == this.AngleUnitId).SingleOrDefault();

@@ -142,15 +142,15 @@ namespace AlveFen.FFrx.MetaData
 
         public T InsertReferenceInstance<T>(object instance, Action<T> initialize = null, int index = -1, string name = "", MetaUsage usage = MetaUsage.All)
         {
-            var result = CreateInstance<T>(instance);
-            InsertReferenceInstance(instance, result, initialize, index, name, usage);
-            return result;
+            return (T)InsertReferenceInstance(typeof(T), instance, initialize == null ? null : o => initialize((T)o), index, name, usage);
         }
 
+        /// <summary>The init values are set once the new instance stands in its list (they may read its position there).</summary>
         public object InsertReferenceInstance(Type referenceType, object instance, Action<object> initialize = null, int index = -1, string name = "", MetaUsage usage = MetaUsage.All)
         {
-            var result = CreateInstance(referenceType, instance);
-            InsertReferenceInstance(instance, result, initialize, index, name, usage);
+            var entity = GetEntity(referenceType, MetaUsage.All);
+            var result = entity.CreateInstance(instance, false);
+            InsertReferenceInstance(instance, result, o => { entity.InitInstance(o); initialize?.Invoke(o); }, index, name, usage);
             return result;
         }
 
@@ -244,7 +244,7 @@ namespace AlveFen.FFrx.MetaData
                 {
                     var changeLog = instance as ISerializeChangeLog;
                     if (changeLog != null)
-                        foreach (var reference in entity.References(usage).Where(r => !r.Composite))
+                        foreach (var reference in entity.References(usage).Where(r => !r.Composite && !r.IsReadOnly && r.CanAddReferenceInstance(instance)))
                         {
                             object o;
                             if (!changeLog.TryGetChangeLogValue(reference.Name, out o))

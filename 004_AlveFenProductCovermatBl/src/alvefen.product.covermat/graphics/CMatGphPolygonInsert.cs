@@ -52,7 +52,7 @@ namespace AlveFen.Product.Covermat.Graphics
             {
                 if (points.Length > 2)
                 {
-                    Observable.AddPolygon(Points);
+                    Observable.AddPolygon(points);
                 }
                 Observable.ParentProject.ProjectContext.PlotMode = CMatPlotMode.Move;
                 ClearVertices();

@@ -50,9 +50,11 @@ namespace AlveFen.Product.Covermat.Controller.Updates
 						layerCoveringsElement.Add(newCovering);
 						newCovering.Add(new XAttribute("Type", "Flooring"));
 						newCovering.Add(new XAttribute("Id", covering.Attribute("Id").Value));
-						newCovering.Value = covering.Value.Replace("CMatCoveringPartition", "CMatFlooringPartition");
+						newCovering.Add(covering.Elements());
+						foreach (var partition in newCovering.Descendants("CMatCoveringPartition"))
+							partition.Name = "CMatFlooringPartition";
 
-						foreach (var partition in newCovering.Elements("CMatFlooringPartition"))
+						foreach (var partition in newCovering.Descendants("CMatFlooringPartition"))
 						{
 							partition.Add(new XElement("LengthShift", covering.Element("LengthShift").Value));
 							partition.Add(new XElement("LengthShiftIncrement", covering.Element("LengthShiftIncrement").Value));

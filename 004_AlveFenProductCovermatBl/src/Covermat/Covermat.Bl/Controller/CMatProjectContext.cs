@@ -327,6 +327,8 @@ namespace AlveFen.Product.Covermat.Controller
 
             // load project
           this.Project = this.XmlSession.Deserialize<CMatProject>(doc, this);
+          foreach (var covering in this.Project.Coverings) // segments are computed, not loaded
+            covering.Compute();
           this.FilePath = filePath;
           RecentDocuments.GetInstance().Add(this.FilePath);
 

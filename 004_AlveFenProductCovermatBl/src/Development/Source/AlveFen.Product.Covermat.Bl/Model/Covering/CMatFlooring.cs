@@ -96,7 +96,7 @@ namespace AlveFen.Product.Covermat.Model
             }
         }
 
-        [OneToMany()]
+        [OneToMany(true, MetaUsage.All)]
         public IEnumerable<CMatFlooringPartition> Partitions { get; protected set; }
 
         [OneToMany(IsReadOnly = true)]
