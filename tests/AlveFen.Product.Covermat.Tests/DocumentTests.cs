@@ -41,5 +41,90 @@ namespace AlveFen.Product.Covermat.Tests
             Assert.Equal(200, Flooring(opened).Segments.Count());   // 50 strips of 400, cut into 4 pieces of 100
             Assert.False(opened.HaveChanges);
         }
+
+        [Fact]
+        public void CloseAsksToSaveAChangedProject_SaveAllAndCloseAllTakeEveryProject()
+        {
+            Start();
+            var first = FlooredProject();
+            var second = NewProject();
+            var firstPath = TempFile("first.cmp");
+            var secondPath = TempFile("second.cmp");
+            Run(() => first.SaveToFile(firstPath));
+            Run(() => second.SaveToFile(secondPath));
+            Run("Material", "CmdNew");                                 // a change in the selected (second) project
+            Run(() => first.Select());
+            Run("Covering", "CmdFlooringPartitionNew");               // and one in the first
+            Assert.True(first.HaveChanges && second.HaveChanges);
+
+            Run("Project", "CmdDocumentSaveAll");
+            Assert.False(first.HaveChanges || second.HaveChanges);
+            Assert.Equal(2, Flooring(first).Partitions.Count());
+            Assert.Contains("<CMatMaterial", File.ReadAllText(secondPath));
+
+            Run("Material", "CmdNew");
+            UI.ConfirmAnswer = false;                                   // "save?" - no
+            Run("Project", "CmdDocumentClose");
+            Assert.Contains("Message_Document_Save", UI.Messages);
+            Assert.Null(first.Project);
+            Assert.Equal(2, XDocument.Load(firstPath).Descendants("Partitions").Elements().Count());
+
+            Run("Project", "CmdDocumentNew");
+            Assert.Equal(2, CMatProjectContext.ProjectContexts.Count());
+            Run("Project", "CmdDocumentCloseAll");
+            Assert.Empty(CMatProjectContext.ProjectContexts);
+        }
+
+        [Fact]
+        public void AVersion10File_OpensThroughTheUpdates_WithItsPartitions_AndIsSavedAs15()
+        {
+            Start();
+            var path = TempFile("old.cmp");
+            File.WriteAllText(path, @"<?xml version=""1.0"" encoding=""utf-8""?>
+<?ffe-format Product=""COVERmat"" Version=""1.0.0.0"" FileFormat=""cmp"" FileVersion=""1.0""?>
+<CMatProject>
+  <Materials>
+    <CMatMaterial Id=""1""><Name>Oak</Name><Default>true</Default><Width>20</Width></CMatMaterial>
+  </Materials>
+  <Plots>
+    <CMatPlot Id=""2"">
+      <Objects>
+        <CMatPlotObject Type=""Polygon"" Id=""3"">
+          <Name>Room</Name>
+          <Vertexes>
+            <CMatPlotPolygonVertex Id=""4""><X>0</X><Y>0</Y></CMatPlotPolygonVertex>
+            <CMatPlotPolygonVertex Id=""5""><X>1000</X><Y>0</Y></CMatPlotPolygonVertex>
+            <CMatPlotPolygonVertex Id=""6""><X>1000</X><Y>500</Y></CMatPlotPolygonVertex>
+            <CMatPlotPolygonVertex Id=""7""><X>0</X><Y>500</Y></CMatPlotPolygonVertex>
+          </Vertexes>
+          <Coverings>
+            <CMatCovering Id=""8"">
+              <LengthShift>50</LengthShift>
+              <LengthShiftIncrement>0</LengthShiftIncrement>
+              <Partitions>
+                <CMatCoveringPartition Id=""9""><Length>100</Length><Material><CMatMaterial Id=""1"" /></Material></CMatCoveringPartition>
+              </Partitions>
+            </CMatCovering>
+          </Coverings>
+        </CMatPlotObject>
+      </Objects>
+    </CMatPlot>
+  </Plots>
+</CMatProject>");
+
+            UI.ConfirmAnswer = true;                                    // convert it, and keep a backup
+            Run(() => new CMatProjectContext().OpenFromFile(path));
+
+            var opened = CMatProjectContext.SelectedProjectContext;
+            var partition = Flooring(opened).Partitions.Single();
+            Assert.Equal(100, partition.Length);
+            Assert.Equal(50, partition.LengthShift);
+            Assert.Equal("Oak", partition.Material.Name);
+            Assert.Same(opened.Project.Plots.Single().Objects.Single(), Flooring(opened).AttachedObject);
+            Assert.NotEmpty(Flooring(opened).Segments);
+            Assert.Contains("FileVersion=\"1.5\"", File.ReadAllText(path));  // saved right after the update
+            Assert.Equal("50", XDocument.Load(path).Descendants("Partitions").Elements().Single().Element("LengthShift").Value);
+            Assert.True(File.Exists(Path.ChangeExtension(path, ".bak.cmp")));
+        }
     }
 }

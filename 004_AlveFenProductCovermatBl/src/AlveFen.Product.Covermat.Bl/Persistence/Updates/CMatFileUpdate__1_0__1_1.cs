@@ -18,7 +18,8 @@ namespace AlveFen.Product.Covermat.Controller.Updates
 
 		protected override XDocument Execute(XDocument document)
 		{
-			var layerAutoId = 1;
+			// new layer ids follow the document's ids (the ids are document-wide from 1.4 on)
+			var layerAutoId = document.XPathSelectElements("//*[@Id]").Select(e => (int)e.Attribute("Id")).DefaultIfEmpty().Max() + 1;
 			var plots = document.XPathSelectElements("CMatProject/Plots/CMatPlot");
 
 			foreach (var plot in plots)
