@@ -44,6 +44,8 @@ namespace AlveFen.Product.Covermat.Tests
             Run(() => command.Execute());
         }
 
+        public static MvcCommand Command(string category, string key) => CMatAppController.GetInstance().Commands[category][key];
+
         /// <summary>Runs an action on the work dispatcher, as commands and editors do, and pumps until it and its notifications are done.</summary>
         public static void Run(Action action)
         {

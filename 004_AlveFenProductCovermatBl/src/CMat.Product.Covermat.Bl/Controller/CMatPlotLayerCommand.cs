@@ -40,7 +40,7 @@ namespace AlveFen.Product.Covermat.Controller
 				case CmdPlotLayerDelete:
 				{
 					CMatPlotLayer layer = MvcContext.Selected.SelectSingle<CMatPlotLayer>(typeof(CMatPlot));
-					if (layer != null) return layer.ParentPlot.Layers.Count() > 1;
+					if (layer != null) return layer.ParentPlot.Layers.Count(l => l.IsActive) > 1;
 					break;
 				}
 				default: return false;

@@ -33,7 +33,7 @@ namespace AlveFen.Product.Covermat.Controller
 				case CmdPlotPolygonVertexNew: return vertex != null;
 				case CmdPlotPolygonVertexDelete:
 				{
-					if (vertex != null) return vertex.ParentPolygon.Vertexes.Count() > 3;
+					if (vertex != null) return vertex.ParentPolygon.Vertexes.Count(v => v.IsActive) > 3;
 					break;
 				}
 				default: return false;

@@ -20,7 +20,7 @@ namespace AlveFen.Product.Covermat.Model
         [Component(MetaUsage.All)]
         public override IEnumerable<DoublePoint> Points
         {
-            get { return Vertexes.Select(e => e.Point); }
+            get { return Vertexes.Where(e => e.IsActive).Select(e => e.Point); } // deleted vertices stay in the list for undo
         }
 
         public void InsertPoints(IEnumerable<DoublePoint> points, MetaUsage usage = MetaUsage.Undo)
