@@ -46,7 +46,7 @@ namespace AlveFen.Product.Covermat.Model
         [Column]
         public bool IsValid
         {
-            get { return Width > 0 && Length >= 0 && CrossGap > (Length == 0 ? -1 : -Length); }
+            get { return IsActive && Width > 0 && Length >= 0 && CrossGap > (Length == 0 ? -1 : -Length); } // a deleted partition stays in the list for undo
         }
 
         [Column(MetaUsage = MetaUsage.All)]

@@ -75,7 +75,7 @@ namespace AlveFen.Product.Covermat.Model
             if (status == true)
             {
                 // Set new barrier:
-                if (GetBarrierStatus(barrier) == false && barrier != Parent)
+                if (GetBarrierStatus(barrier) == false && barrier != AttachedObject)
                 {
                     change = true;
                     MetaSession.AddReferenceInstance(this, barrier, -1, "BarrierObjects", MetaUsage.Persistent);
@@ -139,7 +139,7 @@ namespace AlveFen.Product.Covermat.Model
                 this.progress = execution.Progress;
 
                 this.RemoveSegments();
-                if (this.ParentLayer.IsActive == true)
+                if (this.IsActive && this.ParentLayer.IsActive == true) // a deleted covering has no segments
                 {
                     this.Segments = this.ComputeSegments();
                 }
