@@ -44,6 +44,10 @@ namespace AlveFen.Product.Covermat.Tests
             Run(() => command.Execute());
         }
 
+        /// <summary>The page of the project in the main view model.</summary>
+        public static CMatProjectViewModel ProjectPage(CMatProjectContext context) =>
+            Main.GetChildren("Pages").OfType<CMatProjectViewModel>().Single(p => p.Observable == context.Project);
+
         public static MvcCommand Command(string category, string key) => CMatAppController.GetInstance().Commands[category][key];
 
         /// <summary>Runs an action on the work dispatcher, as commands and editors do, and pumps until it and its notifications are done.</summary>
