@@ -113,7 +113,7 @@ namespace AlveFen.Product.Covermat.Controller
 			switch (Key)
 			{
 				case CmdNavigateBack: Navigation.NavigateBack(); break;
-				default: Navigation.NavigateChild(NavigationType); break;
+				default: Navigation.NavigateChild(NavigationType, true); break; // the edit pages are children of the list pages
 			}
 		}
 	}

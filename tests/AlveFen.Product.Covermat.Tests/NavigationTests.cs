@@ -1,0 +1,63 @@
+using System;
+using System.Linq;
+using AlveFen.Product.Covermat.Controller;
+using AlveFen.Product.Covermat.Model;
+using AlveFen.Product.Covermat.ViewModel;
+using Xunit;
+using static AlveFen.Product.Covermat.Tests.CMatTestApp;
+
+namespace AlveFen.Product.Covermat.Tests
+{
+    public class NavigationTests
+    {
+        [Fact]
+        public void PagesOfAProjectTab_NavigateAndBack_ClosePageShowsTheWelcomePage()
+        {
+            Start();
+            var context = NewProject();
+            var page = ProjectPage(context);
+            Type Current() => page.Navigation.Current.GetType();
+            Assert.Same(page, Main.AsDynamic.SelectedPage);
+            Assert.Equal(typeof(CMatOverviewViewModel), Current());
+
+            Run("Navigate", "CmdNavigateToPlots");
+            Assert.Equal(typeof(CMatPlotViewModel), Current());
+            Run("Navigate", "CmdNavigateToMaterials");
+            Assert.Equal(typeof(CMatMaterialsViewModel), Current());
+            Assert.True(Command("Navigate", "CmdNavigateToMaterials").IsChecked);
+            Run("Material", "CmdNew");
+            Run("Navigate", "CmdNavigateToMaterialsEdit");
+            Assert.Equal(typeof(CMatMaterialsViewModel.EditViewModel), Current());
+            Run("Bin", "CmdNew");
+            Run("Navigate", "CmdNavigateToBinsEdit");
+            Assert.Equal(typeof(CMatBinsViewModel.EditViewModel), Current());
+            Run("Navigate", "CmdNavigateToSegments");
+            Assert.Equal(typeof(CMatSegmentVariantsViewModel), Current());
+            Run("Project", "CmdDocumentPrint");
+            Assert.Equal(typeof(CMatPrintViewModel), Current());
+            Assert.Same(page, page.Navigation.Current.AsDynamic.PrintDataContext);
+            Run("Navigate", "CmdNavigateBack");
+            Assert.Equal(typeof(CMatSegmentVariantsViewModel), Current());
+
+            Run(() => page.AsDynamic.ClosePageCommand.Execute(true));
+            Assert.Null(context.Project);
+            Assert.IsType<CMatWelcomeViewModel>(Main.AsDynamic.SelectedPage);
+            Assert.Single(Main.GetChildren("Pages"));
+        }
+
+        [Fact]
+        public void UndoAndRedo_TakeBackAnEditAndDoItAgain()
+        {
+            Start();
+            var context = NewProject();
+            Run("Material", "CmdNew");
+            var material = context.Project.Materials.Single();
+
+            Run("Common", "CmdUndo");
+            Assert.False(material.IsActive);
+            Assert.True(Command("Common", "CmdRedo").IsEnabled);
+            Run("Common", "CmdRedo");
+            Assert.True(material.IsActive);
+        }
+    }
+}
