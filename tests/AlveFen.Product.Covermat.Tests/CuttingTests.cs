@@ -63,6 +63,12 @@ namespace AlveFen.Product.Covermat.Tests
             Assert.Equal(new[] { 0.0, 110, 220, 330, 440, 550, 660, 770, 880 }, variant.Segments.Select(s => s.Offset));
             var uncut = context.Project.UncutSegmentVariants.Single();
             Assert.Equal((180, 70), (uncut.CountUsed, uncut.CountNeed));
+
+            var page = ProjectPage(context).AsDynamic.Cutting;                 // the cutting page shows them
+            Run(() => context.UpdateObservers(context.Project, AlveFen.FFrx.Mvc.MvcObservableStatus.Refresh));
+            Assert.Single(page.CuttingVariants);
+            Assert.Equal(100.0, page.UncutSegmentVariants[0].Length);
+            Assert.True(page.UncutSegmentVariantsVisible);
         }
     }
 }

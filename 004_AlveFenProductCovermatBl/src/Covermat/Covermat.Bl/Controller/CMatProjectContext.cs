@@ -198,8 +198,11 @@ namespace AlveFen.Product.Covermat.Controller
       {
         // check update in (dirty)metasession
         if (this.lastUpdateObserverTicks != this.UpdateObserverTicks)
+        {
           this.haveChanges = this.IsActive &&
             (!expectedFileFormat.Compare(this.fileFormat) || this.MetaSession.HaveChanges(this.Project, MetaUsage.Undo));
+          this.lastUpdateObserverTicks = this.UpdateObserverTicks;
+        }
 
         return this.haveChanges;
       }

@@ -63,7 +63,7 @@ namespace AlveFen.Product.Covermat.ViewModel
             RegisterValueInjection("CuttingVariants.Scale", (p, v) => Scale);
 
             RegisterValueInjection(
-                "UncutSegmentVariants.Length", (p, v) => Math.Round((double)v, 2)
+                "UncutSegmentVariants.Length", (p, v) => Math.Round((double)p.Observable.SegmentVariant.Length, 2)
                 );
             RegisterValueInjection(
                 "UncutSegmentVariants.Scale", (p, v) => Scale
