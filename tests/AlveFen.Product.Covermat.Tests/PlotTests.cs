@@ -1,6 +1,8 @@
 using System.Linq;
 using AlveFen.Product.Covermat.Controller;
+using AlveFen.Common.Graphics;
 using AlveFen.Product.Covermat.Model;
+using AlveFen.Product.Covermat.ViewModel;
 using Xunit;
 using static AlveFen.Product.Covermat.Tests.CMatTestApp;
 
@@ -18,14 +20,23 @@ namespace AlveFen.Product.Covermat.Tests
             Run("Plot", "CmdPlotModeInsertPolygon");
             Assert.Equal(CMatPlotMode.InsertPolygon, context.PlotMode);
             Assert.True(Command("Plot", "CmdPlotModeInsertPolygon").IsChecked);
-            CMatPlotPolygon first = null, second = null;
-            Run(() => first = plot.AddPolygon(new[] { P(0, 0), P(100, 0), P(100, 100), P(0, 100) }));
+            var page = ProjectPage(context).GetChildren("Plots").OfType<CMatPlotViewModel>().Single();
+            IGphEditable canvas = page.Graphics;                        // clicks on the plot canvas, snapped to the raster of 10
+            foreach (var click in new[] { P(1, 2), P(99, 0), P(100, 101), P(0, 98) })
+            {
+                canvas.HandleTake(click, page.Scale);
+                canvas.HandleTakeRelease(click, page.Scale);
+            }
+            canvas.HandleComplete(P(0, 98), page.Scale);                // the second click of a double click ends the series
+            Pump(() => plot.Objects.Any() && context.PlotMode == CMatPlotMode.Move);
+            var first = (CMatPlotPolygon)plot.Objects.Single();
+            Assert.Equal(new[] { P(0, 0), P(100, 0), P(100, 100), P(0, 100) }, first.Points);
+            Assert.Equal(CMatPlotMode.Move, context.PlotMode);          // back to moving
+            CMatPlotPolygon second = null;
             Run(() => second = plot.AddPolygon(new[] { P(200, 0), P(300, 0), P(300, 100) }));
-            Run("Plot", "CmdPlotModeMove");
-            Assert.Equal(CMatPlotMode.Move, context.PlotMode);
             Assert.Equal(new[] { second, first }, plot.Objects);       // a new polygon comes first
 
-            Run(() => first.ChangePoints(new[] { P(0, 0), P(120, 0), P(120, 100), P(0, 100) }));   // moved
+            Run(() => first.ChangePoints(new[] { P(0, 0), P(120, 0), P(120, 100), P(0, 100) }));   // moved, as the editor writes it
             Assert.Equal(P(120, 0), first.Vertexes.ElementAt(1).Point);
 
             Run(() => { context.Select(first); context.Select(first.Vertexes.ElementAt(1)); });
