@@ -66,7 +66,7 @@ namespace AlveFen.Product.Covermat.Tests
             Run(() => pillar = plot.AddPolygon(new[] { P(0, 0), P(100, 0), P(100, 100), P(0, 100) }));
             Assert.False(flooring.SetBarrierStatus(flooring.AttachedObject, true));   // no barrier of itself
             Run(() => flooring.SetBarrierStatus(pillar, true));                        // 5 strips now start at 100
-            Assert.Equal(new[] { (400.0, 5), (500.0, 45) }, context.Project.SegmentVariants.GroupBy(v => v.Length).Select(g => (g.Key, g.Sum(v => v.Count))).OrderBy(v => v.Item1));
+            Assert.Equal(new[] { (400.0, 5), (500.0, 45) }, context.Project.SegmentVariants.Select(v => (v.Length, v.Count)).OrderBy(v => v.Item1));
 
             Run(() => { context.Select(plot.Layers.Single()); context.Select(pillar); });
             Run("Covering", "CmdCoveringCreateSubStructure");

@@ -20,7 +20,8 @@ namespace AlveFen.Product.Covermat.Model
         {
             this.Material = material;
             this.Points = points.ToList();
-            this.Geometry = basepoints.Where(p => basepoints.GetVertexType(p) != VertexType.Linear).RoundPoints(10).ToList();
+            var rounded = basepoints.RoundPoints(10).ToList(); // rounded first: a rotated middle point is found on its line
+            this.Geometry = rounded.Where(p => rounded.GetVertexType(p) != VertexType.Linear).ToList();
             var bounds = Geometry.GetBounds();
             this.Length = bounds.Width;
             this.Width = bounds.Height;
