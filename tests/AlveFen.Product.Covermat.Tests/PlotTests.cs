@@ -22,29 +22,36 @@ namespace AlveFen.Product.Covermat.Tests
             Assert.True(Command("Plot", "CmdPlotModeInsertPolygon").IsChecked);
             var page = ProjectPage(context).GetChildren("Plots").OfType<CMatPlotViewModel>().Single();
             IGphEditable canvas = page.Graphics;                        // clicks on the plot canvas, snapped to the raster of 10
-            foreach (var click in new[] { P(1, 2), P(99, 0), P(100, 101), P(0, 98) })
+            foreach (var click in new[] { P(1, 2), P(1999, 0), P(2000, 2001), P(0, 1998) })
             {
                 canvas.HandleTake(click, page.Scale);
                 canvas.HandleTakeRelease(click, page.Scale);
             }
-            canvas.HandleComplete(P(0, 98), page.Scale);                // the second click of a double click ends the series
+            canvas.HandleComplete(P(0, 1998), page.Scale);                // the second click of a double click ends the series
             Pump(() => plot.Objects.Any() && context.PlotMode == CMatPlotMode.Move);
             var first = (CMatPlotPolygon)plot.Objects.Single();
-            Assert.Equal(new[] { P(0, 0), P(100, 0), P(100, 100), P(0, 100) }, first.Points);
+            Assert.Equal(new[] { P(0, 0), P(2000, 0), P(2000, 2000), P(0, 2000) }, first.Points);
             Assert.Equal(CMatPlotMode.Move, context.PlotMode);          // back to moving
             CMatPlotPolygon second = null;
             Run(() => second = plot.AddPolygon(new[] { P(200, 0), P(300, 0), P(300, 100) }));
             Assert.Equal(new[] { second, first }, plot.Objects);       // a new polygon comes first
 
-            Run(() => first.ChangePoints(new[] { P(0, 0), P(120, 0), P(120, 100), P(0, 100) }));   // moved, as the editor writes it
-            Assert.Equal(P(120, 0), first.Vertexes.ElementAt(1).Point);
+            canvas.HandleTake(P(1000, 1000), page.Scale);               // select it, then drag its edge (2000,0)-(2000,2000)
+            canvas.HandleTakeRelease(P(1000, 1000), page.Scale);
+            GphOutputMeasuring.Execute(page.Scale, page.Graphics);     // a render places the edge anchors
+            canvas.HandleTake(P(2000, 1000), page.Scale);
+            canvas.HandleMove(P(2401, 1000), page.Scale);
+            canvas.HandleTakeRelease(P(2401, 1000), page.Scale);
+            Pump(() => first.Points.Contains(P(2400, 0)));
+            Assert.Equal(new[] { P(0, 0), P(2400, 0), P(2400, 2000), P(0, 2000) }, first.Points);
+            Assert.True(context.Selected.Contains(first));
 
             Run(() => { context.Select(first); context.Select(first.Vertexes.ElementAt(1)); });
             Run("PlotPolygonVertex", "CmdPlotPolygonVertexNew");       // in the middle of the edge to the next vertex
-            Assert.Equal(new[] { P(0, 0), P(120, 0), P(120, 50), P(120, 100), P(0, 100) }, first.Points);
+            Assert.Equal(new[] { P(0, 0), P(2400, 0), P(2400, 1000), P(2400, 2000), P(0, 2000) }, first.Points);
             Run(() => context.Select(first.Vertexes.First()));
             Run("PlotObject", "CmdDelete");                            // the shared delete key takes the vertex first
-            Assert.Equal(new[] { P(120, 0), P(120, 50), P(120, 100), P(0, 100) }, first.Points);
+            Assert.Equal(new[] { P(2400, 0), P(2400, 1000), P(2400, 2000), P(0, 2000) }, first.Points);
 
             Run(() => context.UnSelectAll(typeof(CMatPlotPolygonVertex)));
             Assert.False(Command("PlotObject", "CmdPlotObjectBringToBack").IsEnabled);
