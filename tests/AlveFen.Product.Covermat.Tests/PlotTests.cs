@@ -28,7 +28,7 @@ namespace AlveFen.Product.Covermat.Tests
                 canvas.HandleTakeRelease(click, page.Scale);
             }
             canvas.HandleComplete(P(0, 1998), page.Scale);                // the second click of a double click ends the series
-            Pump(() => plot.Objects.Any() && context.PlotMode == CMatPlotMode.Move);
+            Run(() => { });                                             // the canvas wrote it on the work dispatcher
             var first = (CMatPlotPolygon)plot.Objects.Single();
             Assert.Equal(new[] { P(0, 0), P(2000, 0), P(2000, 2000), P(0, 2000) }, first.Points);
             Assert.Equal(CMatPlotMode.Move, context.PlotMode);          // back to moving
@@ -42,7 +42,7 @@ namespace AlveFen.Product.Covermat.Tests
             canvas.HandleTake(P(2000, 1000), page.Scale);
             canvas.HandleMove(P(2401, 1000), page.Scale);
             canvas.HandleTakeRelease(P(2401, 1000), page.Scale);
-            Pump(() => first.Points.Contains(P(2400, 0)));
+            Run(() => { });
             Assert.Equal(new[] { P(0, 0), P(2400, 0), P(2400, 2000), P(0, 2000) }, first.Points);
             Assert.True(context.Selected.Contains(first));
 

@@ -209,7 +209,7 @@ namespace AlveFen.FFrx.Mvc
 			return true;
 		}
 
-		public int UpdateObservers(IEnumerable<object> observables, MvcObservableStatus status, object details)
+		public int UpdateObservers(IEnumerable<object> observables, MvcObservableStatus status, object details = null)
 		{
 			int result = 0;
 			foreach (var observable in observables)
