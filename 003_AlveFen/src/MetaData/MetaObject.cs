@@ -277,7 +277,7 @@ namespace AlveFen.FFrx.MetaData
             }
 
             // a value-typed member holds no value access: its getter (perhaps a computed one) is not asked
-            if (!MemberType.IsValueType && QueryIValueAccessSetter(instance, out var iValueAccessSetter))
+            if (MemberType?.IsValueType != true && QueryIValueAccessSetter(instance, out var iValueAccessSetter))
             {
                 return (iValueAccessSetter.CanWriteValueAccess);
             }
