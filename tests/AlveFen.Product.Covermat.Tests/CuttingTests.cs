@@ -31,9 +31,10 @@ namespace AlveFen.Product.Covermat.Tests
             Run("Bin", "CmdDelete");
             Assert.Equal(new[] { bins[0] }, context.Project.Bins.Where(b => b.IsActive));
 
-            Run("Navigate", "CmdNavigateToCutting");                  // the placeholder key grants no CUTTING
-            Assert.Contains(UI.Messages, m => m.Contains("NoFeature") || m.Contains("CUTTING"));
-            Assert.IsNotType<AlveFen.Product.Covermat.ViewModel.CMatCuttingViewModel>(ProjectPage(context).Navigation.Current);
+            Run("Navigate", "CmdNavigateToBins");                     // the placeholder key grants no CUTTING
+            Run("Navigate", "CmdNavigateToCutting");
+            Assert.Equal(new[] { "Message_Activation_NoFeatureL_Message", "Message_Activation_NoFeatureL_Message" }, UI.Messages);
+            Assert.IsType<AlveFen.Product.Covermat.ViewModel.CMatOverviewViewModel>(ProjectPage(context).Navigation.Current);
             Assert.Empty(context.Project.CuttingVariants);
         }
 
