@@ -38,7 +38,7 @@ namespace AlveFen.Product.Covermat.Tests
         /// <summary>Runs a registered command through the command set and pumps until it has run.</summary>
         public static void Run(string category, string key)
         {
-            var command = CMatAppController.GetInstance().Commands[category][key];
+            var command = Command(category, key);
             if (command == null)
                 throw new InvalidOperationException(category + "." + key + " is not registered");
             Run(() => command.Execute());
