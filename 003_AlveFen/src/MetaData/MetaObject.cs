@@ -276,7 +276,8 @@ namespace AlveFen.FFrx.MetaData
                 return false;
             }
 
-            if (QueryIValueAccessSetter(instance, out var iValueAccessSetter))
+            // a value-typed member holds no value access: its getter (perhaps a computed one) is not asked
+            if (MemberType?.IsValueType != true && QueryIValueAccessSetter(instance, out var iValueAccessSetter))
             {
                 return (iValueAccessSetter.CanWriteValueAccess);
             }
@@ -574,7 +575,7 @@ namespace AlveFen.FFrx.MetaData
             var arrow = expression.IndexOf("=>", StringComparison.Ordinal);
             var parameter = Expression.Parameter(itType, arrow < 0 ? "it" : expression.Substring(0, arrow).Trim());
             var body = arrow < 0 ? expression : expression.Substring(arrow + 2);
-            return System.Linq.Dynamic.Core.DynamicExpressionParser.ParseLambda(new[] { parameter }, (Type)null, body).Compile();
+            return System.Linq.Dynamic.Core.DynamicExpressionParser.ParseLambda(new System.Linq.Dynamic.Core.ParsingConfig { AllowEqualsAndToStringMethodsOnObject = true }, new[] { parameter }, (Type)null, body).Compile();
         }
 
         private delegate object ValueGetter(object instance);

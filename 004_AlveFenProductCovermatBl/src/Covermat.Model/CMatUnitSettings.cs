@@ -1,5 +1,6 @@
 using System.Linq;
 
+using AlveFen.FFrx.Common;
 using AlveFen.FFrx.Common.Attributes;
 using AlveFen.FFrx.Common.Objects;
 
@@ -9,18 +10,18 @@ namespace AlveFen.Product.Covermat.Model
 {
     public class CMatUnitSettings
     {
-        [Column("", XtDataType.Int), InitValue(SizeUnitId.mm)]
+        [Column("", XtDataType.Int32), InitValue(SizeUnitId.mm)]
         public SizeUnitId SizeUnitId { get; protected set; }
 
-        [OneToOne("", false)]
+        [OneToOne("", false, MetaUsage.Internal)]
         public SizeUnit SizeUnit => SizeUnit.GetSizeUnitById(this.SizeUnitId);
 
         //  AngleUnitId
 
-        [Column("", XtDataType.Int), InitValue(AngleUnitId.dd)]
+        [Column("", XtDataType.Int32), InitValue(AngleUnitId.dd)]
         public AngleUnitId AngleUnitId { get; protected set; }
 
-        [OneToOne("", false)]
+        [OneToOne("", false, MetaUsage.Internal)]
         public AngleUnit AngleUnit
         {
             get => AngleUnit.GetSet().Where(u => u.Id == this.AngleUnitId).SingleOrDefault();
@@ -32,22 +33,22 @@ namespace AlveFen.Product.Covermat.Model
 
         //  ScaleDividend
 
-        [Column("", XtDataType.Int), InitValue(1)]
+        [Column("", XtDataType.Int32), InitValue(1)]
         public int ScaleDividend { get; protected set; }
 
         //  ScaleDivisor
 
-        [Column("", XtDataType.Int), InitValue(50)]
+        [Column("", XtDataType.Int32), InitValue(50)]
         public int ScaleDivisor { get; protected set; }
 
         //  ScaleSize
 
-        [Column("", XtDataType.Int), InitValue(10)]
+        [Column("", XtDataType.Int32), InitValue(10)]
         public int ScaleSize { get; protected set; }
 
         //  ScaleRaster
 
-        [Column("", XtDataType.Int), InitValue(10)]
+        [Column("", XtDataType.Double), InitValue(10)]
         public double ScaleRaster { get; protected set; }
     }
 }

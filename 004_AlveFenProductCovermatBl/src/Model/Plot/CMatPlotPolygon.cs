@@ -1,8 +1,8 @@
 namespace AlveFen.Product.Covermat.Model
 {
-    using Common;
-    using Common.Geometry;
-    using Common.Objects;
+    using AlveFen.Common;
+    using AlveFen.Common.Geometry;
+    using AlveFen.Common.Objects;
     using AlveFen.FFrx.Common;
     using AlveFen.FFrx.Common.Attributes;
     using System;
@@ -20,7 +20,7 @@ namespace AlveFen.Product.Covermat.Model
         [Component(MetaUsage.All)]
         public override IEnumerable<DoublePoint> Points
         {
-            get { return Vertexes.Select(e => e.Point); }
+            get { return Vertexes.Where(e => e.IsActive).Select(e => e.Point); } // deleted vertices stay in the list for undo
         }
 
         public void InsertPoints(IEnumerable<DoublePoint> points, MetaUsage usage = MetaUsage.Undo)

@@ -18,7 +18,8 @@ namespace AlveFen.Product.Covermat.Controller.Updates
 
 		protected override XDocument Execute(XDocument document)
 		{
-			var layerAutoId = 1;
+			// new layer ids follow the document's ids (the ids are document-wide from 1.4 on)
+			var layerAutoId = document.XPathSelectElements("//*[@Id]").Select(e => (int)e.Attribute("Id")).DefaultIfEmpty().Max() + 1;
 			var plots = document.XPathSelectElements("CMatProject/Plots/CMatPlot");
 
 			foreach (var plot in plots)
@@ -50,9 +51,11 @@ namespace AlveFen.Product.Covermat.Controller.Updates
 						layerCoveringsElement.Add(newCovering);
 						newCovering.Add(new XAttribute("Type", "Flooring"));
 						newCovering.Add(new XAttribute("Id", covering.Attribute("Id").Value));
-						newCovering.Value = covering.Value.Replace("CMatCoveringPartition", "CMatFlooringPartition");
+						newCovering.Add(covering.Elements());
+						foreach (var partition in newCovering.Descendants("CMatCoveringPartition"))
+							partition.Name = "CMatFlooringPartition";
 
-						foreach (var partition in newCovering.Elements("CMatFlooringPartition"))
+						foreach (var partition in newCovering.Descendants("CMatFlooringPartition"))
 						{
 							partition.Add(new XElement("LengthShift", covering.Element("LengthShift").Value));
 							partition.Add(new XElement("LengthShiftIncrement", covering.Element("LengthShiftIncrement").Value));

@@ -11,14 +11,12 @@ using AlveFen.FFrx.Common;
 using AlveFen.FFrx.Threading;
 using AlveFen.FFrx.Diagnostics;
 using AlveFen.FFrx.Persistence.Xml;
-using AlveFen.FFrx.Persistence.Xml.FrxXmlCommon;
 using AlveFen.Common.Persistence.Xml;
 using AlveFen.Common.Mvc;
 using AlveFen.Common.App;
 
 using AlveFen.Product.Covermat.Model;
 using AlveFen.Product.Covermat.ViewModel;
-using AlveFen.Product.Covermat.VisualModel;
 using AlveFen.Product.Covermat.Common;
 using AlveFen.Product.Covermat.Controller.Updates;
 
@@ -158,6 +156,10 @@ namespace AlveFen.Product.Covermat.Controller
 
     #region Context
 
+    // command categories of the plot's objects and vertices
+    public const string PlotObject = "PlotObject";
+    public const string PlotPolygonVertex = "PlotPolygonVertex";
+
     public static IEnumerable<CMatProjectContext> ProjectContexts
     {
       get
@@ -196,8 +198,11 @@ namespace AlveFen.Product.Covermat.Controller
       {
         // check update in (dirty)metasession
         if (this.lastUpdateObserverTicks != this.UpdateObserverTicks)
+        {
           this.haveChanges = this.IsActive &&
             (!expectedFileFormat.Compare(this.fileFormat) || this.MetaSession.HaveChanges(this.Project, MetaUsage.Undo));
+          this.lastUpdateObserverTicks = this.UpdateObserverTicks;
+        }
 
         return this.haveChanges;
       }
@@ -325,6 +330,8 @@ namespace AlveFen.Product.Covermat.Controller
 
             // load project
           this.Project = this.XmlSession.Deserialize<CMatProject>(doc, this);
+          foreach (var covering in this.Project.Coverings) // segments are computed, not loaded
+            covering.Compute();
           this.FilePath = filePath;
           RecentDocuments.GetInstance().Add(this.FilePath);
 

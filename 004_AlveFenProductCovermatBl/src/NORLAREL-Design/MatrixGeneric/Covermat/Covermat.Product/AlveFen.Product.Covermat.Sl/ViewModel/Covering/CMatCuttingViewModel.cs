@@ -3,7 +3,6 @@ using AlveFen.Common.Graphics;
 using AlveFen.Common.Mvc;
 using AlveFen.FFrx.Mvc;
 using AlveFen.Product.Covermat.Model;
-using static System.Linq.EnumerableExtension;
 using CMatProj = AlveFen.Product.Covermat.Model.CMatProject;
 using CMatSegVariant = AlveFen.Product.Covermat.Model.CMatSegmentVariant;
 using CMatSegVariantGeometry = AlveFen.Product.Covermat.Graphics.CMatGphSegment;
@@ -64,7 +63,7 @@ namespace AlveFen.Product.Covermat.ViewModel
             RegisterValueInjection("CuttingVariants.Scale", (p, v) => Scale);
 
             RegisterValueInjection(
-                "UncutSegmentVariants.Length", (p, v) => Math.Round((double)v, 2)
+                "UncutSegmentVariants.Length", (p, v) => Math.Round((double)p.Observable.SegmentVariant.Length, 2)
                 );
             RegisterValueInjection(
                 "UncutSegmentVariants.Scale", (p, v) => Scale
