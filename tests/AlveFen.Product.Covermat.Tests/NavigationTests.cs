@@ -11,6 +11,21 @@ namespace AlveFen.Product.Covermat.Tests
     public class NavigationTests
     {
         [Fact]
+        public void SelectingAProjectsPage_PointsTheCommandsAtThatProject()
+        {
+            Start();
+            var first = NewProject();
+            var second = NewProject();
+            Assert.NotSame(first, second);
+
+            Main.AsDynamic.SelectedPage = ProjectPage(first);
+            Pump(() => CMatAppController.GetInstance().Commands.Context == first);
+
+            Assert.Same(first, CMatProjectContext.SelectedProjectContext);
+            Assert.Same(first, CMatAppController.GetInstance().Commands.Context);
+        }
+
+        [Fact]
         public void PagesOfAProjectTab_NavigateAndBack_ClosePageShowsTheWelcomePage()
         {
             Start();

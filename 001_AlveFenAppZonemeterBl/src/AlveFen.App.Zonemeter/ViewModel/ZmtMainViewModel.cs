@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AlveFen.FFrx.Common.Collections;
 using AlveFen.FFrx.Mvc;
+using AlveFen.FFrx.Threading;
 using AlveFen.App.Zonemeter.Controller;
 using AlveFen.App.Zonemeter.Model;
 using AlveFen.Common.App;
@@ -58,7 +59,13 @@ namespace AlveFen.App.Zonemeter.ViewModel
                                                                  if (v != null)
                                                                  {
                                                                      ((dynamic)v).IsSelected = true;
-                                                                     (v as ZmtProjectViewModel)?.ProjectContext.Select();
+                                                                 }
+
+                                                                 // the commands act on the project shown, unless it has been closed meanwhile
+                                                                 var page = v as ZmtProjectViewModel;
+                                                                 if (page != null)
+                                                                 {
+                                                                     UIDispatcher.GetInstance().Invoke(() => { if (page.ProjectContext.IsActive) page.ProjectContext.Select(false); });
                                                                  }
 
                                                                  RefreshTitle(v as MvcViewModel);

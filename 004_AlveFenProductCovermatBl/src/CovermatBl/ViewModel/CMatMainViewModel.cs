@@ -2,6 +2,7 @@ using System.Linq;
 using AlveFen.Common.App;
 using AlveFen.Common.Mvc;
 using AlveFen.FFrx.Mvc;
+using AlveFen.FFrx.Threading;
 using AlveFen.Product.Covermat.Controller;
 using AlveFen.Product.Covermat.Model;
 
@@ -35,6 +36,9 @@ namespace AlveFen.Product.Covermat.ViewModel
             });
             RegisterValueInjection("SelectedPage", null, (p, v) =>
             {
+                // the commands act on the project shown, unless it has been closed meanwhile
+                if (v is CMatProjectViewModel page && v != (object)AsDynamic.SelectedPage)
+                    UIDispatcher.GetInstance().Invoke(() => { if (page.ProjectContext.IsActive) page.ProjectContext.Select(false); });
                 RefreshTitle(v as MvcViewModel);
                 return v;
             });
