@@ -56,6 +56,23 @@ namespace AlveFen.App.Zonemeter.Tests
         }
 
         [Fact]
+        public void ProjectPage_UnitSettingsWrittenAsAViewDoes_ChangeTheProjectAndItsScale()
+        {
+            var context = ZmtTestApp.NewProject();
+            var page = ZmtTestApp.ProjectPage(context);
+            var distance = page.Scale.UnitDistance;
+
+            page.AsDynamic.ScaleDivisor = "100";
+            page.AsDynamic.SizeUnitId = AlveFen.Common.Geometry.SizeUnitId.cm;
+            ZmtTestApp.Settle();
+
+            Assert.Equal(100, context.Project.UnitSettings.ScaleDivisor);
+            Assert.Equal(AlveFen.Common.Geometry.SizeUnitId.cm, (AlveFen.Common.Geometry.SizeUnitId)page.AsDynamic.SizeUnitId);
+            Assert.Equal(distance * 50 / 100 * 10, page.Scale.UnitDistance, 6);
+            Assert.True(context.HaveChanges);
+        }
+
+        [Fact]
         public void Navigation_ToThePrintPreviewAndBack()
         {
             var context = ZmtTestApp.NewProject();

@@ -26,6 +26,24 @@ namespace AlveFen.Product.Covermat.Tests
         }
 
         [Fact]
+        public void ProjectPage_UnitSettingsWrittenAsAViewDoes_ChangeTheProjectAndItsScale()
+        {
+            Start();
+            var context = NewProject();
+            var page = ProjectPage(context);
+            var distance = page.Scale.UnitDistance;
+
+            page.AsDynamic.ScaleDivisor = "100";
+            page.AsDynamic.ScaleRaster = "2.5";
+            Pump(() => page.Scale.UnitDistance != distance);
+
+            Assert.Equal(100, context.Project.UnitSettings.ScaleDivisor);
+            Assert.Equal(2.5, (double)page.AsDynamic.ScaleRaster);
+            Assert.Equal(distance / 2, page.Scale.UnitDistance, 6);
+            Assert.True(context.HaveChanges);
+        }
+
+        [Fact]
         public void PagesOfAProjectTab_NavigateAndBack_ClosePageShowsTheWelcomePage()
         {
             Start();

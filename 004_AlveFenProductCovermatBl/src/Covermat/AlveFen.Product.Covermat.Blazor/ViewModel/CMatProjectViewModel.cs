@@ -1,6 +1,7 @@
 using AlveFen.Common.App;
 using AlveFen.Common.Graphics;
 using AlveFen.Common.Geometry;
+using AlveFen.FFrx.Common;
 using AlveFen.FFrx.Mvc;
 using AlveFen.Product.Covermat.Model;
 using AlveFen.Product.Covermat.Controller;
@@ -76,6 +77,15 @@ namespace AlveFen.Product.Covermat.ViewModel
 			UpdateSet("AngleUnits", AngleUnit.GetSet());
 			RegisterValueInjection("AngleUnits.DisplayText",
 				(p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_AngleUnit_" + p.Id));
+
+			// the unit settings, changed within the project's change: the project refreshes, and so does the scale
+			foreach (var field in new[] { "SizeUnitId", "AngleUnitId", "ScaleDividend", "ScaleDivisor", "ScaleSize", "ScaleRaster" })
+			{
+				var property = typeof(CMatUnitSettings).GetProperty(field);
+				var project = (CMatProject)Observable;
+				RegisterValueInjection(field, (p, v) => property.GetValue(project.UnitSettings),
+					(p, v) => { project.Change(() => property.SetValue(project.UnitSettings, property.PropertyType.CastValue(v, false)), MetaUsage.All); return v; });
+			}
 
 			UpdateSingle<CMatOverviewViewModel>("Overview", this);
 			UpdateSingle<CMatPrintViewModel>("Print", this);

@@ -8,6 +8,7 @@ using AlveFen.Common.App;
 using AlveFen.Common.Mvc;
 using AlveFen.Common.Geometry;
 using AlveFen.Common.Graphics;
+using AlveFen.FFrx.Common;
 using AlveFen.FFrx.Mvc;
 
 namespace AlveFen.App.Zonemeter.ViewModel
@@ -61,6 +62,15 @@ namespace AlveFen.App.Zonemeter.ViewModel
       RegisterValueInjection("AngleUnits.DisplayText",
           (p, v) => AppController.GetInstance().UIMediator.GetResourceString("Label_UnitSettings_AngleUnit_" + p.Id)
       );
+
+      // the unit settings, changed within the project's change: the project refreshes, and so does the scale
+      foreach (var field in new[] { "SizeUnitId", "AngleUnitId", "ScaleDividend", "ScaleDivisor", "ScaleSize", "ScaleRaster" })
+      {
+        var property = typeof(ZmtUnitSettings).GetProperty(field);
+        var project = (ZmtProject)Observable;
+        RegisterValueInjection(field, (p, v) => property.GetValue(project.UnitSettings),
+          (p, v) => { project.Change(() => property.SetValue(project.UnitSettings, property.PropertyType.CastValue(v, false)), MetaUsage.All); return v; });
+      }
 
       UpdateSingle<ZmtPrintViewModel>("Print", null, MvcObservableStatus.Add);
       Refresh();
