@@ -46,10 +46,12 @@ namespace AlveFen.App.Zonemeter
                 button.SetBinding(RibbonToggleButton.IsCheckedProperty, new Binding(nameof(MvcCommand.IsChecked)) { Source = command, Mode = BindingMode.OneWay });
             }
             MvcCommandAttachement.SetSource(button, command);
-            var shortcut = ZmtAppController.GetInstance().UIMediator.GetResourceString("Shortcut_" + command.Key, "");
-            if (shortcut != "")
+            // a command with a shortcut is reached by its keys too: the attachment gives a key binding its gesture
+            if (ZmtAppController.GetInstance().UIMediator.GetResourceString("Shortcut_" + command.Key, "") != "")
             {
-                InputBindings.Add(new InputBinding(button.Command, (KeyGesture)new KeyGestureConverter().ConvertFromString(shortcut)));
+                var key = new KeyBinding();
+                MvcCommandAttachement.SetSource(key, command);
+                InputBindings.Add(key);
             }
             return button;
         }
