@@ -120,6 +120,7 @@ namespace AlveFen.App.Zonemeter.Tests
         public void UndoAndRedo_TakeBackAndRepeatAnEdit()
         {
             var context = ZmtTestApp.NewProject();
+            Assert.False(ZmtTestApp.Command("Common", "CmdUndo").CanExecute());   // a new document has no history
             var polygon = ZmtTestApp.AddPolygon(context, 0, 0, 400, 0, 400, 300);
             context.Select(polygon);
             context.Select(polygon.Vertexes.First());

@@ -83,6 +83,7 @@ namespace AlveFen.Product.Covermat.Tests
         {
             Start();
             var context = NewProject();
+            Assert.False(Command("Common", "CmdUndo").CanExecute());   // a new document has no history
             Run("Material", "CmdNew");
             var material = context.Project.Materials.Single();
 

@@ -204,6 +204,7 @@ namespace AlveFen.App.Zonemeter.Controller
             Project.Insert();
             var plot = MetaSession.InsertReferenceInstance<ZmtPlot>(Project, null, -1, "");
             MetaSession.InsertReferenceInstance<ZmtPlotLayer>(plot, null, -1, "");
+            UndoManager.Reset();  // a new document has no history
             Select();
         }
         public void OpenFromFile(string filePath)

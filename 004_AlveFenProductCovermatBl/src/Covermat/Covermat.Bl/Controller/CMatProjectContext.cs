@@ -299,6 +299,7 @@ namespace AlveFen.Product.Covermat.Controller
       
       var plot = this.MetaSession.InsertReferenceInstance<CMatPlot>(this.Project);
       this.MetaSession.InsertReferenceInstance<CMatPlotLayer>(plot);
+      this.UndoManager.Reset();  // a new document has no history
 
       this.Show();
       this.Select();
