@@ -18,9 +18,12 @@ namespace AlveFen.App.Zonemeter.Tests
             var page = ZmtTestApp.PlotPage(context);
             ZmtTestApp.Execute("Plot", "CmdPlotModeInsertPolygon");
             Assert.True(ZmtTestApp.Command("Plot", "CmdPlotModeInsertPolygon").IsChecked);
+            var refreshes = 0;
+            page.RasterAndGraphics.Refreshed += (s, e) => refreshes++;  // the list that the page's viewport shows
 
             foreach (var click in new[] { P(2, 3), P(398, -1), P(401, 296), P(4, 304) })
                 page.Graphics.HandleTake(click, page.Scale);
+            Assert.True(page.Graphics.PolygonInsert.IsSelected);         // it shows its dimension lines after every click
             page.Graphics.HandleComplete(P(4, 304), page.Scale);
             ZmtTestApp.Settle();
 
@@ -28,14 +31,16 @@ namespace AlveFen.App.Zonemeter.Tests
             Assert.Equal(new[] { P(0, 0), P(400, 0), P(400, 300), P(0, 300) }, polygon.Points);
             Assert.Equal(ZmtPlotMode.Move, context.PlotMode);
             Assert.IsType<ZmtGphPolygonEdit>(page.Graphics.Objects.Single());
+            Assert.NotEqual(0, refreshes);
         }
 
         [Fact]
-        public void Move_DragsThePolygonOnTheRaster()
+        public void Move_DragsTheFrontPolygonOnTheRaster()
         {
             var context = ZmtTestApp.NewProject();
             var page = ZmtTestApp.PlotPage(context);
-            var polygon = ZmtTestApp.AddPolygon(context, 0, 0, 400, 0, 400, 300, 0, 300);
+            var room = ZmtTestApp.AddPolygon(context, 0, 0, 400, 0, 400, 300, 0, 300);
+            var polygon = ZmtTestApp.AddPolygon(context, 150, 100, 250, 100, 250, 200, 150, 200); // a pillar in front of the room
             ZmtTestApp.Execute("Plot", "CmdPlotModeMove");
 
             page.Graphics.HandleTake(P(200, 150), page.Scale);
@@ -44,10 +49,10 @@ namespace AlveFen.App.Zonemeter.Tests
             ZmtTestApp.Settle();
 
             Assert.Contains(polygon, context.Selected);
-            Assert.Equal(new[] { P(50, 0), P(450, 0), P(450, 300), P(50, 300) }, polygon.Points);
+            Assert.Equal(new[] { P(200, 100), P(300, 100), P(300, 200), P(200, 200) }, polygon.Points);
 
             ZmtTestApp.Execute("Common", "CmdUndo"); // the whole drag is one step
-            Assert.Equal(new[] { P(0, 0), P(400, 0), P(400, 300), P(0, 300) }, polygon.Points);
+            Assert.Equal(new[] { P(150, 100), P(250, 100), P(250, 200), P(150, 200) }, polygon.Points);
         }
 
         [Fact]
@@ -65,6 +70,9 @@ namespace AlveFen.App.Zonemeter.Tests
 
             ZmtTestApp.Execute("PlotPolygonVertex", "CmdPlotPolygonVertexDelete");
             Assert.Equal(new[] { P(0, 0), P(400, 150), P(400, 300) }, polygon.Points);
+            context.Select(polygon.Vertexes.First());
+            ZmtTestApp.Settle();
+            Assert.False(ZmtTestApp.Command("PlotPolygonVertex", "CmdPlotPolygonVertexDelete").CanExecute()); // the deleted one does not count
         }
 
         [Fact]

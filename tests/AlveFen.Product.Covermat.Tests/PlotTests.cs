@@ -35,6 +35,10 @@ namespace AlveFen.Product.Covermat.Tests
             CMatPlotPolygon second = null;
             Run(() => second = plot.AddPolygon(new[] { P(200, 0), P(300, 0), P(300, 100) }));
             Assert.Equal(new[] { second, first }, plot.Objects);       // a new polygon comes first
+            canvas.HandleTake(P(280, 20), page.Scale);                  // a click inside it picks it, not the polygon under it
+            canvas.HandleTakeRelease(P(280, 20), page.Scale);
+            Run(() => { });
+            Assert.True(context.Selected.Contains(second));
 
             canvas.HandleTake(P(1000, 1000), page.Scale);               // select it, then drag its edge (2000,0)-(2000,2000)
             canvas.HandleTakeRelease(P(1000, 1000), page.Scale);
@@ -45,6 +49,9 @@ namespace AlveFen.Product.Covermat.Tests
             Run(() => { });
             Assert.Equal(new[] { P(0, 0), P(2400, 0), P(2400, 2000), P(0, 2000) }, first.Points);
             Assert.True(context.Selected.Contains(first));
+            Run("Common", "CmdUndo");                                  // the drag is one undo step
+            Assert.Equal(new[] { P(0, 0), P(2000, 0), P(2000, 2000), P(0, 2000) }, first.Points);
+            Run("Common", "CmdRedo");
 
             Run(() => { context.Select(first); context.Select(first.Vertexes.ElementAt(1)); });
             Run("PlotPolygonVertex", "CmdPlotPolygonVertexNew");       // in the middle of the edge to the next vertex
@@ -52,6 +59,11 @@ namespace AlveFen.Product.Covermat.Tests
             Run(() => context.Select(first.Vertexes.First()));
             Run("PlotObject", "CmdDelete");                            // the shared delete key takes the vertex first
             Assert.Equal(new[] { P(2400, 0), P(2400, 1000), P(2400, 2000), P(0, 2000) }, first.Points);
+            canvas.HandleTake(P(2000, 1500), page.Scale);               // a drag after the delete moves the corners that are there
+            canvas.HandleMove(P(2101, 1500), page.Scale);
+            canvas.HandleTakeRelease(P(2101, 1500), page.Scale);
+            Run(() => { });
+            Assert.Equal(new[] { P(2500, 0), P(2500, 1000), P(2500, 2000), P(100, 2000) }, first.Points);
 
             Run(() => context.UnSelectAll(typeof(CMatPlotPolygonVertex)));
             Assert.False(Command("PlotObject", "CmdPlotObjectBringToBack").IsEnabled);

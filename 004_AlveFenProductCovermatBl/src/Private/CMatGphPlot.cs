@@ -70,7 +70,7 @@ namespace AlveFen.Product.Covermat.Graphics
 
             }
 
-            this.Objects.SortByTag<CMatPlotObject>((x, y) => (x.Position - y.Position));
+            this.Objects.SortByTag<CMatPlotObject>((x, y) => (y.Position - x.Position)); // Position 1 (the front) drawn last, located first
 
             this.Objects.Refresh();
         }

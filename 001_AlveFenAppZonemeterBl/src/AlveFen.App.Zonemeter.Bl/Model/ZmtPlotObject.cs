@@ -21,10 +21,10 @@ namespace AlveFen.App.Zonemeter.Model
         public string Caption => AppController.GetInstance().UIMediator.GetResourceString("Label_PlotObject", "");
 
         [Column(XtDataType.Int32, MetaUsage.All)]
-        public int Position => this.ParentPlot.Objects.PositionOf(this);
+        public int Position => this.ParentPlot.Objects.Where(o => o.IsActive).PositionOf(this); // deleted objects stay in the list for undo
 
         [Column(XtDataType.String, 100, MetaUsage.All)]
-        [InitValueExpression("p => p.Caption + \" \" + (p.ParentPlot.Objects.Count() + 1)")]
+        [InitValueExpression("p => p.Caption + \" \" + p.ParentPlot.Objects.Count(o => o.IsActive)")]
         public string Name { get; set; }
 
         /// <summary>

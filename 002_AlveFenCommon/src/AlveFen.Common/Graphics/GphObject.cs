@@ -13,7 +13,7 @@ namespace AlveFen.Common.Graphics
     /// </summary>
     public abstract class GphObject : IGphEditable, IGphSelectable
     {
-        private GphObject parent;
+        private readonly List<GphObject> parents = new List<GphObject>(); // an object may stand in more than one list
         private bool isSelected;
         private GphObject editTarget;
         private bool isTaken;
@@ -74,17 +74,22 @@ namespace AlveFen.Common.Graphics
         #region Tree
         internal virtual IEnumerable<GphObject> Children => Enumerable.Empty<GphObject>();
 
+        /// <summary>
+        /// The first parent: the tree that edits, selects and transforms the object.
+        /// </summary>
+        private GphObject parent => parents.FirstOrDefault();
+
         private GphObject Root => parent == null ? this : parent.Root;
 
         public void AssignParent(GphObject parent)
         {
-            this.parent = parent;
+            if (!parents.Contains(parent))
+                parents.Add(parent);
         }
 
         public void RemoveParent(GphObject parent)
         {
-            if (this.parent == parent)
-                this.parent = null;
+            parents.Remove(parent);
         }
 
         public bool TryFindSomeParent<T>(out T result)
@@ -132,12 +137,13 @@ namespace AlveFen.Common.Graphics
         }
 
         /// <summary>
-        /// Tells the viewport (listening at the root) that the graphics changed.
+        /// Tells the viewports (listening at the roots) that the graphics changed.
         /// </summary>
         public void Refresh()
         {
             Refreshed?.Invoke(this, EventArgs.Empty);
-            parent?.Refresh();
+            foreach (var parent in parents.ToList())
+                parent.Refresh();
         }
 
         protected virtual void DoRender(IGphOutput output)
@@ -196,7 +202,8 @@ namespace AlveFen.Common.Graphics
         /// </summary>
         protected virtual bool DoHandleTake(DoublePoint position, GphScale scale)
         {
-            var target = editTarget ?? this.AsSingle().Concat(Descendants()).FirstOrDefault(o => o.EditMode == GphEditMode.ClickSeries && o.PermitsEdit());
+            // a click series is asked on every click: it may select itself again
+            var target = this.AsSingle().Concat(Descendants()).FirstOrDefault(o => o.EditMode == GphEditMode.ClickSeries && o.PermitsEdit()) ?? editTarget;
             if (target == null)
             {
                 target = Locate(position, scale);

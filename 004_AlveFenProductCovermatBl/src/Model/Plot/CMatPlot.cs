@@ -33,8 +33,17 @@ namespace AlveFen.Product.Covermat.Model
 
         public CMatPlotPolygon AddPolygon(IEnumerable<DoublePoint> points)
         {
-            return MetaSession.InsertReferenceInstance<CMatPlotPolygon>(this,
-                p => p.InsertPoints(points), 0);
+            var undoManager = MvcContext?.UndoManager; // one undo step: the insert tool calls it outside of a command
+            undoManager?.BeginProcess();
+            try
+            {
+                return MetaSession.InsertReferenceInstance<CMatPlotPolygon>(this,
+                    p => p.InsertPoints(points), 0);
+            }
+            finally
+            {
+                undoManager?.EndProcess();
+            }
         }
 
         protected override void DoActiveChanged(bool isNew)

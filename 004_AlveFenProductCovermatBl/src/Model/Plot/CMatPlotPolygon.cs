@@ -43,10 +43,12 @@ namespace AlveFen.Product.Covermat.Model
             if (points.CompareX(Points))
                 return;
 
+            var undoManager = MvcContext?.UndoManager; // one undo step: the polygon editor calls it outside of a command
+            undoManager?.BeginProcess();
             BeginChange(MetaUsage.Undo);
             try
             {
-                List<CMatPlotPolygonVertex> dest = Vertexes.ToList();
+                List<CMatPlotPolygonVertex> dest = Vertexes.Where(e => e.IsActive).ToList();
                 List<DoublePoint> source = points.ToList();
                 for (int i = 0; i < source.Count; i++)
                 {
@@ -64,6 +66,7 @@ namespace AlveFen.Product.Covermat.Model
             finally
             {
                 EndChange();
+                undoManager?.EndProcess();
             }
         }
 

@@ -47,7 +47,7 @@ namespace AlveFen.App.Zonemeter.Controller
 				case CmdPlotPolygonVertexDelete:
 					if (vertex != null)
 					{
-						return vertex.ParentPolygon.Vertexes.Count() > 3;
+						return vertex.ParentPolygon.Vertexes.Count(v => v.IsActive) > 3;
 					}
 					break;
 			}

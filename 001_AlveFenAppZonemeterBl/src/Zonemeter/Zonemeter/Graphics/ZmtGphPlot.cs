@@ -59,7 +59,7 @@ namespace AlveFen.App.Zonemeter.Graphics
                     break;
             }
 
-            Objects.SortByTag<ZmtPlotObject>((x, y) => x.Position - y.Position);
+            Objects.SortByTag<ZmtPlotObject>((x, y) => y.Position - x.Position); // Position 1 (the front) drawn last, located first
 
             Objects.Refresh();
         }
