@@ -83,6 +83,12 @@ namespace AlveFen.Common.App
       get { return this.AsDynamic.ShowError; }
       set { this.AsDynamic.ShowError = value; }
     }
+
+    // typed for the view: WPF converts the port typed as text to the number the injection stores
+    public int ProxyPort {
+      get { return this.AsDynamic.ProxyPort; }
+      set { this.AsDynamic.ProxyPort = value; }
+    }
     public static AppActivationViewModel GetInstance()
     {
       if (instance == null && AppController.IsInstanceAssigned())
