@@ -4,7 +4,7 @@ using AlveFen.Common.App;
 using AlveFen.Product.Covermat.Controller;
 using AlveFen.Wpf.Common;
 
-namespace Covermat
+namespace AlveFen.Product.Covermat
 {
     /// <summary>
     /// COVERmat's start: RichApplication pumps the dispatchers, starts the controller, holds the start behind the splash

@@ -5,7 +5,7 @@ using AlveFen.Wpf.Common;
 using AlveFen.Common.App;
 using AlveFen.Product.Covermat.ViewModel;
 
-namespace Covermat
+namespace AlveFen.Product.Covermat
 {
     public partial class MainWindow : Window
     {

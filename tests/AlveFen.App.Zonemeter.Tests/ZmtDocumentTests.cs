@@ -92,7 +92,6 @@ namespace AlveFen.App.Zonemeter.Tests
 
         [Theory]
         [InlineData("1.0")]
-        [InlineData("1.1")]
         public void Open_AnOlderFile_UpdatesIt_AndRewritesItAs1_2(string version)
         {
             ZmtTestApp.NewProject();

@@ -112,8 +112,7 @@ namespace AlveFen.App.Zonemeter.Tests
             Assert.Null(context.Project);
             Assert.DoesNotContain(context, ZmtProjectContext.ProjectContexts);
             Assert.DoesNotContain(page, main.GetChildren("Pages"));
-            if (!ZmtProjectContext.ProjectContexts.Any())
-                Assert.IsType<ZmtWelcomeViewModel>(main.AsDynamic.SelectedPage);
+            Assert.IsType<ZmtWelcomeViewModel>(main.AsDynamic.SelectedPage);
         }
 
         [Fact]

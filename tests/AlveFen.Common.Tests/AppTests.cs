@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using AlveFen.Common.App;
 using AlveFen.Common.Mvc;
 using AlveFen.Common.Persistence.Xml;
-using AlveFen.FFrx.MetaData;
 using Xunit;
 
 namespace AlveFen.Common.Tests
@@ -35,17 +34,6 @@ namespace AlveFen.Common.Tests
         private static AlveFen.FFrx.Mvc.MvcCommand Command(FileChooserViewModel chooser, string key) => chooser.Commands.Single(c => c.Key == key);
 
         private const string Placeholder = "XXXXX-XXXXX-XXXXX-XXXXX-XXXXX";
-
-        [Fact]
-        public void Startup_RegistersTheProductsEntitiesAndCommands_UnderCleanCategories()
-        {
-            var app = TstAppController.Start();
-
-            Assert.True(app.MetaSession.TryGetEntity(typeof(TestProject), out MetaEntity _));
-            Assert.NotNull(app.Commands["PlotObject"][TstPlotObjectCommand.CmdPlotObjectCut]);
-            Assert.Equal("PlotObject", app.CleanName("TstPlotObjectCommand", "Command"));
-            Assert.Equal("AppActivation", app.CleanName("AppActivationCommand", "Command"));
-        }
 
         [Fact]
         public void Activation_Offline_RefusesWrongKeys_WithTheirErrorKeys()

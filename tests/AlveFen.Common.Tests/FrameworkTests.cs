@@ -271,9 +271,16 @@ namespace AlveFen.Common.Tests
 
             public override string Category => "Plot";
 
-            public int Executed { get; private set; }
+            // where the command ran: its thread and the dispatcher's task id there
+            public Thread ExecutedOn { get; private set; }
 
-            protected override void DoExecute() => Executed++;
+            public int ExecutedInTask { get; private set; }
+
+            protected override void DoExecute()
+            {
+                ExecutedInTask = Dispatcher.CurrentTaskId;
+                ExecutedOn = Thread.CurrentThread;
+            }
         }
 
         [Fact]
@@ -302,7 +309,9 @@ namespace AlveFen.Common.Tests
 
             command.Execute();
 
-            Assert.True(TestDispatchers.PumpUntil(() => command.Executed == 1));
+            Assert.True(TestDispatchers.PumpUntil(() => command.ExecutedOn != null));
+            Assert.NotSame(Thread.CurrentThread, command.ExecutedOn);
+            Assert.Equal(WorkDispatcher.GetInstance().ExecutingTaskId, command.ExecutedInTask);
         }
 
         [Fact]

@@ -7,7 +7,7 @@ using AlveFen.Common.App;
 using AlveFen.FFrx.Mvc;
 using AlveFen.FFrx.Threading;
 
-namespace Covermat.Views
+namespace AlveFen.Product.Covermat.Views
 {
     public partial class PageViews : ResourceDictionary
     {
