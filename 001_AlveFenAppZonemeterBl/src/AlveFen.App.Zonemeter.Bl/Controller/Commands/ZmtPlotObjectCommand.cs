@@ -56,7 +56,7 @@ namespace AlveFen.App.Zonemeter.Controller
 				case CmdPlotObjectBringToBack:
 					if (plotObject != null && orderedObjects != null)
 					{
-						return plotObject.Position < plotObject.ParentPlot.Objects.Count();
+						return plotObject.Position < plotObject.ParentPlot.Objects.Count(o => o.IsActive);
 					}
 					break;
 			}
