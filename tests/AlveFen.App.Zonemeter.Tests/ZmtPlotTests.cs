@@ -118,6 +118,7 @@ namespace AlveFen.App.Zonemeter.Tests
             Assert.False(layer.IsActive);
             Assert.Contains(plot.Layers.First(), context.Selected);
             Assert.Single(ZmtTestApp.PlotPage(context).GetChildren("Layers"));
+            Assert.False(ZmtTestApp.Command("PlotLayer", "CmdPlotLayerDelete").CanExecute());   // the deleted layer does not count
         }
     }
 }

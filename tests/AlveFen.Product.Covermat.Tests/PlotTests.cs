@@ -71,8 +71,11 @@ namespace AlveFen.Product.Covermat.Tests
             Assert.Equal(new[] { first, second }, plot.Objects);
             Run("PlotObject", "CmdPlotObjectBringToBack");
             Assert.Equal(new[] { second, first }, plot.Objects);
-            Run("PlotObject", "CmdPlotObjectDelete");
-            Assert.Equal(new[] { second }, plot.Objects.Where(o => o.IsActive));
+            Run(() => context.Select(second));
+            Run("PlotObject", "CmdPlotObjectDelete");                  // the front object goes
+            Assert.Equal(new[] { first }, plot.Objects.Where(o => o.IsActive));
+            Run(() => context.Select(first));
+            Assert.False(Command("PlotObject", "CmdPlotObjectBringToFront").IsEnabled);   // the object now in front
 
             Assert.False(Command("PlotLayer", "CmdPlotLayerDelete").IsEnabled);     // the last layer stays
             Run("PlotLayer", "CmdPlotLayerNew");

@@ -13,7 +13,7 @@ namespace AlveFen.App.Zonemeter.Model
     public class ZmtPlotLayer : DataObject
     {
         [Column(XtDataType.Int32, MetaUsage.All)]
-        public int Position => this.ParentPlot.Layers.PositionOf(this);
+        public int Position => this.ParentPlot.Layers.Where(l => l.IsActive).PositionOf(this);
 
         [ManyToOne(false, MetaUsage.Internal)]
         public ZmtPlot ParentPlot => this.Parent as ZmtPlot;

@@ -45,7 +45,7 @@ namespace AlveFen.Product.Covermat.Controller
 				}
 				case CmdPlotObjectBringToBack:
 				{
-					if (plotObject != null && plotObject.ParentPlot.Objects is IList<CMatPlotObject>) return plotObject.Position < plotObject.ParentPlot.Objects.Count();
+					if (plotObject != null && plotObject.ParentPlot.Objects is IList<CMatPlotObject>) return plotObject.Position < plotObject.ParentPlot.Objects.Count(o => o.IsActive);
 					break;
 				}
 				default: return false;

@@ -20,7 +20,7 @@ namespace AlveFen.Product.Covermat.Model
         [Column(XtDataType.Int32, MetaUsage.All)]
         public int Position
         {
-            get { return ParentProject.Materials.PositionOf(this); }
+            get { return ParentProject.Materials.Where(m => m.IsActive).PositionOf(this); }
         }
 
         [Column(XtDataType.String, 100, MetaUsage.Undo | MetaUsage.All)]

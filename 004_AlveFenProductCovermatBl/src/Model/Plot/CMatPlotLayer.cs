@@ -21,7 +21,7 @@ namespace AlveFen.Product.Covermat.Model
         [Column(XtDataType.Int32, MetaUsage.All)]
         public int Position
         {
-            get { return ParentPlot.Layers.PositionOf(this); }
+            get { return ParentPlot.Layers.Where(l => l.IsActive).PositionOf(this); }
         }
 
         [ManyToOne(false, MetaUsage.Internal)]

@@ -26,7 +26,7 @@ namespace AlveFen.Product.Covermat.Model
         [Column(XtDataType.Int32, MetaUsage.All)]
         public int Position
         {
-            get { return ParentPlot.Objects.PositionOf(this); }
+            get { return ParentPlot.Objects.Where(o => o.IsActive).PositionOf(this); }
         }
 
         [Column(XtDataType.String, 100, MetaUsage.Undo | MetaUsage.All)]

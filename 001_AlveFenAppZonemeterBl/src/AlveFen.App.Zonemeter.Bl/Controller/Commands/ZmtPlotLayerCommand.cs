@@ -66,7 +66,7 @@ namespace AlveFen.App.Zonemeter.Controller
 
 						if (layer != null)
 						{
-							return layer.ParentPlot.Layers.Count() > 1;
+							return layer.ParentPlot.Layers.Count(l => l.IsActive) > 1;
 						}
 						break;
 					}
