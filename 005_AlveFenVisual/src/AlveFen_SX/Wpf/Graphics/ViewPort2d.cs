@@ -568,9 +568,9 @@ namespace AlveFen.Wpf.Graphics
 						target.AddDirtyRect(new Int32Rect(0, 0, width, height));
 					}
 					target.Unlock();
-					if (!rendered) {
-						RenderGraphicsBitmap();
-					}
+				}
+				if (!rendered) {
+					RenderGraphicsBitmap();
 				}
 			}
 		}
