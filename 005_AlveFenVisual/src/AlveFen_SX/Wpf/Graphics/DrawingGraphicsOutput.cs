@@ -63,7 +63,9 @@ namespace AlveFen.Wpf.Graphics
 
 		public override void DrawText(GphText text)
 		{
-			Graphics.DrawString(text.Text, new System.Drawing.Font(text.Font, (float)text.Size), ConvertBrush(text.Brush), ConvertTextPosition(text));
+			using (System.Drawing.Font font = new System.Drawing.Font(text.Font, (float)text.Size)) {
+				Graphics.DrawString(text.Text, font, ConvertBrush(text.Brush), ConvertTextPosition(text));
+			}
 		}
 
 		public override double GetTextWidth(GphText text)
@@ -79,7 +81,9 @@ namespace AlveFen.Wpf.Graphics
 		// in pixels of the bitmap; GetTextWidth/Height answer in model units, as the other outputs do
 		private SizeF MeasureText(GphText text)
 		{
-			return Graphics.MeasureString(text.Text, new System.Drawing.Font(text.Font, (float)text.Size));
+			using (System.Drawing.Font font = new System.Drawing.Font(text.Font, (float)text.Size)) {
+				return Graphics.MeasureString(text.Text, font);
+			}
 		}
 
 		private double ConvertBackSize(double size)
