@@ -33,7 +33,7 @@ namespace AlveFen.Wpf.Graphics
 			DoubleRect rect = rectangle.Rect;
 			float left = (float)ConvertX(rect.Left), top = (float)ConvertY(rect.Top), width = (float)ConvertSize(rect.Width), height = (float)ConvertSize(rect.Height);
 			if (!rectangle.FillBrush.IsEmpty) {
-				Graphics.FillRectangle(ConvertBrush(rectangle.FillBrush), left, top, width, height);
+				Graphics.FillRectangle(ConvertBrush(rectangle.FillBrush, new RectangleF(left, top, width, height)), left, top, width, height);
 			}
 			if (!rectangle.BorderDash.Brush.IsEmpty) {
 				Graphics.DrawRectangle(ConvertPen(rectangle.BorderDash), left, top, width, height);
@@ -44,7 +44,7 @@ namespace AlveFen.Wpf.Graphics
 			PointF centroid = ConvertPoint(ellipse.Centroid);
 			float radiusX = (float)ConvertSize(ellipse.RadiusX), radiusY = (float)ConvertSize(ellipse.RadiusY);
 			if (!ellipse.FillBrush.IsEmpty) {
-				Graphics.FillEllipse(ConvertBrush(ellipse.FillBrush), centroid.X - radiusX, centroid.Y - radiusY, 2 * radiusX, 2 * radiusY);
+				Graphics.FillEllipse(ConvertBrush(ellipse.FillBrush, new RectangleF(centroid.X - radiusX, centroid.Y - radiusY, 2 * radiusX, 2 * radiusY)), centroid.X - radiusX, centroid.Y - radiusY, 2 * radiusX, 2 * radiusY);
 			}
 			if (!ellipse.BorderDash.Brush.IsEmpty) {
 				Graphics.DrawEllipse(ConvertPen(ellipse.BorderDash), centroid.X - radiusX, centroid.Y - radiusY, 2 * radiusX, 2 * radiusY);
@@ -54,7 +54,8 @@ namespace AlveFen.Wpf.Graphics
 		public override void DrawPolygon(GphPolygon polygon)
 		{
 			if (!polygon.FillBrush.IsEmpty) {
-				Graphics.FillPolygon(ConvertBrush(polygon.FillBrush), ConvertPoints(polygon.Points));
+				DoubleRect bounds = polygon.Points.GetBounds();
+				Graphics.FillPolygon(ConvertBrush(polygon.FillBrush, new RectangleF((float)ConvertX(bounds.Left), (float)ConvertY(bounds.Top), (float)ConvertSize(bounds.Width), (float)ConvertSize(bounds.Height))), ConvertPoints(polygon.Points));
 			}
 			if (!polygon.BorderDash.Brush.IsEmpty) {
 				Graphics.DrawPolygon(ConvertPen(polygon.BorderDash), ConvertPoints(polygon.Points));
@@ -109,7 +110,8 @@ namespace AlveFen.Wpf.Graphics
 
 		private static Dictionary<string, System.Drawing.Brush> brushCache = new Dictionary<string, System.Drawing.Brush>();
 
-		private Brush ConvertBrush(GphBrush brush)
+		// a gradient runs from left to right over bounds, as in the other outputs; its brush is cached once and placed on each shape
+		private Brush ConvertBrush(GphBrush brush, RectangleF bounds = default(RectangleF))
 		{
 			if (brush.Color == -1) {
 				return null;
@@ -124,7 +126,7 @@ namespace AlveFen.Wpf.Graphics
 						res = new System.Drawing.SolidBrush(ConvertColor(brush.Color));
 					} break;
 					case GphBrushStyle.LinearGradient: case GphBrushStyle.LinearReflectedGradient: {
-						res = new System.Drawing.Drawing2D.LinearGradientBrush(new System.Drawing.Point(), new System.Drawing.Point(), ConvertColor(brush.Color), ConvertColor(brush.ColorTo));
+						res = new System.Drawing.Drawing2D.LinearGradientBrush(new System.Drawing.Point(0, 0), new System.Drawing.Point(1, 0), ConvertColor(brush.Color), ConvertColor(brush.ColorTo));
 					} break;
 					default: {
 						throw new NotImplementedException(String.Format("GphBrushStyle {0} not implemented!", brush.Style.ToString()));
@@ -133,6 +135,14 @@ namespace AlveFen.Wpf.Graphics
 				brushCache[key] = res;
 			}
 
+			LinearGradientBrush gradient = res as LinearGradientBrush;
+			if (gradient != null) {
+				gradient.ResetTransform();
+				if (bounds.Width != 0) {
+					gradient.TranslateTransform(bounds.X, bounds.Y);
+					gradient.ScaleTransform(bounds.Width, 1);
+				}
+			}
 			return res;
 		}
 
