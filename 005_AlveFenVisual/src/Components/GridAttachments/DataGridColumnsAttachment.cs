@@ -193,9 +193,10 @@ namespace AlveFen.Wpf.Common
                 var cellTemplate = GetCellTemplate(DataGrid);
                 if (cellTemplate != null)
                 {
-                    var c = cellTemplate.LoadContent();
-
-                    CellTemplate = new DataTemplate() { VisualTree = new FrameworkElementFactory(c.GetType()) };
+                    var c = new FrameworkElementFactory(typeof(ContentPresenter));
+                    c.SetBinding(ContentPresenter.ContentProperty, new Binding());
+                    c.SetValue(ContentPresenter.ContentTemplateProperty, cellTemplate);
+                    CellTemplate = new DataTemplate() { VisualTree = c };
                 }
                 if (!string.IsNullOrEmpty(cellMember))
                 {
