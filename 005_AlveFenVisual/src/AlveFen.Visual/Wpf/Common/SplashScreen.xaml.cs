@@ -28,6 +28,7 @@ namespace AlveFen.Wpf.Common {
                 var splashScreen = new SplashScreen();
                 splashScreen.closeTimer.Start();
                 splashScreen.ShowDialog();
+                splashScreen.closeTimer.Stop();
                 dynamic viewModel = splashScreen.ViewModel.AsDynamic;
                 return viewModel.IsActivated;
             } finally {
