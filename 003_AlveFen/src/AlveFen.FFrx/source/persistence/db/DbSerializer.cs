@@ -183,7 +183,10 @@ namespace AlveFen.FFrx.Persistence.Db
         {
             
             if (this.identities.TryGetInstance(c => record[Session.SqlProvider.MapColumnName(c, false)], out var result))
+            {
+                afterHaveInstance?.Invoke(result);
                 return result;
+            }
             
             if (!discriminated)
             {

@@ -129,6 +129,7 @@ namespace AlveFen.FFrx.Persistence.Db
                     transaction.Commit();
                 else
                     transaction.Rollback();
+                transaction = null;
                 foreach (var serializer in transactionSerializer)
                     serializer.ClearSerializeCache();
                 transactionSerializer.Clear();
