@@ -18,7 +18,7 @@ namespace AlveFen.FFrx.Persistence.Db
         {
             using (var cmd = connection.CreateCommand())
             {
-                cmd.CommandText = "select version()";
+                cmd.CommandText = "select sqlite_version()";
                 var result = cmd.ExecuteScalar()?.ToString() ?? string.Empty;
                 var dash = result.IndexOf('-');
                 return new Version(dash >= 0 ? result.Substring(0, dash) : result);
@@ -29,10 +29,12 @@ namespace AlveFen.FFrx.Persistence.Db
         {
             try
             {
-                var command = connection.CreateCommand();
-                command.CommandText = "select 1 from dual";
-                command.ExecuteScalar();
-                return true; 
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = "select 1";
+                    command.ExecuteScalar();
+                    return true; 
+                }
             }
             catch (Exception e)
             {
@@ -44,25 +46,6 @@ namespace AlveFen.FFrx.Persistence.Db
         {
             return false;
         }
-
-        public override string EncaseValueForSql(XtDataType dataType, string value)
-        {
-            value = base.EncaseValueForSql(dataType, value);
-
-            switch (dataType)
-            {
-                case XtDataType.VarChar:
-                case XtDataType.Char:
-                case XtDataType.Text:
-                {
-                    value = value.Replace("\\", "\\\\");
-                    break;
-                }
-            }
-
-            return value;
-        }
-
 
         public override string FormatDefaultValueForSql(XtDataType dataType, bool encased)
         {
@@ -118,27 +101,24 @@ namespace AlveFen.FFrx.Persistence.Db
 
                 if (tables != null)
                 {
-                    filterTables = $"and upper(t.table_name) in ('{String.Join("', '", tables.Select(tbl => tbl.ToUpper().Replace("\\", "\\\\").Replace("'", "''")))}')";
+                    filterTables = $"and upper(t.name) in ('{String.Join("', '", tables.Select(tbl => tbl.ToUpper().Replace("'", "''")))}')";
                 }
 
-                command.CommandText = $@"select distinct t.table_name, t.table_comment
-                   , c.column_name, c.column_comment
-                   , c.data_type, c.column_type
-                   , coalesce(c.character_maximum_length, c.numeric_scale, 0) asize
-                   , coalesce(c.numeric_precision, 0) aprecision
-                   , case c.is_nullable when 'YES' then 1 else 0 end nullable
-                   , case c.column_key when 'PRI' then 1 else 0 end inkey
-                   , c.column_default adefault
-                   , coalesce(t.auto_increment, 0) auto_generated
+                command.CommandText = $@"select t.name table_name, '' table_comment
+                   , c.name column_name, '' column_comment
+                   , trim(case when instr(c.type, '(') > 0 then substr(c.type, 1, instr(c.type, '(') - 1) else c.type end) data_type, c.type column_type
+                   , cast(substr(c.type, instr(c.type, '(') + 1) as integer) asize
+                   , 0 aprecision
+                   , case c.""notnull"" when 0 then 1 else 0 end nullable
+                   , case when c.pk > 0 then 1 else 0 end inkey
+                   , c.dflt_value adefault
+                   , case when t.sql like '%autoincrement%' then 1 else 0 end auto_generated
 
-                   from information_schema.tables t
-                    inner join information_schema.columns c
-                     on t.table_name = c.table_name
-                     and t.table_schema = c.table_schema
+                   from sqlite_master t, pragma_table_info(t.name) c
 
-                   where t.table_schema = schema() {filterTables}
+                   where t.type = 'table' and t.name not like 'sqlite_%' {filterTables}
 
-                   order by t.table_name, c.ordinal_position";
+                   order by t.name, c.cid";
 
                 using (var reader = session.ExecuteReader(command))
                 {
@@ -198,15 +178,13 @@ namespace AlveFen.FFrx.Persistence.Db
 
                 // importing references
 
-                command.CommandText = $@"select cu.constraint_name name
-                   , cu.referenced_table_name mastertable, referenced_column_name mastercolumn
-                   , cu.table_name detailtable, cu.column_name detailcolumn
+                command.CommandText = $@"select 'fk_' || t.name || '_' || f.""from"" name
+                   , f.""table"" mastertable, f.""to"" mastercolumn
+                   , t.name detailtable, f.""from"" detailcolumn
 
-                   from information_schema.referential_constraints rc
-                    inner join  information_schema.key_column_usage cu
-                      on rc.constraint_name = cu.constraint_name
+                   from sqlite_master t, pragma_foreign_key_list(t.name) f
 
-                   where rc.constraint_schema = schema()";
+                   where t.type = 'table'";
 
                 using (var reader = session.ExecuteReader(command))
                 {
@@ -231,13 +209,12 @@ namespace AlveFen.FFrx.Persistence.Db
 
         public override string GetDdlFieldOptions(IDbSchemaColumn column)
         {
-            return column.Nullable ? "null" : "not null";
+            return column.AutoGenerated ? "primary key autoincrement" : column.Nullable ? "null" : "not null";
         }
 
         public override string GetDdlCreateSequence(IDbSchemaColumn column)
         {
-            return
-                $"alter table {column.Table.Name} modify {column.Name} {GetDdlDataType(column)} auto_increment";
+            return ""; // autoincrement is part of the column definition, see GetDdlFieldOptions
         }
 
         public override string GetDdlDropSequence(IDbSchemaColumn column)
