@@ -19,10 +19,12 @@ namespace AlveFen.FFrx.Persistence.Db
         {
             try
             {
-                IDbCommand cmd = connection.CreateCommand();
-                cmd.CommandText = "select 1 from RDB$DATABASE";
-                cmd.ExecuteScalar();
-                return true;
+                using (IDbCommand cmd = connection.CreateCommand())
+                {
+                    cmd.CommandText = "select 1 from RDB$DATABASE";
+                    cmd.ExecuteScalar();
+                    return true;
+                }
             }
             catch
             {
@@ -223,7 +225,7 @@ namespace AlveFen.FFrx.Persistence.Db
             return "select" +
                (count == null ? "" : string.Format(" first {0}", count))
                + (offset.HasValue && offset > 0 ? string.Format(" skip {0}", offset) : "")
-               + " from ("
+               + " * from ("
                + sqlSelect
                + ") t";
         }

@@ -57,10 +57,12 @@ namespace AlveFen.FFrx.Persistence.Db
 		{
 			try
 			{
-				var command = connection.CreateCommand();
-				command.CommandText = "select 1 from dual";
-				command.ExecuteScalar();
-				return true;
+				using (var command = connection.CreateCommand())
+				{
+					command.CommandText = "select 1 from dual";
+					command.ExecuteScalar();
+					return true;
+				}
 			}
 			catch { return false; }
 		}
@@ -146,10 +148,11 @@ namespace AlveFen.FFrx.Persistence.Db
 			using (var command = session.CreateCommand())
 			{
 				var whereTables = "";
+				var whereSchema = "schema()";
 				if (tables != null)
 					whereTables += "and upper(t.table_name) in ('" + string.Join("', '", tables.Select(tbl => EscapeLiteral(tbl.ToUpper()))) + "')";
 				if (Schema != "")
-					whereTables += " and upper(t.table_schema) = '" + EscapeLiteral(Schema.ToUpper()) + "'";
+					whereSchema = "'" + EscapeLiteral(Schema) + "'";
 
 				command.CommandText = @"select distinct t.table_name, t.table_comment
                    , c.column_name, c.column_comment
@@ -167,9 +170,9 @@ namespace AlveFen.FFrx.Persistence.Db
                      on t.table_name = c.table_name
                      and t.table_schema = c.table_schema
 
-                   where t.table_schema = schema() {0}
+                   where t.table_schema = {1} {0}
 
-                   order by t.table_name, c.ordinal_position".FormatWith(whereTables);
+                   order by t.table_name, c.ordinal_position".FormatWith(whereTables, whereSchema);
 
 				using (var reader = session.ExecuteReader(command))
 				{
@@ -227,7 +230,7 @@ namespace AlveFen.FFrx.Persistence.Db
                     inner join  information_schema.key_column_usage cu
                       on rc.constraint_name = cu.constraint_name
 
-                   where rc.constraint_schema = schema()".FormatWith(whereTables);
+                   where rc.constraint_schema = {0}".FormatWith(whereSchema);
 
 				using (var reader = session.ExecuteReader(command))
 				{
