@@ -40,7 +40,7 @@ namespace AlveFen.FFrx.Persistence.Db
 
         protected void Write(object sql, object arg1 = null, object arg2 = null, object arg3 = null)
         {
-            this.sql.Peek().Append(string.Format(sql.ToString(), arg1, arg2, arg3));
+            this.sql.Peek().Append(arg1 == null && arg2 == null && arg3 == null ? sql.ToString() : string.Format(sql.ToString(), arg1, arg2, arg3));
         }
 
         protected string ExtractVisit(Expression e)
@@ -91,8 +91,9 @@ namespace AlveFen.FFrx.Persistence.Db
                         return node;
 
                     case "First":
-                        this.Write(" first 1 ");
-                        this.Visit(node.Arguments[0]);
+                        var first = ExtractVisit(node.Arguments[0]);
+                        if (node.Arguments.Count > 1) first += " where " + ExtractVisit(((LambdaExpression)StripQuotes(node.Arguments[1])).Body);
+                        this.Write(SqlProvider.GetSQLSelectRange(first, null, 1));
                         return node;
                 }
                 throw new NotSupportedException(string.Format("Queryable Method '{0}' not supported!", node.Method.Name));
@@ -160,7 +161,7 @@ namespace AlveFen.FFrx.Persistence.Db
                         return node;
 
                     case "IndexOf":
-                        Write(SqlProvider.GetSqlStringIndex(ExtractVisit(node.Object), ExtractVisit(node.Arguments[0]), node.Arguments.Count > 1 ? node.Arguments[1] : null), node.Arguments.Count > 2 ? node.Arguments[2] : null);
+                        Write(SqlProvider.GetSqlStringIndex(ExtractVisit(node.Object), ExtractVisit(node.Arguments[0]), node.Arguments.Count > 1 ? node.Arguments[1] : null, node.Arguments.Count > 2 ? node.Arguments[2] : null));
                         return node;
 
                     case "Trim":
@@ -372,11 +373,15 @@ namespace AlveFen.FFrx.Persistence.Db
                         Write("'");
                         break;
 
+                    case TypeCode.DateTime:
+                        Write("'{0}'", ((DateTime)node.Value).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
+                        break;
+
                     case TypeCode.Object:
                         throw new NotSupportedException(string.Format("Constant for '{0}' not supported!", node.Value));
 
                     default:
-                        Write(node.Value);
+                        Write(Convert.ToString(node.Value, System.Globalization.CultureInfo.InvariantCulture));
                         break;
                 }
             }
