@@ -65,6 +65,15 @@ namespace AlveFen.Common.Tests
         }
 
         [Fact]
+        public void TriangleOfALineIsSolvedFromItsPoints()
+        {
+            var line = new RightAngledTriangleLine(new DoublePoint(1, 1), new DoublePoint(4, 5));
+
+            Assert.Equal(5, line.Hypotenuse, 9);
+            Assert.Equal(System.Math.Atan2(4, 3), line.Alpha, 9);
+        }
+
+        [Fact]
         public void OffsetOfRectangleGrowsAndShrinksIt()
         {
             var grown = Square(0, 0, 10).GetOffset(1).Single();

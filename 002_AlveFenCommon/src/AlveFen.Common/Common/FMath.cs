@@ -89,6 +89,7 @@ namespace AlveFen.Common.Geometry
         {
             this.point1 = point1;
             this.point2 = point2;
+            ReloadPoints();
         }
         #endregion
 
