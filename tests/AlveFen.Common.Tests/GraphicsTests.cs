@@ -70,6 +70,24 @@ namespace AlveFen.Common.Tests
         }
 
         [Fact]
+        public void InsertSeriesDropsARepeatedLastClick()
+        {
+            TstAppController.Start();                                // the scale asks the UI for its pixels per inch
+            var insert = new GphPolygonInsert();
+            IGphEditable edit = new GphObjectList(null, new GphObject[] { insert });
+            var scale = new GphScale() { UnitSize = 1, UnitDistance = 10 };
+
+            foreach (var click in new[] { P(0, 0), P(10, 0), P(10, 10), P(10, 10) })
+            {
+                edit.HandleTake(click, scale);
+                edit.HandleTakeRelease(click, scale);
+            }
+            edit.HandleComplete(P(10, 10), scale);
+
+            Assert.Equal(new[] { P(0, 0), P(10, 0), P(10, 10) }, insert.Points);
+        }
+
+        [Fact]
         public void SvgOutputHoldsScaledElementsOfVisibleGraphics()
         {
             var scale = new GphScale() { UnitSize = 1, UnitDistance = 10, Origin = P(1, 2) };   // x -> 10x + 10, y -> 10y + 20

@@ -57,7 +57,7 @@ namespace AlveFen.Common.Graphics
 
         protected GphAnchorEdit PeekVertex()
         {
-            return edges.Peek();
+            return vertices.Peek();
         }
 
         protected GphAnchorEdit PopVertex()

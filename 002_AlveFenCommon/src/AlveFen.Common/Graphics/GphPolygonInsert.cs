@@ -1,3 +1,4 @@
+using System.Linq;
 using AlveFen.Common.Geometry;
 
 namespace AlveFen.Common.Graphics
@@ -33,7 +34,8 @@ namespace AlveFen.Common.Graphics
 
         protected override void DoFinalizeEdit(GphScale scale)
         {
-            if (activeAnchor.Centroid.Compare(PeekVertex().Centroid, scale.ConvertBackSizeForOutput(0.1, SizeUnitId.inch)))
+            var previous = Vertices.Reverse().ElementAtOrDefault(1);   // the vertex placed before the last click
+            if (previous != null && activeAnchor.Centroid.Compare(previous.Centroid, scale.ConvertBackSizeForOutput(0.1, SizeUnitId.inch)))
             {
                 PopVertex();
             }
