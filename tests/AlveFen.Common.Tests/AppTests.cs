@@ -177,6 +177,30 @@ namespace AlveFen.Common.Tests
         }
 
         [Fact]
+        public void Progress_BegunAndEndedOnAWorker_ShowsAndHidesTheDialogOnce()
+        {
+            TstAppController.Start();
+            var dialog = ProgressViewModel.GetInstance();
+            var shown = new System.Collections.Generic.List<string>();
+            Action start = () => shown.Add("Start"), stop = () => shown.Add("Stop");
+            dialog.Start += start;
+            dialog.Stop += stop;
+            try
+            {
+                var progress = new Progress("Work", 0, true, false, true);
+                System.Threading.Tasks.Task.Run(() => { progress.Start(); progress.Stop(); }).Wait();   // both before the UI runs the callbacks
+
+                Assert.True(TestDispatchers.PumpUntil(() => shown.Contains("Stop")));
+                Assert.Equal(new[] { "Start", "Stop" }, shown);
+            }
+            finally
+            {
+                dialog.Start -= start;
+                dialog.Stop -= stop;
+            }
+        }
+
+        [Fact]
         public void FileChooser_BrowsesFolders_ChoosesAFile_AndRefusesAnEmptyName()
         {
             TstAppController.Start();

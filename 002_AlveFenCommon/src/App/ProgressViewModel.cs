@@ -34,27 +34,37 @@ namespace AlveFen.Common.App
         {
             if (!progress.IsVisible)
                 return;
+            int count;
             lock (running)
+            {
                 running.Add(progress);
+                count = running.Count;
+            }
             UIDispatcher.GetInstance().Invoke(() =>
             {
                 Observable = progress;
                 UpdateFields();
-                if (running.Count == 1)
+                if (count == 1)
                     Start?.Invoke();
             }, true);
         }
 
         internal void End(Progress progress)
         {
+            Progress last;
+            int count;
             lock (running)
+            {
                 if (!running.Remove(progress))
                     return;
+                last = running.LastOrDefault();
+                count = running.Count;
+            }
             UIDispatcher.GetInstance().Invoke(() =>
             {
-                Observable = running.LastOrDefault();
+                Observable = last;
                 UpdateFields();
-                if (running.Count == 0)
+                if (count == 0)
                     Stop?.Invoke();
             }, true);
         }
