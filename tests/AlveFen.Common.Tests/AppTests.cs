@@ -201,6 +201,23 @@ namespace AlveFen.Common.Tests
         }
 
         [Fact]
+        public void Loggers_OfTwoOwners_BothWriteToTheLog()
+        {
+            var app = TstAppController.Start();
+            var first = app.CreateLogger(this);
+            var second = app.CreateLogger(app);
+            var mark = Guid.NewGuid().ToString("N");
+
+            first.Info(mark, "first");
+            first.Flush();
+            second.Info(mark, "second");
+            second.Flush();
+
+            using (var log = new StreamReader(new FileStream(Path.Combine(app.OpenApplicationDataFolder(), app.AppName + ".log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                Assert.Equal(2, log.ReadToEnd().Split(mark).Length - 1);
+        }
+
+        [Fact]
         public void FileChooser_BrowsesFolders_ChoosesAFile_AndRefusesAnEmptyName()
         {
             TstAppController.Start();

@@ -18,6 +18,8 @@ namespace AlveFen.Common.App
 
         private IConfigSection configuration;
 
+        private StreamWriter logWriter;
+
         protected AppController()
         {
             MetaSession = new MetaSession();
@@ -102,7 +104,7 @@ namespace AlveFen.Common.App
         public ILogger CreateLogger(object owner)
         {
             var fileName = Path.Combine(OpenApplicationDataFolder(), AppName + ".log");
-            var writer = new StreamWriter(fileName, true) { AutoFlush = false };
+            var writer = logWriter ?? (logWriter = new StreamWriter(fileName, true) { AutoFlush = false });   // one writer for every logger of the file
             return new Logger(owner.GetType().Namespace, writer.WriteLine, writer.Flush);
         }
 
@@ -143,6 +145,7 @@ namespace AlveFen.Common.App
 
         public virtual void Shutdown()
         {
+            logWriter?.Dispose();
             WorkDispatcher.GetInstance().Stop();
             UIDispatcher.GetInstance().Stop();
         }
