@@ -40,7 +40,10 @@ namespace AlveFen.Common.Persistence.Db
 
 		public int GetCount()
 		{
-			return (CreateCountCommand()?.ExecuteScalar() ?? 0).CastValue<int>(false);
+			using (IDbCommand countCommand = CreateCountCommand())
+			{
+				return (countCommand?.ExecuteScalar() ?? 0).CastValue<int>(false);
+			}
 		}
 
 		public int FillRange(DataSet dataSet, int? offset, int? count)
@@ -55,7 +58,7 @@ namespace AlveFen.Common.Persistence.Db
 			{
 				if (SelectCommand != selectCommand)
 				{
-					SelectCommand.Dispose();
+					SelectCommand?.Dispose();
 					SelectCommand = selectCommand;
 				}
 			}
@@ -85,6 +88,13 @@ namespace AlveFen.Common.Persistence.Db
 					value.Command = InsertCommand ?? CreateRowCommand(value.Row, GetSqlInsert(value.Row));
 					break;
 				case StatementType.Update:
+					if (UpdateCommand == null && GetModifiedColumns(value.Row).Length == 0)
+					{
+						// nothing to set: the row is saved as it is
+						value.Row.AcceptChanges();
+						value.Status = UpdateStatus.SkipCurrentRow;
+						break;
+					}
 					value.Command = UpdateCommand ?? CreateRowCommand(value.Row, GetSqlUpdate(value.Row));
 					break;
 				case StatementType.Delete:
@@ -96,7 +106,10 @@ namespace AlveFen.Common.Persistence.Db
 		protected override void OnRowUpdated(RowUpdatedEventArgs value)
 		{
 			RowUpdated?.Invoke(this, value);
-			value.Row.AcceptChanges();
+			if (value.Status != UpdateStatus.ErrorsOccurred)
+			{
+				value.Row.AcceptChanges();
+			}
 		}
 		#endregion
 
