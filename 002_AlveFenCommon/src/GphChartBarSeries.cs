@@ -91,7 +91,7 @@ namespace AlveFen.Common.Graphics
 
             // Calcula o tamanho proporcional da barra.
             int totalcount = chart.Series.Count(series => series is GphChartBarSeries);
-            int currentcount = chart.Series.TakeWhile(series => !object.ReferenceEquals(series, this)).Count();
+            int currentcount = chart.Series.TakeWhile(series => !object.ReferenceEquals(series, this)).Count(series => series is GphChartBarSeries);
             int datavals = this.ComputedDataValues.Length;
             double step = (this.ComputedOrientation == GphOrientation.Horizontal) ? this.ComputedRect.Width : this.ComputedRect.Height;
 
@@ -119,7 +119,7 @@ namespace AlveFen.Common.Graphics
                 {
                     case GphOrientation.Horizontal:
                         rectangle.Left = this.ComputedRect.Left + offset;
-                        rectangle.Top = this.ComputedRect.Bottom - (this.ComputedRect.Height / (this.ComputedHigherValue - ComputedLowerValue) * (value.Value + this.ComputedLowerValue));
+                        rectangle.Top = this.ComputedRect.Bottom - (this.ComputedRect.Height / (this.ComputedHigherValue - ComputedLowerValue) * (value.Value - this.ComputedLowerValue));
                         rectangle.Width = this.ComputedBarWidth - 2.0;
                         rectangle.Bottom = this.ComputedRect.Bottom;
                         break;
@@ -127,7 +127,7 @@ namespace AlveFen.Common.Graphics
                     case GphOrientation.Vertical:
                         rectangle.Left = this.ComputedRect.Left;
                         rectangle.Top = this.ComputedRect.Top + offset;
-                        rectangle.Width = this.ComputedRect.Width / (this.ComputedHigherValue - ComputedLowerValue) * (value.Value + this.ComputedLowerValue);
+                        rectangle.Width = this.ComputedRect.Width / (this.ComputedHigherValue - ComputedLowerValue) * (value.Value - this.ComputedLowerValue);
                         rectangle.Height = this.ComputedBarWidth - 2.0;
                         break;
                 }
