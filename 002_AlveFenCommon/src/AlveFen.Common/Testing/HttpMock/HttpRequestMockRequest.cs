@@ -105,7 +105,7 @@ namespace AlveFen.Common.Testing.HttpMock
             {
                 return Origin != null
                     ? Origin.Proxy
-                    : null;
+                    : GetMockProperty<IWebProxy>("Proxy");
             }
 
             set
@@ -215,7 +215,7 @@ namespace AlveFen.Common.Testing.HttpMock
             {
                 return Origin != null
                     ? Origin.Headers
-                    : GetMockProperty<WebHeaderCollection>("Headers");
+                    : GetMockProperty<WebHeaderCollection>("Headers", () => new WebHeaderCollection());
             }
 
             set
