@@ -62,8 +62,8 @@ namespace AlveFen.Common.Text
 						CheckParamCount(ref segments, 1, 2);
 						VisitValue(
 							ExtractVisit(segments[1]),
-							ExtractVisit(segments.Length > 2 ?
-								ExtractVisit(segments[2]) : string.Empty), false);
+							segments.Length > 2 ?
+								ExtractVisit(segments[2]) : string.Empty, false);
 						break;
 					case "ifthen":
 						CheckParamCount(ref segments, 3, 4);
