@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using AlveFen.FFrx;
 using AlveFen.FFrx.Mvc;
@@ -56,10 +57,12 @@ namespace AlveFen.Common.App
         ratingRequired = true;
         try
         {
-          next = DateTime.Parse(AppController.GetInstance().Configuration
+          string stored = AppController.GetInstance().Configuration
             .ReadStringValue("ProductRatingDate",
-              next.ToShortDateString())
-          );
+              next.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+          // a date stored in the culture's short form before is still read as it was written
+          next = DateTime.TryParseExact(stored, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date)
+            ? date : DateTime.Parse(stored);
           ratingRequired = (next <= DateTime.Now.Date);
         }
         catch
@@ -75,7 +78,7 @@ namespace AlveFen.Common.App
 
           AppController.GetInstance().Configuration
             .WriteValue("ProductRatingDate",
-              next.ToShortDateString()
+              next.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
             );
         }
       }
@@ -185,7 +188,7 @@ namespace AlveFen.Common.App
 
       AppController.GetInstance().Configuration
         .WriteValue("ProductRatingDate",
-          DateTime.Now.Date.ToShortDateString()
+          DateTime.Now.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
         );
 
       // Optionally close aplication if rating was required at app start.
