@@ -68,12 +68,20 @@ namespace AlveFen.Common.Persistence.Xml
             var instruction = document.Nodes().OfType<XProcessingInstruction>().FirstOrDefault(p => p.Target == FormatName);
             if (instruction == null)
                 return false;
-            var element = XElement.Parse("<pi " + instruction.Data + "/>");
-            result.Product = (string)element.Attribute("Product");
-            result.Version = new Version((string)element.Attribute("Version"));
-            result.FileFormat = (string)element.Attribute("FileFormat");
-            result.FileVersion = new Version((string)element.Attribute("FileVersion"));
-            return true;
+            try
+            {
+                var element = XElement.Parse("<pi " + instruction.Data + "/>");
+                result.Product = (string)element.Attribute("Product");
+                result.Version = new Version((string)element.Attribute("Version"));
+                result.FileFormat = (string)element.Attribute("FileFormat");
+                result.FileVersion = new Version((string)element.Attribute("FileVersion"));
+                return true;
+            }
+            catch (Exception e) when (e is System.Xml.XmlException || e is ArgumentException || e is FormatException || e is OverflowException)
+            {
+                result = default(FFEFormat);   // a header that cannot be read: an unknown file
+                return false;
+            }
         }
 
         /// <summary>
