@@ -90,6 +90,27 @@ namespace AlveFen.App.Zonemeter.Tests
             Assert.True(File.Exists(newPath));
         }
 
+        [Fact]
+        public void NewAndOpen_IntoAChangedProject_WhoseSaveIsCancelled_KeepIt()
+        {
+            var saved = ZmtTestApp.NewProject();
+            var path = ZmtTestApp.TempFile("Other.zmp");
+            ZmtTestApp.Work(() => saved.SaveToFile(path));
+            Assert.True(saved.Close());
+            var context = ZmtTestApp.NewProject();
+            var project = context.Project;
+            ZmtTestApp.AddPolygon(context, 0, 0, 100, 0, 100, 100);
+            ZmtTestApp.UI.ConfirmCancel = true;                           // "save?" - cancel
+
+            ZmtTestApp.Work(() => context.New());
+            ZmtTestApp.Work(() => context.OpenFromFile(path));
+
+            Assert.Same(project, context.Project);
+            Assert.True(context.IsActive && context.HaveChanges);
+            Assert.Equal("", context.FilePath ?? "");
+            Assert.Single(ZmtProjectContext.ProjectContexts);
+        }
+
         [Theory]
         [InlineData("1.0")]
         public void Open_AnOlderFile_UpdatesIt_AndRewritesItAs1_2(string version)

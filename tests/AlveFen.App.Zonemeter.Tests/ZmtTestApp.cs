@@ -56,7 +56,7 @@ namespace AlveFen.App.Zonemeter.Tests
         /// <summary>Closes what earlier tests left open, without saving, and starts a new project.</summary>
         public static ZmtProjectContext NewProject()
         {
-            UI.ConfirmAnswer = false;
+            UI.ConfirmAnswer = UI.ConfirmCancel = false;
             Assert.True(ZmtProjectContext.CloseAll());
             Settle();
             Execute("Project", "CmdDocumentNew");

@@ -8,7 +8,7 @@ namespace AlveFen.Common.Tests
 {
     /// <summary>
     /// The test double of the user interface: resources answer their key (prefixed by the culture, if it is not "en"), messages are recorded,
-    /// confirmations answer <see cref="ConfirmAnswer"/>, settings live in a temporary folder.
+    /// confirmations answer <see cref="ConfirmAnswer"/> (or are cancelled, <see cref="ConfirmCancel"/>), settings live in a temporary folder.
     /// </summary>
     public class TestUIMediator : IUIMediator
     {
@@ -17,6 +17,8 @@ namespace AlveFen.Common.Tests
         public readonly List<string> Messages = new List<string>();
 
         public bool ConfirmAnswer { get; set; }
+
+        public bool ConfirmCancel { get; set; }
 
         public event Action<string> CultureChanged;
 
@@ -38,8 +40,8 @@ namespace AlveFen.Common.Tests
 
         public bool ConfirmMessage(string caption, string message, out bool canceled, MessageType type = MessageType.None)
         {
-            canceled = false;
-            return ConfirmMessage(caption, message, type);
+            canceled = ConfirmCancel;
+            return ConfirmMessage(caption, message, type) && !canceled;
         }
 
         public bool ConfirmMessage(string caption, string message, MessageType type = MessageType.None)

@@ -113,7 +113,7 @@ namespace AlveFen.Product.Covermat.Tests
 
         public static void CloseAll()
         {
-            UI.ConfirmAnswer = false;
+            UI.ConfirmAnswer = UI.ConfirmCancel = false;
             Run(() => CMatProjectContext.CloseAll());
         }
 

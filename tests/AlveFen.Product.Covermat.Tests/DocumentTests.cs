@@ -76,6 +76,28 @@ namespace AlveFen.Product.Covermat.Tests
         }
 
         [Fact]
+        public void NewAndOpen_IntoAChangedProject_WhoseSaveIsCancelled_KeepIt()
+        {
+            Start();
+            var saved = NewProject();
+            var path = TempFile("other.cmp");
+            Run(() => saved.SaveToFile(path));
+            CloseAll();
+            var context = NewProject();
+            var project = context.Project;
+            Run("Material", "CmdNew");
+            UI.ConfirmCancel = true;                                    // "save?" - cancel
+
+            Run(() => context.New());
+            Run(() => context.OpenFromFile(path));
+
+            Assert.Same(project, context.Project);
+            Assert.True(context.IsActive && context.HaveChanges);
+            Assert.NotEqual(path, context.FilePath);
+            Assert.Single(CMatProjectContext.ProjectContexts);
+        }
+
+        [Fact]
         public void AVersion10File_OpensThroughTheUpdates_WithItsPartitions_AndIsSavedAs15()
         {
             Start();

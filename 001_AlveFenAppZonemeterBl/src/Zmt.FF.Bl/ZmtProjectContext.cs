@@ -197,7 +197,7 @@ namespace AlveFen.App.Zonemeter.Controller
 
         public void New()
         {
-            if (Project != null) { Close(); }
+            if (Project != null && !Close()) { return; }
             newnumber = ++newcount;
             Project = MetaSession.CreateInstance<ZmtProject>(this);
             Show();
@@ -220,7 +220,7 @@ namespace AlveFen.App.Zonemeter.Controller
                         return;
                     }
                 }
-                if (Project != null) { Close(); }
+                if (Project != null && !Close()) { return; }
                 XDocument fileContent = XDocument.Load(filePath);
                 if (fileContent.Evaluate(filePath, expectedFileFormat))
                 {

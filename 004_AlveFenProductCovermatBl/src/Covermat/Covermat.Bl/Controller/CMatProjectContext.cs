@@ -290,8 +290,8 @@ namespace AlveFen.Product.Covermat.Controller
 
     public void New()
     {
-      if (this.Project != null)
-        this.Close();
+      if (this.Project != null && !this.Close())
+        return;
 
       this.alternativeFileName = $"new {++newcount}";
       this.Project = this.MetaSession.CreateInstance<CMatProject>(this);
@@ -317,8 +317,8 @@ namespace AlveFen.Product.Covermat.Controller
             return;
           }
 
-        if (this.Project != null)
-          this.Close();
+        if (this.Project != null && !this.Close())
+          return;
 
         using (new ProgressExecution("Progress_DocumentOpen", new[] { filePath }, 0.0, true, false, true))
         {
