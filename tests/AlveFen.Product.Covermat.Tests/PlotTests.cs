@@ -84,5 +84,28 @@ namespace AlveFen.Product.Covermat.Tests
             Assert.Single(plot.Layers, l => l.IsActive);
             Assert.True(context.Selected.Contains(plot.Layers.First(l => l.IsActive)));
         }
+
+        [Fact]
+        public void DeletingALayer_AndItsUndo_KeepTheSelectedLayerDrawn_WithItsCoverings()
+        {
+            Start();
+            var context = NewProject();
+            var plot = context.Project.Plots.Single();
+            var first = plot.Layers.Single();
+            Run("PlotLayer", "CmdPlotLayerNew");                        // the second layer, selected
+            var second = plot.Layers.Last();
+            CMatPlotPolygon polygon = null;
+            Run(() => polygon = plot.AddPolygon(new[] { P(0, 0), P(1000, 0), P(1000, 500), P(0, 500) }));
+            Run(() => context.Select(polygon));
+            Run("Covering", "CmdCoveringCreateFlooring");               // on the second layer
+            var graphics = ProjectPage(context).GetChildren("Plots").OfType<CMatPlotViewModel>().Single().Graphics;
+
+            Run(() => context.Select(first));
+            Run("PlotLayer", "CmdPlotLayerDelete");                     // the second layer is refreshed: now the first
+            Assert.Single(graphics.SelectedLayer.Coverings);
+            Run("Common", "CmdUndo");                                   // refreshed again while selected
+            Assert.Same(second, graphics.SelectedLayer.Observable);
+            Assert.Single(graphics.SelectedLayer.Coverings);
+        }
     }
 }

@@ -84,8 +84,9 @@ namespace AlveFen.Product.Covermat.Graphics
                     break;
 
                 case MvcObservableStatus.Refresh:
+                    var refreshed = this.Layers.Find(observable); // the same graphic: a new one would lose the layer's selection and coverings
                     this.Layers.FindAndRemove(observable);
-                    this.Layers.Add(new CMatGphPlotLayer(observable));
+                    this.Layers.Add(refreshed);
                     break;
 
                 case MvcObservableStatus.Remove:
