@@ -56,8 +56,8 @@ namespace AlveFen.Product.Covermat.Controller
 		protected override void DoExecute()
 		{
 			CMatPlotObject plotObject = MvcContext.Selected.SelectSingle<CMatPlotObject>();
-			IList<CMatPlotObject> plotObjects = plotObject.ParentPlot.Objects as IList<CMatPlotObject>;
-			Int32 plotObjectPosition = plotObjects.IndexOf(plotObject);
+			IList<CMatPlotObject> plotObjects = plotObject?.ParentPlot.Objects as IList<CMatPlotObject>;
+			Int32 plotObjectPosition = plotObjects?.IndexOf(plotObject) ?? -1;
 
 			switch (Key)
 			{
