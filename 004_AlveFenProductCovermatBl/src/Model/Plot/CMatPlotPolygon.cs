@@ -25,7 +25,7 @@ namespace AlveFen.Product.Covermat.Model
 
         public void InsertPoints(IEnumerable<DoublePoint> points, MetaUsage usage = MetaUsage.Undo)
         {
-            BeginChange(MetaUsage.Undo);
+            BeginChange(usage);
             try
             {
                 foreach (DoublePoint p in points)
@@ -45,7 +45,7 @@ namespace AlveFen.Product.Covermat.Model
 
             var undoManager = MvcContext?.UndoManager; // one undo step: the polygon editor calls it outside of a command
             undoManager?.BeginProcess();
-            BeginChange(MetaUsage.Undo);
+            BeginChange(usage);
             try
             {
                 List<CMatPlotPolygonVertex> dest = Vertexes.Where(e => e.IsActive).ToList();
