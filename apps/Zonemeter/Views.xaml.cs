@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Markup;
 using AlveFen.Common.App;
+using AlveFen.FFrx.Threading;
 
 namespace AlveFen.App.Zonemeter
 {
@@ -15,9 +16,11 @@ namespace AlveFen.App.Zonemeter
             InitializeComponent();
         }
 
+        // A recent document opens as the open command does: in the work dispatcher.
         private void OnRecentDocumentClick(object sender, RoutedEventArgs e)
         {
-            RecentDocuments.GetInstance().Open((string)((FrameworkContentElement)sender).DataContext);
+            var path = (string)((FrameworkContentElement)sender).DataContext;
+            WorkDispatcher.GetInstance().Invoke(() => RecentDocuments.GetInstance().Open(path), true);
         }
     }
 
