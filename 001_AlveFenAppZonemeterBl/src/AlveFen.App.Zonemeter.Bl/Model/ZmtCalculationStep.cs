@@ -18,7 +18,7 @@ namespace AlveFen.App.Zonemeter.Model
         public ZmtCalculation ParentCalculation => this.Parent as ZmtCalculation;
 
         [Column(XtDataType.Int32, MetaUsage.All)]
-        public int Position => this.ParentCalculation.Steps.PositionOf(this);
+        public int Position => this.ParentCalculation.Steps.Where(s => s.IsActive).PositionOf(this);
 
         [Column("", XtDataType.Int32)]
         public ZmtCalculationOperator Operator { get; set; }
