@@ -357,6 +357,26 @@ namespace AlveFen.Common.Tests
         }
 
         [Fact]
+        public void Dispatcher_Synchronize_AnswersTheResult_WhenAPassIsAlreadyPastItsQueue()
+        {
+            TestDispatchers.Start();
+            var work = WorkDispatcher.GetInstance();
+            var passStarted = false;
+            // a silent action runs after the work queue: the pass holds until the synchronized action is queued
+            work.InvokeSilent(() =>
+            {
+                passStarted = true;
+                while (!work.IsPending)
+                    Dispatcher.Sleep(1);
+                Dispatcher.Sleep(50);
+            });
+            while (!passStarted)
+                Dispatcher.Sleep(1);
+
+            Assert.Equal(42, work.Synchronize(() => 42));
+        }
+
+        [Fact]
         public void Dispatchers_AWorkTaskWithTheNumberOfTheUIThread_StillInvokesTheUI()
         {
             // Task ids and thread ids are separate counters: a task may carry the number of the UI thread.

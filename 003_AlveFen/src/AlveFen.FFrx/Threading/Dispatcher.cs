@@ -273,8 +273,12 @@ namespace AlveFen.FFrx.Threading
 		{
 			if(this.InvokeRequired)
 			{
-				Invoke(action);
-				WaitOne();
+				// a handle of its own: the shared one is set by any pass, perhaps before this action ran
+				var done = new ManualResetEventSlim();
+				Invoke(
+					delegate { try { action(); } finally { done.Set(); } }
+					);
+				done.Wait();
 			}
 			else
 			{
@@ -287,10 +291,11 @@ namespace AlveFen.FFrx.Threading
 			if(this.InvokeRequired)
 			{
 				var result = default(TResult);
+				var done = new ManualResetEventSlim();
 				Invoke(
-					delegate { result = action(); }
+					delegate { try { result = action(); } finally { done.Set(); } }
 					);
-				WaitOne();
+				done.Wait();
 				return result;
 			}
 
