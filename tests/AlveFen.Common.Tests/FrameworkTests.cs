@@ -339,6 +339,70 @@ namespace AlveFen.Common.Tests
             }
         }
 
+        private static void WithSettingsFile(Action<string> test)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "alvefen-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                test(Path.Combine(folder, "Settings.config"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void XmlConfig_ReadingAMissingValue_MovesOnlyALegacyValue_AndOnlyWhenWritable() => WithSettingsFile(fileName =>
+        {
+            var legacy = new MockConfig("tester", ConfigScope.User, ConfigPermission.ReadWrite);
+            legacy.WriteValue("Bounds", "10,20,300,400");
+
+            Assert.Equal(7, new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite, legacy).ReadIntValue("Rating", 7));
+            Assert.Equal("10,20,300,400", new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.Read, legacy).ReadValue("Bounds"));
+
+            var file = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.Read);
+            Assert.Null(file.ReadValue("Rating"));
+            Assert.Null(file.ReadValue("Bounds"));
+        });
+
+        [Fact]
+        public void XmlConfig_ANullWritten_ReadsBackAsTheDefault() => WithSettingsFile(fileName =>
+        {
+            var config = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite);
+            config.WriteValue("Rating", null);
+
+            Assert.Equal(3, config.ReadIntValue("Rating", 3));
+        });
+
+        [Fact]
+        public void XmlConfig_ASectionChangedToAnotherScope_WritesToThatSectionInTheSameFile() => WithSettingsFile(fileName =>
+        {
+            var config = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite);
+            config.WriteValue("Rating", 4);
+
+            ((IConfig)config.GetSection("Activation")).ChangeTo(ConfigScope.Global, ConfigPermission.ReadWrite).WriteValue("RandomKey", "ABC");
+
+            var reread = new XmlConfig(fileName, "tester", ConfigScope.Global, ConfigPermission.Read);
+            Assert.Equal("ABC", reread.GetSection("Activation").ReadValue("RandomKey"));
+            Assert.Equal(4, reread.ChangeTo(ConfigScope.User, ConfigPermission.Read).ReadIntValue("Rating"));
+        });
+
+        [Fact]
+        public void XmlConfig_DeletingTheLastMovedValueOfASection_KeepsTheLegacyValuesNotYetMoved() => WithSettingsFile(fileName =>
+        {
+            var legacy = new MockConfig("tester", ConfigScope.User, ConfigPermission.ReadWrite);
+            legacy.GetSection("Recent").WriteValue("Document1", "a.zmp");
+            legacy.GetSection("Recent").WriteValue("Document2", "b.zmp");
+            var section = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite, legacy).GetSection("Recent");
+            Assert.Equal("a.zmp", section.ReadValue("Document1"));
+
+            section.DeleteValue("Document1");
+
+            Assert.Equal("b.zmp", legacy.GetSection("Recent").ReadValue("Document2"));
+        });
+
         [Fact]
         public void Dispatchers_RunInvokedWork_WhenStartedAndPumped()
         {

@@ -111,6 +111,10 @@ namespace AlveFen.FFrx.Persistence.Config
             if (Scope == newScope && Permission == newPermission)
                 return this;
 
+            // a section changes with its root: the same path in the root's document, under the new scope
+            if (!IsRoot)
+                return (IConfig)Parent.ChangeTo(newScope, newPermission).GetSection(SectionName);
+
             return new XmlConfig(this, true, SectionName, newScope, newPermission,
                 (Legacy as IConfig)?.ChangeTo(newScope, newPermission) ?? Legacy);
         }
@@ -169,13 +173,16 @@ namespace AlveFen.FFrx.Persistence.Config
 
                 if (node is null && Legacy != null)
                 {
-                    fallback = Legacy.ReadValue(fallbackName, fallback);
+                    var legacyValue = Legacy.ReadValue(fallbackName);
 
-                    if (fallback != null)
-                        WriteValueInternal(fallbackName, fallback);
+                    if (legacyValue != null && Permission == ConfigPermission.ReadWrite)
+                        WriteValueInternal(fallbackName, legacyValue);
+
+                    fallback = legacyValue ?? fallback;
                 }
 
-                return node?.Value ?? fallback;
+                // an empty node holds no value (a null written), as in ValueNames
+                return string.IsNullOrEmpty(node?.Value) ? fallback : node.Value;
             }
         }
 
@@ -213,26 +220,30 @@ namespace AlveFen.FFrx.Persistence.Config
             var fallbackName = name;
             name = FormatXElementName(name);
 
-            Invalidate();
-            var scopeNode = PopulateNode(false);
-
-            if (scopeNode == null)
-                return;
-
-            XElement node = scopeNode.Element(name);
-
-            if (node != null)
+            lock (syncRoot)
             {
-                node.Remove();
+                Invalidate();
+                var scopeNode = PopulateNode(false);
 
-                if (!scopeNode.HasElements && !IsRoot)
-                    Parent.DeleteSection(SectionName);
+                if (scopeNode == null)
+                    return;
 
-                Save();
+                XElement node = scopeNode.Element(name);
+
+                if (node != null)
+                {
+                    node.Remove();
+
+                    // the empty node goes; the legacy section may still hold values not yet moved here
+                    if (!scopeNode.HasElements && !IsRoot)
+                        scopeNode.Remove();
+
+                    Save();
+                }
+
+                if (Legacy != null && Legacy.Permission == ConfigPermission.ReadWrite)
+                    Legacy.DeleteValue(fallbackName);
             }
-
-            if (Legacy != null && Legacy.Permission == ConfigPermission.ReadWrite)
-                Legacy.DeleteValue(fallbackName);
         }
 
         private string FormatXElementName(string name)
