@@ -72,7 +72,8 @@ namespace AlveFen.FFrx.Persistence.Config
         {
             get
             {
-                return PopulateRegistryKey(false)?.GetValueNames() ?? new string[0];
+                using RegistryKey pathKey = PopulateRegistryKey(false);
+                return pathKey?.GetValueNames() ?? new string[0];
             }
         }
 
@@ -80,6 +81,10 @@ namespace AlveFen.FFrx.Persistence.Config
         {
             if (Scope == newScope && Permission == newPermission)
                 return this;
+
+            // a section has no root path of its own: it changes with its root
+            if (!IsRoot)
+                return (IConfig)parent.ChangeTo(newScope, newPermission).GetSection(SectionName);
 
             return new RegistryConfig(rootPath, SectionName, newScope, newPermission, fallbackScope, fallbackPermission);
         }
@@ -105,7 +110,7 @@ namespace AlveFen.FFrx.Persistence.Config
             if (sections.TryGetValue(sectionName, out RegistryConfig _))
                 sections.Remove(sectionName);
 
-            RegistryKey pathKey = PopulateRegistryKey(false);
+            using RegistryKey pathKey = PopulateRegistryKey(false);
 
             if (pathKey?.OpenSubKey(sectionName) != null)
             {
@@ -115,7 +120,7 @@ namespace AlveFen.FFrx.Persistence.Config
 
         public object ReadValue(string name, object fallback = null)
         {
-            RegistryKey pathKey = PopulateRegistryKey(false);
+            using RegistryKey pathKey = PopulateRegistryKey(false);
 
             if (pathKey == null)
                 return fallback;
@@ -135,14 +140,14 @@ namespace AlveFen.FFrx.Persistence.Config
 
         public void WriteValue(string name, object value)
         {
-            RegistryKey pathKey = PopulateRegistryKey(true);
+            using RegistryKey pathKey = PopulateRegistryKey(true);
 
             pathKey.SetValue(name, value);
         }
 
         public void DeleteValue(string name)
         {
-            RegistryKey pathKey = PopulateRegistryKey(false);
+            using RegistryKey pathKey = PopulateRegistryKey(false);
 
             if (pathKey?.GetValue(name) != null)
             {
@@ -167,7 +172,7 @@ namespace AlveFen.FFrx.Persistence.Config
                 if (IsRoot)
                     path = rootPath + @"\" + path;
 
-                RegistryKey root = parent != null ? parent.PopulateRegistryKey(force) :
+                using RegistryKey root = parent != null ? parent.PopulateRegistryKey(force) :
                     RegistryKey.OpenBaseKey(registryRoot, registryView);
 
                 key = root?.OpenSubKey(path, write);
