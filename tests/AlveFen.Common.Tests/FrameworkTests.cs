@@ -5,7 +5,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using AlveFen.FFrx.Binding;
 using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Attributes;
 using AlveFen.FFrx.MetaData;
 using AlveFen.FFrx.Mvc;
 using AlveFen.FFrx.Persistence.Config;
@@ -109,6 +111,49 @@ namespace AlveFen.Common.Tests
 
             Assert.Equal(new TestShape[] { first, middle, last }, plot.Shapes);
             Assert.Same(plot, middle.Parent);
+        }
+
+        [Fact]
+        public void MetaSession_AddReferenceInstanceSet_PutsTheSetAtTheIndex_InItsOrder()
+        {
+            var session = CreateSession();
+            var plot = session.InsertReferenceInstance<TestPlot>(session.CreateInstance<TestProject>());
+            var first = session.InsertReferenceInstance<TestCircle>(plot);
+            var last = session.InsertReferenceInstance<TestCircle>(plot);
+            var added = new TestShape[] { session.CreateInstance<TestSquare>(plot), session.CreateInstance<TestCircle>(plot) };
+
+            session.AddReferenceInstanceSet(plot, added, 1);
+
+            Assert.Equal(new[] { first, added[0], added[1], last }, plot.Shapes);
+        }
+
+        [ValueAccessType(typeof(int))]
+        public class TestCounter : IValueAccessGetter, IValueAccessSetter
+        {
+            public int Count;
+
+            public bool CanReadValueAccess => true;
+
+            public bool CanWriteValueAccess => true;
+
+            public object ValueAccess { get => Count; set => Count = (int)value; }
+        }
+
+        [Entity]
+        public class TestCounted
+        {
+            [Column]
+            public TestCounter Counter { get; } = new TestCounter();
+        }
+
+        [Fact]
+        public void MetaObject_SetValue_WritesThroughAValueAccessWrapperOfAValueType()
+        {
+            var counted = new TestCounted();
+            var column = CreateSession().GetEntity(typeof(TestCounted)).ColumnByName("Counter");
+
+            Assert.True(column.SetValue(counted, 5));
+            Assert.Equal(5, counted.Counter.Count);
         }
 
         [Fact]
@@ -252,6 +297,22 @@ namespace AlveFen.Common.Tests
 
             Assert.True(circle.IsActive);
             Assert.True(context.Visible.Contains(circle));
+        }
+
+        public class TestAdder
+        {
+            public int Add(int a) => a;
+
+            public int Add(int a, int b) => a + b;
+        }
+
+        [Fact]
+        public void BindingDestination_InvokeMethod_FindsTheOverloadAfterAShorterOne()
+        {
+            var source = new BindingContext(new TestAdder()).Source;
+
+            Assert.True(source.InvokeMethod("Add", new object[] { 2, 3 }, out var result));
+            Assert.Equal(5, result);
         }
 
         public class TestPlotCommand : MvcCommand

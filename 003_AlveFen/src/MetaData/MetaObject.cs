@@ -276,8 +276,10 @@ namespace AlveFen.FFrx.MetaData
                 return false;
             }
 
-            // a value-typed member holds no value access: its getter (perhaps a computed one) is not asked
-            if (MemberType?.IsValueType != true && QueryIValueAccessSetter(instance, out var iValueAccessSetter))
+            // a member declared of a value type holds no value access: its getter (perhaps a computed one) is not asked
+            // (MemberType is not asked: for a value-access wrapper it is the type of the wrapped value)
+            var declaredType = (MemberInfo as PropertyInfo)?.PropertyType ?? (MemberInfo as FieldInfo)?.FieldType;
+            if (declaredType?.IsValueType != true && QueryIValueAccessSetter(instance, out var iValueAccessSetter))
             {
                 return (iValueAccessSetter.CanWriteValueAccess);
             }

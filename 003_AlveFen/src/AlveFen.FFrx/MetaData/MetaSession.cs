@@ -99,7 +99,7 @@ namespace AlveFen.FFrx.MetaData
         {
             var entity = GetEntity(instance.GetType(), usage);
             foreach (var o in set)
-                entity.ReferenceForInstanceType(o, name, usage).AddReferenceInstance(instance, o, index);
+                entity.ReferenceForInstanceType(o, name, usage).AddReferenceInstance(instance, o, index < 0 ? index : index++);
         }
 
         public bool RemoveReferenceInstance(object instance, object referenceInstance, string name = "", MetaUsage usage = MetaUsage.All)
@@ -159,6 +159,8 @@ namespace AlveFen.FFrx.MetaData
             if (referenceInstance == null)
                 return false;
             MetaReference reference = GetEntity(instance.GetType(), usage).ReferenceForInstance(referenceInstance, instance);
+            if (reference == null && SetNullOrRemove)
+                throw new NotSupportedException(string.Format("Reference for instance of type {0} cannot be found in instance of type {1}!", referenceInstance?.GetType(), instance?.GetType()));
             IChangeControl instanceEanbledChange = null;
             if (reference is MetaReferenceObject)
                 instanceEanbledChange = instance as IChangeControl;

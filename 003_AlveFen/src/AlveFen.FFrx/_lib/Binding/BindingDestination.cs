@@ -268,7 +268,7 @@ namespace AlveFen.FFrx.Binding
             {
                 List<object> paramList = new List<object>();
                 ParameterInfo[] infos = method.GetParameters();
-                if (parameters.Length > infos.Length) { return false; }
+                if (parameters.Length > infos.Length) { continue; }
                 for (int i = 0; i < infos.Length; i++)
                 {
                     if (i < parameters.Length)
