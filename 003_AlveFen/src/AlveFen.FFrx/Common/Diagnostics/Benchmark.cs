@@ -9,6 +9,8 @@ namespace AlveFen.FFrx.Diagnostics
     public class Benchmark
     {
         private static Benchmark instance;
+        // one lock for the whole tree: tasks start and stop benchmarks at the same time
+        private static readonly object syncRoot = new object();
 
         public static bool IsActive { get; set; }
 
@@ -50,9 +52,12 @@ namespace AlveFen.FFrx.Diagnostics
 
         public static Benchmark GetInstance()
         {
-            if (instance == null)
-                instance = new Benchmark("Root");
-            return instance;
+            lock (syncRoot)
+            {
+                if (instance == null)
+                    instance = new Benchmark("Root");
+                return instance;
+            }
         }
 
         public static Benchmark GetInstance(string name, bool isCascading = true)
@@ -83,22 +88,28 @@ namespace AlveFen.FFrx.Diagnostics
 
         public void Reset()
         {
-            ExecutionCount = 0;
-            stopwatch.Reset();
-            benchmarks.Clear();
-            runningStack.Clear();
-            runningDetails.Clear();
+            lock (syncRoot)
+            {
+                ExecutionCount = 0;
+                stopwatch.Reset();
+                benchmarks.Clear();
+                runningStack.Clear();
+                runningDetails.Clear();
+            }
         }
 
         public virtual void Start()
         {
             if (!IsActive) return;
 
-            runningCount++;
-            if (runningCount == 1)
+            lock (syncRoot)
             {
-                stopwatch.Start();
-                DoStart();
+                runningCount++;
+                if (runningCount == 1)
+                {
+                    stopwatch.Start();
+                    DoStart();
+                }
             }
         }
 
@@ -106,13 +117,16 @@ namespace AlveFen.FFrx.Diagnostics
         {
             if (!IsActive) return;
 
-            if (IsRunning)
-                runningCount--;
-            if (!IsRunning)
+            lock (syncRoot)
             {
-                DoStop();
-                ExecutionCount++;
-                stopwatch.Stop();
+                if (IsRunning)
+                    runningCount--;
+                if (!IsRunning)
+                {
+                    DoStop();
+                    ExecutionCount++;
+                    stopwatch.Stop();
+                }
             }
         }
 
@@ -124,13 +138,16 @@ namespace AlveFen.FFrx.Diagnostics
         protected Benchmark GetChild(string name, bool isCascading = true)
         {
             Benchmark result;
-            if (!benchmarks.TryGetValue(name, out result))
+            lock (syncRoot)
             {
-                result = CreateChild(name);
-                result.Parent = this;
-                result.Major = result;
-                result.IsCascading = isCascading;
-                benchmarks.Add(name, result);
+                if (!benchmarks.TryGetValue(name, out result))
+                {
+                    result = CreateChild(name);
+                    result.Parent = this;
+                    result.Major = result;
+                    result.IsCascading = isCascading;
+                    benchmarks.Add(name, result);
+                }
             }
             return result;
         }
