@@ -30,7 +30,7 @@ namespace AlveFen.FFrx.Mvc
 
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
-			return source.GetEnumerator();
+			return ((IEnumerable<T>)this).GetEnumerator();
 		}
 
 		public Func<object, object> AncestorMethod { get; set; }
