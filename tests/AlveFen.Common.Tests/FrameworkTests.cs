@@ -5,7 +5,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using AlveFen.FFrx.Binding;
 using AlveFen.FFrx.Common;
+using AlveFen.FFrx.Common.Attributes;
 using AlveFen.FFrx.MetaData;
 using AlveFen.FFrx.Mvc;
 using AlveFen.FFrx.Persistence.Config;
@@ -109,6 +111,49 @@ namespace AlveFen.Common.Tests
 
             Assert.Equal(new TestShape[] { first, middle, last }, plot.Shapes);
             Assert.Same(plot, middle.Parent);
+        }
+
+        [Fact]
+        public void MetaSession_AddReferenceInstanceSet_PutsTheSetAtTheIndex_InItsOrder()
+        {
+            var session = CreateSession();
+            var plot = session.InsertReferenceInstance<TestPlot>(session.CreateInstance<TestProject>());
+            var first = session.InsertReferenceInstance<TestCircle>(plot);
+            var last = session.InsertReferenceInstance<TestCircle>(plot);
+            var added = new TestShape[] { session.CreateInstance<TestSquare>(plot), session.CreateInstance<TestCircle>(plot) };
+
+            session.AddReferenceInstanceSet(plot, added, 1);
+
+            Assert.Equal(new[] { first, added[0], added[1], last }, plot.Shapes);
+        }
+
+        [ValueAccessType(typeof(int))]
+        public class TestCounter : IValueAccessGetter, IValueAccessSetter
+        {
+            public int Count;
+
+            public bool CanReadValueAccess => true;
+
+            public bool CanWriteValueAccess => true;
+
+            public object ValueAccess { get => Count; set => Count = (int)value; }
+        }
+
+        [Entity]
+        public class TestCounted
+        {
+            [Column]
+            public TestCounter Counter { get; } = new TestCounter();
+        }
+
+        [Fact]
+        public void MetaObject_SetValue_WritesThroughAValueAccessWrapperOfAValueType()
+        {
+            var counted = new TestCounted();
+            var column = CreateSession().GetEntity(typeof(TestCounted)).ColumnByName("Counter");
+
+            Assert.True(column.SetValue(counted, 5));
+            Assert.Equal(5, counted.Counter.Count);
         }
 
         [Fact]
@@ -254,6 +299,22 @@ namespace AlveFen.Common.Tests
             Assert.True(context.Visible.Contains(circle));
         }
 
+        public class TestAdder
+        {
+            public int Add(int a) => a;
+
+            public int Add(int a, int b) => a + b;
+        }
+
+        [Fact]
+        public void BindingDestination_InvokeMethod_FindsTheOverloadAfterAShorterOne()
+        {
+            var source = new BindingContext(new TestAdder()).Source;
+
+            Assert.True(source.InvokeMethod("Add", new object[] { 2, 3 }, out var result));
+            Assert.Equal(5, result);
+        }
+
         public class TestPlotCommand : MvcCommand
         {
             public static int Registered;
@@ -339,6 +400,70 @@ namespace AlveFen.Common.Tests
             }
         }
 
+        private static void WithSettingsFile(Action<string> test)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "alvefen-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                test(Path.Combine(folder, "Settings.config"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void XmlConfig_ReadingAMissingValue_MovesOnlyALegacyValue_AndOnlyWhenWritable() => WithSettingsFile(fileName =>
+        {
+            var legacy = new MockConfig("tester", ConfigScope.User, ConfigPermission.ReadWrite);
+            legacy.WriteValue("Bounds", "10,20,300,400");
+
+            Assert.Equal(7, new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite, legacy).ReadIntValue("Rating", 7));
+            Assert.Equal("10,20,300,400", new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.Read, legacy).ReadValue("Bounds"));
+
+            var file = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.Read);
+            Assert.Null(file.ReadValue("Rating"));
+            Assert.Null(file.ReadValue("Bounds"));
+        });
+
+        [Fact]
+        public void XmlConfig_ANullWritten_ReadsBackAsTheDefault() => WithSettingsFile(fileName =>
+        {
+            var config = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite);
+            config.WriteValue("Rating", null);
+
+            Assert.Equal(3, config.ReadIntValue("Rating", 3));
+        });
+
+        [Fact]
+        public void XmlConfig_ASectionChangedToAnotherScope_WritesToThatSectionInTheSameFile() => WithSettingsFile(fileName =>
+        {
+            var config = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite);
+            config.WriteValue("Rating", 4);
+
+            ((IConfig)config.GetSection("Activation")).ChangeTo(ConfigScope.Global, ConfigPermission.ReadWrite).WriteValue("RandomKey", "ABC");
+
+            var reread = new XmlConfig(fileName, "tester", ConfigScope.Global, ConfigPermission.Read);
+            Assert.Equal("ABC", reread.GetSection("Activation").ReadValue("RandomKey"));
+            Assert.Equal(4, reread.ChangeTo(ConfigScope.User, ConfigPermission.Read).ReadIntValue("Rating"));
+        });
+
+        [Fact]
+        public void XmlConfig_DeletingTheLastMovedValueOfASection_KeepsTheLegacyValuesNotYetMoved() => WithSettingsFile(fileName =>
+        {
+            var legacy = new MockConfig("tester", ConfigScope.User, ConfigPermission.ReadWrite);
+            legacy.GetSection("Recent").WriteValue("Document1", "a.zmp");
+            legacy.GetSection("Recent").WriteValue("Document2", "b.zmp");
+            var section = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite, legacy).GetSection("Recent");
+            Assert.Equal("a.zmp", section.ReadValue("Document1"));
+
+            section.DeleteValue("Document1");
+
+            Assert.Equal("b.zmp", legacy.GetSection("Recent").ReadValue("Document2"));
+        });
+
         [Fact]
         public void Dispatchers_RunInvokedWork_WhenStartedAndPumped()
         {
@@ -354,6 +479,26 @@ namespace AlveFen.Common.Tests
 
             Assert.True(TestDispatchers.PumpUntil(() => ranOnUI));
             Assert.True(ranOnWorker);
+        }
+
+        [Fact]
+        public void Dispatcher_Synchronize_AnswersTheResult_WhenAPassIsAlreadyPastItsQueue()
+        {
+            TestDispatchers.Start();
+            var work = WorkDispatcher.GetInstance();
+            var passStarted = false;
+            // a silent action runs after the work queue: the pass holds until the synchronized action is queued
+            work.InvokeSilent(() =>
+            {
+                passStarted = true;
+                while (!work.IsPending)
+                    Dispatcher.Sleep(1);
+                Dispatcher.Sleep(50);
+            });
+            while (!passStarted)
+                Dispatcher.Sleep(1);
+
+            Assert.Equal(42, work.Synchronize(() => 42));
         }
 
         [Fact]
