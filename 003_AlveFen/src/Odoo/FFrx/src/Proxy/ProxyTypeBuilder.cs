@@ -61,6 +61,9 @@ namespace AlveFen.FFrx.Proxy
                     case TypeCode.Int64:
                         type = typeof(long);
                         break;
+                    default:
+                        type = Enum.GetUnderlyingType(type);
+                        break;
                 }
                 return CastTypeToOpCode(type);
             }
@@ -80,8 +83,12 @@ namespace AlveFen.FFrx.Proxy
                 return OpCodes.Ldind_U4;
             if (type.Equals(typeof(byte)))
                 return OpCodes.Ldind_U1;
+            if (type.Equals(typeof(sbyte)))
+                return OpCodes.Ldind_I1;
+            if (type.Equals(typeof(ulong)))
+                return OpCodes.Ldind_I8;
             if (type.Equals(typeof(bool)))
-                return OpCodes.Ldind_I4;
+                return OpCodes.Ldind_U1;
             throw new ArgumentException("OpCode for Type " + type + " not supported!");
         }
 
@@ -105,9 +112,10 @@ namespace AlveFen.FFrx.Proxy
 
         #region Interfaceimplementation
 
+        // FindInterfaces returns the bases of the bases too: leave out those that the list being built already holds
         private bool DelegateTypeFilter(Type type, object criteria)
         {
-            return true;
+            return Array.IndexOf((Type[])criteria, type) < 0;
         }
 
         private void BuildInterfaceImpl(TypeBuilder typeBuilder, Type[] interfaces, FieldBuilder handlerField)
@@ -118,7 +126,7 @@ namespace AlveFen.FFrx.Proxy
                 {
                     throw new ArgumentException("Expect Interface!");
                 }
-                Type[] interfaceTree = interfc.FindInterfaces(DelegateTypeFilter, interfc);
+                Type[] interfaceTree = interfc.FindInterfaces(DelegateTypeFilter, interfaces);
 
                 BuildInterfaceImpl(typeBuilder, interfaceTree, handlerField);
                 List<PropertyBuilder> propertiesBuilder = BuildProperiesImpl(typeBuilder, interfc);
@@ -206,8 +214,8 @@ namespace AlveFen.FFrx.Proxy
 
             if (parameters.Count > 0)
             {
-                generator.Emit(OpCodes.Stloc, localIndex);
-                generator.Emit(OpCodes.Ldloc, localIndex);
+                generator.Emit(OpCodes.Stloc, (short)localIndex);
+                generator.Emit(OpCodes.Ldloc, (short)localIndex);
             }
             for (int index = 0; index < parameters.Count; index++)
             {
@@ -216,7 +224,7 @@ namespace AlveFen.FFrx.Proxy
                 if (parameters[index].IsValueType)
                     generator.Emit(OpCodes.Box, parameters[index].UnderlyingSystemType);
                 generator.Emit(OpCodes.Stelem_Ref);
-                generator.Emit(OpCodes.Ldloc, localIndex);
+                generator.Emit(OpCodes.Ldloc, (short)localIndex);
             }
             generator.Emit(OpCodes.Callvirt, typeof(IInvocationHandler).GetMethod("Invoke"));
             if (builder.ReturnType != typeof(void))
@@ -230,11 +238,11 @@ namespace AlveFen.FFrx.Proxy
                     generator.Emit(OpCodes.Unbox, builder.ReturnType);
                     generator.Emit(CastTypeToOpCode(builder.ReturnType));
                 }
-                generator.Emit(OpCodes.Stloc, 1);
+                generator.Emit(OpCodes.Stloc, (short)1);
                 Label endLabel = generator.DefineLabel();
                 generator.Emit(OpCodes.Br_S, endLabel);
                 generator.MarkLabel(endLabel);
-                generator.Emit(OpCodes.Ldloc, 1);
+                generator.Emit(OpCodes.Ldloc, (short)1);
             }
             else
             {
