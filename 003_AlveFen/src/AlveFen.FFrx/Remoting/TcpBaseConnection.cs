@@ -7,6 +7,8 @@ namespace AlveFen.FFrx.Remoting
     public abstract class TcpBaseConnection : IRemoteConnection
 	{
 		private readonly SynchronizationContext sync;
+		private readonly object requestLock = new object();
+		private readonly object responseLock = new object();
 		private TcpPackage response;
 		private Func<byte[], byte[]> onResponse;
 
@@ -32,30 +34,35 @@ namespace AlveFen.FFrx.Remoting
 
 		public byte[] Request(byte[] buffer)
 		{
-			var request = new TcpPackage(TcpPackage.TypeRQ, buffer);
-			this.Send(request.Decode());
-
-			var startTicks = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-			// secure wait for response
-			// for the case that response arrives immediately while processing method
-			while(response == null)
+			// one request at a time: the connection holds one response
+			lock(this.requestLock)
 			{
-				if((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - startTicks > 10000)
-					return new byte[0];
-			}
+				var request = new TcpPackage(TcpPackage.TypeRQ, buffer);
+				this.Send(request.Decode());
 
-			byte[] responseContent;
-			lock(response)
-			{
-				if(response.Id != request.Id)
+				var startTicks = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+				// secure wait for response
+				// for the case that response arrives immediately while processing method
+				// a late response to an earlier request that timed out is passed over
+				while(response == null || response.Id != request.Id)
 				{
-					throw new InvalidOperationException("Invalid Response-Id!");
+					if((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - startTicks > 10000)
+						return new byte[0];
 				}
 
-				responseContent = response.Content;
-				response = null;
+				byte[] responseContent;
+				lock(this.responseLock)
+				{
+					if(response.Id != request.Id)
+					{
+						throw new InvalidOperationException("Invalid Response-Id!");
+					}
+
+					responseContent = response.Content;
+					response = null;
+				}
+				return responseContent;
 			}
-			return responseContent;
 		}
 
 		protected abstract int Receive(byte[] buffer);
@@ -79,7 +86,12 @@ namespace AlveFen.FFrx.Remoting
 
 		protected void StartReceive()
 		{
-			var thread = new Thread(DoReceive);
+			// a faulty package ends its connection, not the program
+			var thread = new Thread(() =>
+			{
+				try { DoReceive(); }
+				catch(Exception) { this.Close(); }
+			});
 			thread.IsBackground = true;
 			thread.Start();
 		}
@@ -104,7 +116,7 @@ namespace AlveFen.FFrx.Remoting
 				var package = new TcpPackage(preamble);
 
 				result = this.ReceiveAll(package.Content);
-				if(result == 0)
+				if(result == 0 && package.Content.Length != 0)
 				{
 					this.Close();
 					break;
@@ -121,7 +133,7 @@ namespace AlveFen.FFrx.Remoting
 						break;
 
 					case TcpPackage.TypeRP:
-						lock(package)
+						lock(this.responseLock)
 						{
 							response = package;
 						}
@@ -130,7 +142,7 @@ namespace AlveFen.FFrx.Remoting
 					default: throw new InvalidOperationException("Invalid Package-Type!");
 				}
 			}
-			while(this.Connected && result != 0);
+			while(this.Connected);
 		}
 
 		private void DoResponse(object request)
