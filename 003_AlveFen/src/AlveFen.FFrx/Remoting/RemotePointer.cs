@@ -5,7 +5,7 @@ namespace AlveFen.FFrx.Remoting
     [Serializable]
 	public class RemotePointer
 	{
-		public bool Id { get; set; }
+		public int Id { get; set; }
 		public bool IsRemote { get; set; }
 	}
 }

@@ -82,12 +82,11 @@ namespace AlveFen.FFrx.Remoting
 
 			this.server = new TcpListener(IP, Port);
 			this.server.Start();
+			this.running = true;
 
 			var thread = new Thread(AcceptConnections);
 			thread.IsBackground = true;
 			thread.Start();
-
-			this.running = true;
 		}
 
 		public void Stop()
