@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace AlveFen.FFrx.Remoting
@@ -40,8 +41,9 @@ namespace AlveFen.FFrx.Remoting
 				if(this.locals.TryGetValue(message.Id, out service))
 				{
 					response.Result = service.GetType().GetMethod(message.MethodName)
-						.Invoke(service, message.Arguments);
+						.Invoke(service, BindingFlags.DoNotWrapExceptions, null, message.Arguments, null);
 				}
+				else throw new InvalidOperationException("Invalid Service-Id!");
 			}
 			catch(Exception ex)
 			{
@@ -93,7 +95,23 @@ namespace AlveFen.FFrx.Remoting
 		{
 			using(var stream = new MemoryStream(message))
 			{
-				return new BinaryFormatter().Deserialize(stream);
+				return new BinaryFormatter { Binder = new MessageBinder() }.Deserialize(stream);
+			}
+		}
+
+		// a message holds the remoting's own classes, enum values and what the formatter writes as values
+		// (numbers, strings, dates, arrays of them): no other type is created from a peer's bytes
+		private class MessageBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				var type = Type.GetType(typeName + ", " + assemblyName);
+				if(type == typeof(RemoteInvokeRequestMessage) || type == typeof(RemoteInvokeResponseMessage)
+					|| type == typeof(RemotePointer) || (type != null && type.IsEnum))
+				{
+					return type;
+				}
+				throw new SerializationException("Invalid Message-Type " + typeName + "!");
 			}
 		}
 
