@@ -376,29 +376,19 @@ namespace AlveFen.Common.Tests
         }
 
         [Fact]
-        public void XmlConfig_WritesASettingsFile_AndReadsItBack()
+        public void XmlConfig_WritesASettingsFile_AndReadsItBack() => WithSettingsFile(fileName =>
         {
-            var folder = Path.Combine(Path.GetTempPath(), "alvefen-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            try
-            {
-                var fileName = Path.Combine(folder, "Settings.config");
-                var config = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite);
-                config.GetSection("Main Window").WriteValue("Bounds", "10,20,300,400");
-                config.WriteValue("Rating", 4);
+            var config = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite);
+            config.GetSection("Main Window").WriteValue("Bounds", "10,20,300,400");
+            config.WriteValue("Rating", 4);
 
-                var reread = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite);
-                Assert.Equal("10,20,300,400", reread.GetSection("Main Window").ReadStringValue("Bounds"));
-                Assert.Equal(4, reread.ReadIntValue("Rating"));
-                Assert.Null(new XmlConfig(fileName, "other", ConfigScope.User, ConfigPermission.Read).ReadValue("Rating"));
-                Assert.Throws<ConfigPermissionException>(() =>
-                    new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.Read).WriteValue("Rating", 5));
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
+            var reread = new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.ReadWrite);
+            Assert.Equal("10,20,300,400", reread.GetSection("Main Window").ReadStringValue("Bounds"));
+            Assert.Equal(4, reread.ReadIntValue("Rating"));
+            Assert.Null(new XmlConfig(fileName, "other", ConfigScope.User, ConfigPermission.Read).ReadValue("Rating"));
+            Assert.Throws<ConfigPermissionException>(() =>
+                new XmlConfig(fileName, "tester", ConfigScope.User, ConfigPermission.Read).WriteValue("Rating", 5));
+        });
 
         private static void WithSettingsFile(Action<string> test)
         {
