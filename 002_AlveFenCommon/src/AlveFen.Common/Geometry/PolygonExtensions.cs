@@ -12,8 +12,7 @@ namespace AlveFen.Common.Geometry
         public static bool EqualsX(this IEnumerable<DoublePoint> source, IEnumerable<DoublePoint> polygon, PolygonEqualityComparerOption options = PolygonEqualityComparerOption.None, int roundFactor = 0)
         {
             PolygonEqualityComparer pec = new PolygonEqualityComparer(options, roundFactor);
-            bool res = pec.Equals(source, polygon);
-            return res;
+            return pec.Equals(source, polygon);
         }
         /// <summary>
         /// Returns whether the polygon is in the same plane as both original and stretched versions of the polygon.
@@ -27,8 +26,7 @@ namespace AlveFen.Common.Geometry
         public static bool CompareX(this IEnumerable<DoublePoint> source, IEnumerable<DoublePoint> polygon, double tolerance = 0, PolygonEqualityComparerOption options = PolygonEqualityComparerOption.None, int roundFactor = 0)
         {
             PolygonEqualityComparer pec = new PolygonEqualityComparer(options, roundFactor);
-            bool res = pec.Compare(source, polygon, tolerance);
-            return res;
+            return pec.Compare(source, polygon, tolerance);
         }
         /// <summary>
         /// Returns whether the polygon is in the same plane as both original and stretched versions of the polygon.
