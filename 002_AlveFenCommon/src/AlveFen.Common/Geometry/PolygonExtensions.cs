@@ -390,13 +390,13 @@ namespace AlveFen.Common.Geometry
         public static IEnumerable<DoublePoint> IntersectLine(this IEnumerable<DoublePoint> source, DoublePoint linePoint1, DoublePoint linePoint2)
         {
             var res = new List<DoublePoint>();
-            var prew = source.LastOrDefault();
+            var previous = source.LastOrDefault();
             foreach (DoublePoint p in source)
             {
-                var ip = new DoubleLine(prew, p).IntersectLine(linePoint1, linePoint2);
-                if (!ip.IsEmpty && ip != prew)
+                var ip = new DoubleLine(previous, p).IntersectLine(linePoint1, linePoint2);
+                if (!ip.IsEmpty && ip != previous)
                     res.Add(ip);
-                prew = p;
+                previous = p;
             }
             return res;
         }
