@@ -348,28 +348,28 @@ namespace AlveFen.Common.Geometry
                 if (intersectionsSelected.Contains(intersection.Point) && !(Method == PolygonClipperMethod.Segments && !intersection.IsVertex))
                     continue;
 
-                var path1 = new PolygonClipperSolution();
-                var start = intersection;
+                var solution = new PolygonClipperSolution();
+                var current = intersection;
                 var asSubject = true;
 
                 do
                 {
-                    if (!ValidateClippingStep(ref start, ref asSubject))
+                    if (!ValidateClippingStep(ref current, ref asSubject))
                     {
-                        path1.Path.Clear();
+                        solution.Path.Clear();
                         break;
                     }
 
-                    intersectionsSelected.Add(start.Point);
-                    path1.Path.AddRange(start.Segment);
+                    intersectionsSelected.Add(current.Point);
+                    solution.Path.AddRange(current.Segment);
 
-                    start = start.NextIntersection;
+                    current = current.NextIntersection;
                 }
-                while (!path1.SelectPoints().Contains(start.Point));
+                while (!solution.SelectPoints().Contains(current.Point));
 
-                if (ValidateClippingSolution(path, path1))
+                if (ValidateClippingSolution(path, solution))
                 {
-                    solutions.Add(path1);
+                    solutions.Add(solution);
                     success++;
                 }
             }
