@@ -9,9 +9,9 @@ namespace AlveFen.Common.Graphics
         private GphVisibility visibility = GphVisibility.All;
         private DoubleRect result;
 
-        public GphOutputMeasuring(IGphOutput Origin)
+        public GphOutputMeasuring(IGphOutput origin)
         {
-            origin = Origin;
+            this.origin = origin;
             Reset();
         }
 
