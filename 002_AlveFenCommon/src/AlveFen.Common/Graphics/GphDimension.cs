@@ -62,13 +62,12 @@ namespace AlveFen.Common.Graphics {
         if (MultipleObjects != null) {
           foreach (IEnumerable<DoublePoint> polygon in MultipleObjects) {
             if (OnlyOuterPoints) {
-              foreach (DoublePoint pointX in polygon) {
-                DoublePoint point = pointX;
+              foreach (DoublePoint point in polygon) {
                 DoublePoint otherPointOut = GetOuterDistancePoint(polygon, 5, point);
                 if (polygon.IntersectLine(point, otherPointOut).Where(p => !polygon.Contains(p)).IsEmpty()) {
                   points.Add(point);
                 } else {
-                  DoublePoint otherPointIn = GetOuterDistancePoint(polygon, 5, pointX, true);
+                  DoublePoint otherPointIn = GetOuterDistancePoint(polygon, 5, point, true);
                   if (!polygon.IntersectLine(point, otherPointIn).Where(p => !polygon.Contains(p)).IsEmpty()) {
                     if (new DoubleLine(point, otherPointOut).Length <= new DoubleLine(point, otherPointIn).Length) {
                       points.Add(point);
