@@ -108,7 +108,6 @@ namespace AlveFen.Common.Graphics {
       }
       int significantDigits = 2;
       if (output.Scale != null) {
-        double unitSize = output.Scale.UnitSize;
         significantDigits = output.Scale.DisplayPrecision;
       }
       TextTemplate.Text = "8";
