@@ -59,7 +59,7 @@ namespace AlveFen.Common.Graphics
         public bool TryFindAndRemove<TT>(object tag)
             where TT : T
         {
-            return this.TryFind<TT>(tag, out var a) && Remove(a);
+            return this.TryFind<TT>(tag, out var found) && Remove(found);
         }
 
         public bool TryFindAndRemove(object tag)
