@@ -127,8 +127,8 @@ namespace AlveFen.Common.Graphics
         public double ConvertBackSizeForOutput(double size, SizeUnitId unitId = SizeUnitId.inch)
         {
             double computedInch = SizeUnit.GetSizeUnitById(unitId).Convert(SizeUnitId.inch, size);
-            double onePixel = ConvertSize(1000d);
-            double factor = (InchInPixel * 1000d) / onePixel;
+            double thousandUnitsInPixel = ConvertSize(1000d);
+            double factor = (InchInPixel * 1000d) / thousandUnitsInPixel;
             return computedInch * factor;
         }
 
