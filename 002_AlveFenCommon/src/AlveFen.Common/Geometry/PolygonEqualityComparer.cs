@@ -15,10 +15,10 @@ namespace AlveFen.Common.Geometry
 
         public PolygonEqualityComparer(PolygonEqualityComparerOption options = PolygonEqualityComparerOption.None, int roundFactor = 0)
         {
-            this.relatively = ((int)options & (int)PolygonEqualityComparerOption.Relatively) > 0;
-            this.forceClockwise = ((int)options & (int)PolygonEqualityComparerOption.ForceClockwise) > 0;
-            this.forceSequence = ((int)options & (int)PolygonEqualityComparerOption.ForceSequence) > 0;
-            this.round = ((int)options & (int)PolygonEqualityComparerOption.Round) > 0;
+            this.relatively = (options & PolygonEqualityComparerOption.Relatively) > 0;
+            this.forceClockwise = (options & PolygonEqualityComparerOption.ForceClockwise) > 0;
+            this.forceSequence = (options & PolygonEqualityComparerOption.ForceSequence) > 0;
+            this.round = (options & PolygonEqualityComparerOption.Round) > 0;
             this.roundFactor = roundFactor;
         }
 
