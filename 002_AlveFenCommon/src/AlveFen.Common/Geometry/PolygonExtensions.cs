@@ -12,8 +12,7 @@ namespace AlveFen.Common.Geometry
         public static bool EqualsX(this IEnumerable<DoublePoint> source, IEnumerable<DoublePoint> polygon, PolygonEqualityComparerOption options = PolygonEqualityComparerOption.None, int roundFactor = 0)
         {
             PolygonEqualityComparer pec = new PolygonEqualityComparer(options, roundFactor);
-            bool res = pec.Equals(source, polygon);
-            return res;
+            return pec.Equals(source, polygon);
         }
         /// <summary>
         /// Returns whether the polygon is in the same plane as both original and stretched versions of the polygon.
@@ -27,8 +26,7 @@ namespace AlveFen.Common.Geometry
         public static bool CompareX(this IEnumerable<DoublePoint> source, IEnumerable<DoublePoint> polygon, double tolerance = 0, PolygonEqualityComparerOption options = PolygonEqualityComparerOption.None, int roundFactor = 0)
         {
             PolygonEqualityComparer pec = new PolygonEqualityComparer(options, roundFactor);
-            bool res = pec.Compare(source, polygon, tolerance);
-            return res;
+            return pec.Compare(source, polygon, tolerance);
         }
         /// <summary>
         /// Returns whether the polygon is in the same plane as both original and stretched versions of the polygon.
@@ -392,13 +390,13 @@ namespace AlveFen.Common.Geometry
         public static IEnumerable<DoublePoint> IntersectLine(this IEnumerable<DoublePoint> source, DoublePoint linePoint1, DoublePoint linePoint2)
         {
             var res = new List<DoublePoint>();
-            var prew = source.LastOrDefault();
+            var previous = source.LastOrDefault();
             foreach (DoublePoint p in source)
             {
-                var ip = new DoubleLine(prew, p).IntersectLine(linePoint1, linePoint2);
-                if (!ip.IsEmpty && ip != prew)
+                var ip = new DoubleLine(previous, p).IntersectLine(linePoint1, linePoint2);
+                if (!ip.IsEmpty && ip != previous)
                     res.Add(ip);
-                prew = p;
+                previous = p;
             }
             return res;
         }
