@@ -601,9 +601,9 @@ namespace AlveFen.FFrx.MetaData
         {
             if (QueryMemberValue(instance, out var obj))
             {
-                if (obj is IValueAccessGetter iVag)
+                if (obj is IValueAccessGetter valueAccessGetter)
                 {
-                    result = iVag;
+                    result = valueAccessGetter;
                     return (true);
                 }
             }
@@ -615,9 +615,9 @@ namespace AlveFen.FFrx.MetaData
         {
             if (QueryMemberValue(instance, out var obj))
             {
-                if (obj is IValueAccessSetter iVag)
+                if (obj is IValueAccessSetter valueAccessSetter)
                 {
-                    result = iVag;
+                    result = valueAccessSetter;
                     return (true);
                 }
             }
