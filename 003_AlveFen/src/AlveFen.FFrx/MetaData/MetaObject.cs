@@ -535,14 +535,14 @@ namespace AlveFen.FFrx.MetaData
 
                     if (pi.DeclaringType.IsValueType)
                     {
-                        var valueParTyp = Expression.Variable(pi.DeclaringType, "instanceTyped");
+                        var instanceTyped = Expression.Variable(pi.DeclaringType, "instanceTyped");
 
                         blockExpr = Expression.Block
                         (
-                            new ParameterExpression[] { valueParTyp },
-                            Expression.Assign(valueParTyp, Expression.Convert(instanceParRef, pi.DeclaringType)),
-                            Expression.Call(valueParTyp, pi.GetSetMethod(true), Expression.Convert(valueParRef, runtimeValueType)),
-                            Expression.Assign(instanceParRef, Expression.Convert(valueParTyp, typeof(object)))
+                            new ParameterExpression[] { instanceTyped },
+                            Expression.Assign(instanceTyped, Expression.Convert(instanceParRef, pi.DeclaringType)),
+                            Expression.Call(instanceTyped, pi.GetSetMethod(true), Expression.Convert(valueParRef, runtimeValueType)),
+                            Expression.Assign(instanceParRef, Expression.Convert(instanceTyped, typeof(object)))
                         );
                     }
                     else
