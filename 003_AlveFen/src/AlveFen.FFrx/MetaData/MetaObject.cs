@@ -478,7 +478,7 @@ namespace AlveFen.FFrx.MetaData
             {
                 if (pi.CanRead)
                 {
-                    var instancePar = Expression.Parameter(typeof(object), "instance") as Expression;
+                    var instancePar = Expression.Parameter(typeof(object), "instance");
 
                     var propGetExpr =
                         Expression.TypeAs
@@ -495,7 +495,7 @@ namespace AlveFen.FFrx.MetaData
                         Expression.Lambda<ValueGetter>
                         (
                             propGetExpr,
-                            instancePar as ParameterExpression
+                            instancePar
                         )
                         .Compile();
                 }
@@ -505,9 +505,9 @@ namespace AlveFen.FFrx.MetaData
                     var runtimeValueType = pi.PropertyType;
 
                     var instanceParRef =
-                        Expression.Parameter(typeof(object).MakeByRefType(), "instance") as ParameterExpression;
+                        Expression.Parameter(typeof(object).MakeByRefType(), "instance");
                     var valueParRef =
-                        Expression.Parameter(typeof(object), "value") as ParameterExpression;
+                        Expression.Parameter(typeof(object), "value");
 
                     Expression assignExpr;
 
