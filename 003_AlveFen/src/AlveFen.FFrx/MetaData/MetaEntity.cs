@@ -423,13 +423,13 @@ namespace AlveFen.FFrx.MetaData
 
             if (fieldInfo.IsDefined(typeof(ComponentAttribute), true))
             {
-                var newCompomnent = new MetaComponent(this, fieldInfo, component);
+                var newComponent = new MetaComponent(this, fieldInfo, component);
                 if (component == null)
                 {
-                    AttachObject(newCompomnent);
+                    AttachObject(newComponent);
                 }
 
-                ReflectDetails(newCompomnent);
+                ReflectDetails(newComponent);
             }
         }
 
