@@ -119,11 +119,11 @@ namespace AlveFen.FFrx.MetaData
             var composite = referenceInstance as IComposite;
             if (composite != null && composite.Parent != instance)
                 composite.Parent = instance;
-            IChangeControl instanceEanbledChange = null;
+            IChangeControl instanceEnabledChange = null;
             if (reference is MetaReferenceObject)
-                instanceEanbledChange = instance as IChangeControl;
-            if (instanceEanbledChange != null)
-                instanceEanbledChange.BeginChange(MetaUsage.Internal);
+                instanceEnabledChange = instance as IChangeControl;
+            if (instanceEnabledChange != null)
+                instanceEnabledChange.BeginChange(MetaUsage.Internal);
             try
             {
                 AddReferenceInstance(instance, referenceInstance, index, name, usage);
@@ -135,8 +135,8 @@ namespace AlveFen.FFrx.MetaData
             }
             finally
             {
-                if (instanceEanbledChange != null)
-                    instanceEanbledChange.EndChange();
+                if (instanceEnabledChange != null)
+                    instanceEnabledChange.EndChange();
             }
         }
 
@@ -161,11 +161,11 @@ namespace AlveFen.FFrx.MetaData
             MetaReference reference = GetEntity(instance.GetType(), usage).ReferenceForInstance(referenceInstance, instance);
             if (reference == null && SetNullOrRemove)
                 throw new NotSupportedException(string.Format("Reference for instance of type {0} cannot be found in instance of type {1}!", referenceInstance?.GetType(), instance?.GetType()));
-            IChangeControl instanceEanbledChange = null;
+            IChangeControl instanceEnabledChange = null;
             if (reference is MetaReferenceObject)
-                instanceEanbledChange = instance as IChangeControl;
-            if (instanceEanbledChange != null)
-                instanceEanbledChange.BeginChange(MetaUsage.Internal);
+                instanceEnabledChange = instance as IChangeControl;
+            if (instanceEnabledChange != null)
+                instanceEnabledChange.BeginChange(MetaUsage.Internal);
             try
             {
                 var serializeStatusControl = referenceInstance as ISerializeStatusControl;
@@ -178,8 +178,8 @@ namespace AlveFen.FFrx.MetaData
             }
             finally
             {
-                if (instanceEanbledChange != null)
-                    instanceEanbledChange.EndChange();
+                if (instanceEnabledChange != null)
+                    instanceEnabledChange.EndChange();
             }
             return true;
         }
@@ -202,11 +202,11 @@ namespace AlveFen.FFrx.MetaData
                 }
                 index++;
             }
-            IChangeControl instanceEanbledChange = null;
+            IChangeControl instanceEnabledChange = null;
             if (reference is MetaReferenceObject)
-                instanceEanbledChange = instance as IChangeControl;
-            if (instanceEanbledChange != null)
-                instanceEanbledChange.BeginChange(MetaUsage.Internal);
+                instanceEnabledChange = instance as IChangeControl;
+            if (instanceEnabledChange != null)
+                instanceEnabledChange.BeginChange(MetaUsage.Internal);
             try
             {
                 var oldSerializeStatusControl = oldReferenceInstance as ISerializeStatusControl;
@@ -221,8 +221,8 @@ namespace AlveFen.FFrx.MetaData
             }
             finally
             {
-                if (instanceEanbledChange != null)
-                    instanceEanbledChange.EndChange();
+                if (instanceEnabledChange != null)
+                    instanceEnabledChange.EndChange();
             }
         }
 
