@@ -85,13 +85,13 @@ namespace AlveFen.FFrx.MetaData
         public string GetReferencesCompareString(object instance, bool ignoreSorted)
         {
             var result = new StringBuilder();
-            var sortSer = ignoreSorted?new List<int>():null;
+            var sortedHashCodes = ignoreSorted?new List<int>():null;
 
             foreach (var r in GetActiveReferenceInstances(instance))
             {
-                if (sortSer != null)
+                if (sortedHashCodes != null)
                 {
-                    sortSer.Add(r.GetHashCode());
+                    sortedHashCodes.Add(r.GetHashCode());
                 }
                 else
                 {
@@ -100,14 +100,14 @@ namespace AlveFen.FFrx.MetaData
                 }
             }
 
-            if (sortSer != null)
+            if (sortedHashCodes != null)
             {
-                sortSer.Sort();
+                sortedHashCodes.Sort();
 
-                foreach (var sr in sortSer)
+                foreach (var hashCode in sortedHashCodes)
                 {
                     result.Append("#");
-                    result.Append(sr);
+                    result.Append(hashCode);
                 }
             }
 
