@@ -30,9 +30,7 @@ namespace AlveFen.FFrx.MetaData
         {
             object refInstance = GetValue(instance);
 
-            var itm = Enumerable.Select(new Object[refInstance == null ? 0 : 1], o => refInstance);
-
-            return (itm);
+            return Enumerable.Select(new Object[refInstance == null ? 0 : 1], o => refInstance);
         }
 
         public override bool CanAddReferenceInstance(object instance) { return CanWrite(instance, true); }
