@@ -105,7 +105,7 @@ namespace AlveFen.FFrx.Binding
                             );
                         if (propertyInfo == null) { throw new InvalidOperationException("No property for indexer found."); }
 
-                        propertyParams = propertyInfo.GetIndexParameters().Select(p => (object)XtConvert.CastValue(p.ParameterType, paramExpressions[p.Position], true)).ToArray();
+                        propertyParams = propertyInfo.GetIndexParameters().Select(p => XtConvert.CastValue(p.ParameterType, paramExpressions[p.Position], true)).ToArray();
                         propertyDynamicGet = null;
                         propertyDynamicSet = null;
                     }
@@ -118,10 +118,10 @@ namespace AlveFen.FFrx.Binding
 
                         if (propertyInfo == null && dataContext is IDynamicMetaObjectProvider)
                         {
-                            CallSiteBinder getMember = Microsoft.CSharp.RuntimeBinder.Binder.GetMember(CSharpBinderFlags.None, property, typeof(object), new List<CSharpArgumentInfo> { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, (string)null) });
+                            CallSiteBinder getMember = Microsoft.CSharp.RuntimeBinder.Binder.GetMember(CSharpBinderFlags.None, property, typeof(object), new List<CSharpArgumentInfo> { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null) });
                             propertyDynamicGet = CallSite<Func<CallSite, object, object>>.Create(getMember);
 
-                            CallSiteBinder setMember = Microsoft.CSharp.RuntimeBinder.Binder.SetMember(CSharpBinderFlags.None, property, typeof(object), new List<CSharpArgumentInfo> { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, (string)null), CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, (string)null) });
+                            CallSiteBinder setMember = Microsoft.CSharp.RuntimeBinder.Binder.SetMember(CSharpBinderFlags.None, property, typeof(object), new List<CSharpArgumentInfo> { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null), CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null) });
                             propertyDynamicSet = CallSite<Func<CallSite, object, object, object>>.Create(setMember);
                         }
                     }
