@@ -211,12 +211,12 @@ namespace AlveFen.FFrx.Binding
             }
             set
             {
-                object value2 = value;
+                object convertedValue = value;
                 if (convert != null)
                 {   // invoke converter
                     try
                     {
-                        value2 = convert.Convert(this, value2);
+                        convertedValue = convert.Convert(this, convertedValue);
                     }
                     catch (NotImplementedException) { convert = null; }
                 }
@@ -225,10 +225,10 @@ namespace AlveFen.FFrx.Binding
                 {
                     if (convert == null)
                     {  // cast proper if conveter is not exist
-                        if (propertyInfo != null && propertyInfo.CanWrite) { value2 = XtConvert.CastValue(propertyInfo.PropertyType, value2, true); }
+                        if (propertyInfo != null && propertyInfo.CanWrite) { convertedValue = XtConvert.CastValue(propertyInfo.PropertyType, convertedValue, true); }
                     }
 
-                    this.RawValue = value2;
+                    this.RawValue = convertedValue;
                     this.OnChanged(false);
                 }
             }
