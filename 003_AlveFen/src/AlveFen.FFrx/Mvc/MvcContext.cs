@@ -86,9 +86,9 @@ namespace AlveFen.FFrx.Mvc
 				observers.Add(observer);
 				if (BindObservers && observer is IMvcObserverBinding)
 				{
-					var oobserver = (IMvcObserverBinding)observer;
-					if (!oobserver.MvcContexts.Contains(this))
-						oobserver.AddMvcContext(this);
+					var observerBinding = (IMvcObserverBinding)observer;
+					if (!observerBinding.MvcContexts.Contains(this))
+						observerBinding.AddMvcContext(this);
 				}
 				if (providingObservers != null)
 					if (!providingObservers.Contains(observer))
@@ -105,9 +105,9 @@ namespace AlveFen.FFrx.Mvc
 				observers.Remove(observer);
 				if (BindObservers && observer is IMvcObserverBinding)
 				{
-					var oobserver = (IMvcObserverBinding)observer;
-					if (oobserver.MvcContexts.Contains(this))
-						oobserver.RemoveMvcContext(this);
+					var observerBinding = (IMvcObserverBinding)observer;
+					if (observerBinding.MvcContexts.Contains(this))
+						observerBinding.RemoveMvcContext(this);
 				}
 				if (providingObservers != null)
 					if (providingObservers.Contains(observer))
@@ -164,17 +164,17 @@ namespace AlveFen.FFrx.Mvc
 
 		public bool UpdateObservers(object observable, MvcObservableStatus status, object details = null)
 		{
-			IMvcObservableBinding oobservable = null;
+			IMvcObservableBinding observableBinding = null;
 			if (BindObservables && observable is IMvcObservableBinding)
-				oobservable = (IMvcObservableBinding)observable;
+				observableBinding = (IMvcObservableBinding)observable;
 			switch (status)
 			{
 				case MvcObservableStatus.Add:
 					if (visible.Contains(observable))
 						return false;
 					visible.Add(observable);
-					if (oobservable != null && !oobservable.MvcContexts.Contains(this))
-						oobservable.AddMvcContext(this);
+					if (observableBinding != null && !observableBinding.MvcContexts.Contains(this))
+						observableBinding.AddMvcContext(this);
 					break;
 				case MvcObservableStatus.Refresh:
 					if (!visible.Contains(observable))
@@ -186,8 +186,8 @@ namespace AlveFen.FFrx.Mvc
 					if (selected.Contains(observable))
 						UpdateObservers(observable, MvcObservableStatus.UnSelect, details);
 					visible.Remove(observable);
-					if (oobservable != null && oobservable.MvcContexts.Contains(this))
-						oobservable.RemoveMvcContext(this);
+					if (observableBinding != null && observableBinding.MvcContexts.Contains(this))
+						observableBinding.RemoveMvcContext(this);
 					break;
 				case MvcObservableStatus.Select:
 					if (!visible.Contains(observable) || selected.Contains(observable))
@@ -301,12 +301,12 @@ namespace AlveFen.FFrx.Mvc
 					context.RemoveObserver(this);
 				inContexts.Clear();
 				if (BindObservers)
-					foreach (var oobserver in observers.OfType<IMvcObserverBinding>().ToArray())
-						oobserver.RemoveMvcContext(this);
+					foreach (var observerBinding in observers.OfType<IMvcObserverBinding>().ToArray())
+						observerBinding.RemoveMvcContext(this);
 				observers.Clear();
 				if (BindObservables)
-					foreach (var oobservable in visible.OfType<IMvcObservableBinding>().ToArray())
-						oobservable.RemoveMvcContext(this);
+					foreach (var observableBinding in visible.OfType<IMvcObservableBinding>().ToArray())
+						observableBinding.RemoveMvcContext(this);
 				selected.Clear();
 				visible.Clear();
 			}
