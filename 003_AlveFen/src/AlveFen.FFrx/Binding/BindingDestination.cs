@@ -105,7 +105,7 @@ namespace AlveFen.FFrx.Binding
                             );
                         if (propertyInfo == null) { throw new InvalidOperationException("No property for indexer found."); }
 
-                        propertyParams = propertyInfo.GetIndexParameters().Select(p => (object)XtConvert.CastValue(p.ParameterType, paramExpressions[p.Position], true)).ToArray();
+                        propertyParams = propertyInfo.GetIndexParameters().Select(p => XtConvert.CastValue(p.ParameterType, paramExpressions[p.Position], true)).ToArray();
                         propertyDynamicGet = null;
                         propertyDynamicSet = null;
                     }
@@ -118,10 +118,10 @@ namespace AlveFen.FFrx.Binding
 
                         if (propertyInfo == null && dataContext is IDynamicMetaObjectProvider)
                         {
-                            CallSiteBinder getMember = Microsoft.CSharp.RuntimeBinder.Binder.GetMember(CSharpBinderFlags.None, property, typeof(object), new List<CSharpArgumentInfo> { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, (string)null) });
+                            CallSiteBinder getMember = Microsoft.CSharp.RuntimeBinder.Binder.GetMember(CSharpBinderFlags.None, property, typeof(object), new List<CSharpArgumentInfo> { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null) });
                             propertyDynamicGet = CallSite<Func<CallSite, object, object>>.Create(getMember);
 
-                            CallSiteBinder setMember = Microsoft.CSharp.RuntimeBinder.Binder.SetMember(CSharpBinderFlags.None, property, typeof(object), new List<CSharpArgumentInfo> { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, (string)null), CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, (string)null) });
+                            CallSiteBinder setMember = Microsoft.CSharp.RuntimeBinder.Binder.SetMember(CSharpBinderFlags.None, property, typeof(object), new List<CSharpArgumentInfo> { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null), CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null) });
                             propertyDynamicSet = CallSite<Func<CallSite, object, object, object>>.Create(setMember);
                         }
                     }
@@ -211,12 +211,12 @@ namespace AlveFen.FFrx.Binding
             }
             set
             {
-                object value2 = value;
+                object convertedValue = value;
                 if (convert != null)
                 {   // invoke converter
                     try
                     {
-                        value2 = convert.Convert(this, value2);
+                        convertedValue = convert.Convert(this, convertedValue);
                     }
                     catch (NotImplementedException) { convert = null; }
                 }
@@ -225,10 +225,10 @@ namespace AlveFen.FFrx.Binding
                 {
                     if (convert == null)
                     {  // cast proper if conveter is not exist
-                        if (propertyInfo != null && propertyInfo.CanWrite) { value2 = XtConvert.CastValue(propertyInfo.PropertyType, value2, true); }
+                        if (propertyInfo != null && propertyInfo.CanWrite) { convertedValue = XtConvert.CastValue(propertyInfo.PropertyType, convertedValue, true); }
                     }
 
-                    this.RawValue = value2;
+                    this.RawValue = convertedValue;
                     this.OnChanged(false);
                 }
             }

@@ -478,7 +478,7 @@ namespace AlveFen.FFrx.MetaData
             {
                 if (pi.CanRead)
                 {
-                    var instancePar = Expression.Parameter(typeof(object), "instance") as Expression;
+                    var instancePar = Expression.Parameter(typeof(object), "instance");
 
                     var propGetExpr =
                         Expression.TypeAs
@@ -495,7 +495,7 @@ namespace AlveFen.FFrx.MetaData
                         Expression.Lambda<ValueGetter>
                         (
                             propGetExpr,
-                            instancePar as ParameterExpression
+                            instancePar
                         )
                         .Compile();
                 }
@@ -505,9 +505,9 @@ namespace AlveFen.FFrx.MetaData
                     var runtimeValueType = pi.PropertyType;
 
                     var instanceParRef =
-                        Expression.Parameter(typeof(object).MakeByRefType(), "instance") as ParameterExpression;
+                        Expression.Parameter(typeof(object).MakeByRefType(), "instance");
                     var valueParRef =
-                        Expression.Parameter(typeof(object), "value") as ParameterExpression;
+                        Expression.Parameter(typeof(object), "value");
 
                     Expression assignExpr;
 
@@ -535,14 +535,14 @@ namespace AlveFen.FFrx.MetaData
 
                     if (pi.DeclaringType.IsValueType)
                     {
-                        var valueParTyp = Expression.Variable(pi.DeclaringType, "instanceTyped");
+                        var instanceTyped = Expression.Variable(pi.DeclaringType, "instanceTyped");
 
                         blockExpr = Expression.Block
                         (
-                            new ParameterExpression[] { valueParTyp },
-                            Expression.Assign(valueParTyp, Expression.Convert(instanceParRef, pi.DeclaringType)),
-                            Expression.Call(valueParTyp, pi.GetSetMethod(true), Expression.Convert(valueParRef, runtimeValueType)),
-                            Expression.Assign(instanceParRef, Expression.Convert(valueParTyp, typeof(object)))
+                            new ParameterExpression[] { instanceTyped },
+                            Expression.Assign(instanceTyped, Expression.Convert(instanceParRef, pi.DeclaringType)),
+                            Expression.Call(instanceTyped, pi.GetSetMethod(true), Expression.Convert(valueParRef, runtimeValueType)),
+                            Expression.Assign(instanceParRef, Expression.Convert(instanceTyped, typeof(object)))
                         );
                     }
                     else
@@ -601,9 +601,9 @@ namespace AlveFen.FFrx.MetaData
         {
             if (QueryMemberValue(instance, out var obj))
             {
-                if (obj is IValueAccessGetter iVag)
+                if (obj is IValueAccessGetter valueAccessGetter)
                 {
-                    result = iVag;
+                    result = valueAccessGetter;
                     return (true);
                 }
             }
@@ -615,9 +615,9 @@ namespace AlveFen.FFrx.MetaData
         {
             if (QueryMemberValue(instance, out var obj))
             {
-                if (obj is IValueAccessSetter iVag)
+                if (obj is IValueAccessSetter valueAccessSetter)
                 {
-                    result = iVag;
+                    result = valueAccessSetter;
                     return (true);
                 }
             }
