@@ -176,12 +176,12 @@ namespace AlveFen.Common.Persistence.Db
 			{
 				throw new ArgumentException("key columns missing", nameof(keyColumns));
 			}
-			string fiiter = string.Empty;
+			string filter = string.Empty;
 			foreach (DataColumn keyColumn in row.Table.PrimaryKey)
 			{
-				fiiter += (!string.IsNullOrEmpty(fiiter) ? " and " : string.Empty) + keyColumn.ColumnName + " = ~" + keyColumn.ColumnName + "~";
+				filter += (!string.IsNullOrEmpty(filter) ? " and " : string.Empty) + keyColumn.ColumnName + " = ~" + keyColumn.ColumnName + "~";
 			}
-			return fiiter;
+			return filter;
 		}
 
 		private string GetSqlSelect(DataRow row, string tableName, DataColumn[] columns, DataColumn[] keyColumns)
