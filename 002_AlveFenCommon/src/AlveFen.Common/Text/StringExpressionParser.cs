@@ -176,11 +176,11 @@ namespace AlveFen.Common.Text
 
 		private void CheckParamCount(ref string[] segments, int minCount, int maxCount = 0)
 		{
-			int p = segments.Length - 1;
-			if(p < minCount || maxCount != 0 && p > maxCount)
+			int paramCount = segments.Length - 1;
+			if(paramCount < minCount || maxCount != 0 && paramCount > maxCount)
 			{
 				throw new Exception(string.Format(
-					"Invalid parameter count {0}. {1} expected.", p, minCount));
+					"Invalid parameter count {0}. {1} expected.", paramCount, minCount));
 			}
 		}
 
