@@ -101,7 +101,7 @@ namespace AlveFen.Common.Persistence.Xml
         {
             if (loadConfigurationNode == null)
             {
-                loadConfigurationNode = new XElement(nameof(Configuration).ToString());
+                loadConfigurationNode = new XElement(nameof(Configuration));
                 loadConfiguration?.Add(loadConfigurationNode);
             }
             base.BeforeDeserialize(session);
@@ -111,7 +111,7 @@ namespace AlveFen.Common.Persistence.Xml
         public override void BeforeSerialize(XmlSession session)
         {
             saveConfiguration = new XDocument();
-            saveConfigurationNode = new XElement(nameof(Configuration).ToString());
+            saveConfigurationNode = new XElement(nameof(Configuration));
             saveConfiguration.Add(saveConfigurationNode);
             base.BeforeSerialize(session);
         }
