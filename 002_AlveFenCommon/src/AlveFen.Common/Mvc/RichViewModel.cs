@@ -81,9 +81,7 @@ namespace AlveFen.Common.Mvc
         {
             get
             {
-                string titlename = AppController.GetInstance().UIMediator.GetResourceString(string.Format("Label_{0}", Key), "");
-
-                return titlename;
+                return AppController.GetInstance().UIMediator.GetResourceString(string.Format("Label_{0}", Key), "");
             }
         }
         #endregion
