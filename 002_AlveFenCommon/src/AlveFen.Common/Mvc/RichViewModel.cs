@@ -5,7 +5,7 @@ using AlveFen.FFrx.MetaData;
 namespace AlveFen.Common.Mvc
 {
     /// <summary>
-    /// ViewModel is an intermediary between a <see cref="RichMappableObject"/> and <T:View.IView"/>.
+    /// ViewModel is an intermediary between a <see cref="AlveFen.FFrx.Common.Objects.RichObservableObject"/> and its view.
     /// </summary>
     public class RichViewModel : MvcViewModel
     {
@@ -35,9 +35,9 @@ namespace AlveFen.Common.Mvc
 
         #region Properties
         /// <summary>
-        /// Gets the meta session of the main AppController.
+        /// Gets the activation of the main AppController.
         /// </summary>
-        /// <value>The AppActivation which contains the meta session.</value>
+        /// <value>The AppActivation of the application.</value>
         public static AppActivation Activation
         {
             get
