@@ -137,7 +137,7 @@ namespace AlveFen.Common.Mvc
         #endregion
         #region Functions
         /// <summary>
-        /// Greaterings the common functionalities before call the base class.
+        /// Checks that an AppController is assigned before calling the base class.
         /// </summary>
         public override bool CanExecute()
         {
@@ -146,7 +146,7 @@ namespace AlveFen.Common.Mvc
         }
 
         /// <summary>
-        /// Greaterings the common functionalities before call the base class.
+        /// Checks the common conditions, then calls the base class (in the background for a background command).
         /// </summary>
         public override void Execute(bool checkCanExecute = true)
         {
