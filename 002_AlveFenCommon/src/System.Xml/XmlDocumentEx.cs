@@ -166,14 +166,14 @@ namespace System.Xml
 			}
 			else
   		    {
-				int version=format.FileVersion.CompareTo(expectedFormat.FileVersion);
-				if(version<0)
+				int versionComparison=format.FileVersion.CompareTo(expectedFormat.FileVersion);
+				if(versionComparison<0)
 				{
 					if(!document.ConfirmFileVersionOlderMessage(filename))
 						return false;
 					createBackup=true;
 				}
-				else if(version>0)
+				else if(versionComparison>0)
 				{
                     if(!document.ConfirmFileVersionNewerMessage(filename))
 						return false;
