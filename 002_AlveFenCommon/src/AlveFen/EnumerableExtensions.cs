@@ -4,7 +4,7 @@ using System.Linq;
 namespace AlveFen
 {
     /// <summary>
-    /// Small sequence helpers used throughout the parts (namespace AlveFen encloses every caller).
+    /// Small sequence helpers used throughout the assemblies (namespace AlveFen encloses every caller).
     /// </summary>
     public static class EnumerableExtensions
     {
