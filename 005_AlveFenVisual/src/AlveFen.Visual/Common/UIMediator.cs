@@ -17,7 +17,7 @@ namespace AlveFen.Wpf.Common
     {
         private CultureInfo currentCulture;
         private List<string> cultures = new List<string>();
-        private List<string> lfiles = new List<string>();
+        private List<string> languageFiles = new List<string>();
 
         public event Action<string> CultureChanged;
         public event Action<object> OnRefreshAll;
@@ -214,7 +214,7 @@ namespace AlveFen.Wpf.Common
             var dictionaryList = new List<System.Windows.ResourceDictionary>();
             foreach (System.Windows.ResourceDictionary md in System.Windows.Application.Current.Resources.MergedDictionaries.ToList())
             {
-                if (md.Source != null && lfiles.Contains(md.Source.OriginalString))
+                if (md.Source != null && languageFiles.Contains(md.Source.OriginalString))
                 {
                     dictionaryList.Add(md);
                 } 
@@ -236,7 +236,7 @@ namespace AlveFen.Wpf.Common
                             {
                                 Source = new Uri(f, UriKind.Absolute)
                             });
-                        lfiles.Add(f);
+                        languageFiles.Add(f);
                     }
                 }
             }
