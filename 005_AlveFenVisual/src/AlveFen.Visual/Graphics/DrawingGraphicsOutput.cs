@@ -98,9 +98,9 @@ namespace AlveFen.Wpf.Graphics
 			return System.Drawing.Color.FromArgb(bytes[0], bytes[1], bytes[2]);
 		}
 
-		private PointF ConvertPoint(DoublePoint PointF)
+		private PointF ConvertPoint(DoublePoint point)
 		{
-			return new PointF((float)ConvertX(PointF.X), (float)ConvertY(PointF.Y));
+			return new PointF((float)ConvertX(point.X), (float)ConvertY(point.Y));
 		}
 
 		private PointF[] ConvertPoints(IEnumerable<DoublePoint> points)
