@@ -32,7 +32,7 @@ namespace AlveFen.Wpf.Common
         static void SourceChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
 			var source = e.NewValue as AlveFen.FFrx.Mvc.MvcCommand;
-			MvcViewCommand vm = null;
+			MvcViewCommand viewCommand = null;
             string label = "";
             string description = "";
             string shortcut = "";
@@ -41,7 +41,7 @@ namespace AlveFen.Wpf.Common
             var uiMediator = AlveFen.Common.App.AppController.GetInstance().UIMediator;
 			if (source != null)
             {
-                vm = new MvcViewCommand(source);
+                viewCommand = new MvcViewCommand(source);
 
                 label = uiMediator.GetResourceString("Label_" + source.Key, "");
                 description = uiMediator.GetResourceString("Description_" + source.Key, "");
@@ -75,7 +75,7 @@ namespace AlveFen.Wpf.Common
 			var objCommand = obj.GetType().GetProperty("Command");
 			if (objCommand != null)
             {
-				objCommand.SetValue(obj, vm, null);
+				objCommand.SetValue(obj, viewCommand, null);
             }
 
 			var objLabel = obj.GetType().GetProperty("Label") ?? obj.GetType().GetProperty("Header");
