@@ -12,9 +12,9 @@ namespace AlveFen.Wpf.Resources
 
     private void RibbonToggleButton_Click( object sender, RoutedEventArgs e )
     {
-      RibbonToggleButton Sender = (RibbonToggleButton)sender;
+      RibbonToggleButton button = (RibbonToggleButton)sender;
 
-      Sender.GetBindingExpression( RibbonToggleButton.IsCheckedProperty )?.UpdateTarget();
+      button.GetBindingExpression( RibbonToggleButton.IsCheckedProperty )?.UpdateTarget();
     }
   }
 }
