@@ -66,7 +66,7 @@ namespace Microsoft.Shell
           }
         }
         var application = Application.Current as TApplication;
-        application?.Dispatcher.BeginInvoke( new Action( () => ( (ISingleInstanceApp)application ).SignalExternalCommandLineArgs( args ) ) );
+        application?.Dispatcher.BeginInvoke( new Action( () => application.SignalExternalCommandLineArgs( args ) ) );
       }
     }
 
