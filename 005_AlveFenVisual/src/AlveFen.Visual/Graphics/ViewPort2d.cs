@@ -29,7 +29,7 @@ namespace AlveFen.Wpf.Graphics
 		/// <summary>
 		/// Identifies the <see cref="GraphicsAlignment"/> dependency property.
 		/// </summary>
-		public static readonly DependencyProperty AlignmentProperty = DependencyProperty.Register("GraphicsAlignment", typeof(ViewPort2DGraphicsAlignment), typeof(ViewPort2d), new PropertyMetadata(ViewPort2DGraphicsAlignment.Default, OnGraphicsAlignmentPropertyChanged));
+		public static readonly DependencyProperty GraphicsAlignmentProperty = DependencyProperty.Register("GraphicsAlignment", typeof(ViewPort2DGraphicsAlignment), typeof(ViewPort2d), new PropertyMetadata(ViewPort2DGraphicsAlignment.Default, OnGraphicsAlignmentPropertyChanged));
 
 		/// <summary>
 		/// Identifies the <see cref="OutputDevice"/> dependency property.
@@ -109,8 +109,8 @@ namespace AlveFen.Wpf.Graphics
 		/// </value>
 		public ViewPort2DGraphicsAlignment GraphicsAlignment
 		{
-			get { return (ViewPort2DGraphicsAlignment)this.GetValue(AlignmentProperty); }
-			set { this.SetValue(AlignmentProperty, value); }
+			get { return (ViewPort2DGraphicsAlignment)this.GetValue(GraphicsAlignmentProperty); }
+			set { this.SetValue(GraphicsAlignmentProperty, value); }
 		}
 
 		/// <summary>
