@@ -38,7 +38,7 @@ namespace AlveFen.FFrx.Remoting
 			lock(this.requestLock)
 			{
 				var request = new TcpPackage(TcpPackage.TypeRQ, buffer);
-				this.Send(request.Decode());
+				this.Send(request.Encode());
 
 				var startTicks = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 				// secure wait for response
@@ -152,12 +152,12 @@ namespace AlveFen.FFrx.Remoting
 			if(this.onResponse != null)
 			{
 				responsePackage = new TcpPackage(TcpPackage.TypeRP, requestPackage.Id, this.onResponse(requestPackage.Content));
-				this.Send(responsePackage.Decode());
+				this.Send(responsePackage.Encode());
 			}
 			else
 			{
 				responsePackage = new TcpPackage(TcpPackage.TypeRP, requestPackage.Id, Encoding.UTF8.GetBytes("unhandled"));
-				this.Send(responsePackage.Decode());
+				this.Send(responsePackage.Encode());
 			}
 		}
 	}

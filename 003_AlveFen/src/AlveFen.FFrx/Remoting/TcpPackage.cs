@@ -59,7 +59,7 @@ namespace AlveFen.FFrx.Remoting
 			get { return this.content; }
 		}
 
-		public byte[] Decode()
+		public byte[] Encode()
 		{
 			var buffer = new byte[PreambleSize + this.Content.Length];
 
