@@ -40,13 +40,13 @@ namespace AlveFen.FFrx.Remoting
 				var request = new TcpPackage(TcpPackage.TypeRQ, buffer);
 				this.Send(request.Encode());
 
-				var startTicks = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+				var startMilliseconds = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 				// secure wait for response
 				// for the case that response arrives immediately while processing method
 				// a late response to an earlier request that timed out is passed over
 				while(response == null || response.Id != request.Id)
 				{
-					if((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - startTicks > 10000)
+					if((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - startMilliseconds > 10000)
 						return new byte[0];
 				}
 
