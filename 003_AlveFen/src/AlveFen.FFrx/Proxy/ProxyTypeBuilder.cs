@@ -24,9 +24,9 @@ namespace AlveFen.FFrx.Proxy
 
         public string ModulName => moduleBuilder.Name;
 
-        public Type BuildProxyType(string typeName, Type ainterface)
+        public Type BuildProxyType(string typeName, Type interfaceType)
         {
-            return BuildProxyType(typeName, new[] { ainterface });
+            return BuildProxyType(typeName, new[] { interfaceType });
         }
 
         public Type BuildProxyType(string typeName, Type[] interfaces)
@@ -129,12 +129,12 @@ namespace AlveFen.FFrx.Proxy
                 Type[] interfaceTree = interfc.FindInterfaces(DelegateTypeFilter, interfaces);
 
                 BuildInterfaceImpl(typeBuilder, interfaceTree, handlerField);
-                List<PropertyBuilder> propertiesBuilder = BuildProperiesImpl(typeBuilder, interfc);
+                List<PropertyBuilder> propertiesBuilder = BuildPropertiesImpl(typeBuilder, interfc);
                 BuildMethodsImpl(typeBuilder, interfc, propertiesBuilder, handlerField);
             }
         }
 
-        private List<PropertyBuilder> BuildProperiesImpl(TypeBuilder typeBuilder, Type interfc)
+        private List<PropertyBuilder> BuildPropertiesImpl(TypeBuilder typeBuilder, Type interfc)
         {
             List<PropertyBuilder> properties = new List<PropertyBuilder>();
             foreach (PropertyInfo propInfo in interfc.GetProperties())
@@ -148,10 +148,10 @@ namespace AlveFen.FFrx.Proxy
         {
             foreach (MethodInfo method in interfc.GetMethods())
             {
-                List<Type> paramS = new List<Type>();
+                List<Type> parameterTypes = new List<Type>();
                 foreach (System.Reflection.ParameterInfo info in method.GetParameters())
                 {
-                    paramS.Add(info.ParameterType);
+                    parameterTypes.Add(info.ParameterType);
                 }
 
                 MethodAttributes methodAttributes;
@@ -165,7 +165,7 @@ namespace AlveFen.FFrx.Proxy
                 }
 
                 MethodBuilder methodBuilder = typeBuilder.DefineMethod(
-                        method.Name, methodAttributes, CallingConventions.Standard, method.ReturnType, paramS.ToArray());
+                        method.Name, methodAttributes, CallingConventions.Standard, method.ReturnType, parameterTypes.ToArray());
 
                 if (method.Name.StartsWith("set_") || method.Name.StartsWith("get_"))
                 {
@@ -184,7 +184,7 @@ namespace AlveFen.FFrx.Proxy
                         }
                     }
                 }
-                BuildMethodIL(methodBuilder, paramS, handlerField);
+                BuildMethodIL(methodBuilder, parameterTypes, handlerField);
             }
         }
 
