@@ -37,8 +37,7 @@ namespace AlveFen.FFrx.Proxy
 
             BuildInterfaceImpl(builder, interfaces, handlerField);
 
-            Type type = builder.CreateType();
-            return type;
+            return builder.CreateType();
         }
 
         #region Constructor
