@@ -58,7 +58,7 @@ namespace AlveFen.FFrx.Persistence.Xml {
       }
     }
 
-    public object Deserialize(XDocument document, object parent = null, bool descriminated = false) {
+    public object Deserialize(XDocument document, object parent = null, bool discriminated = false) {
       object instance = null;
 
       using(GetBenchmarkExecution("Deserialize(document, ..")) {
@@ -66,7 +66,7 @@ namespace AlveFen.FFrx.Persistence.Xml {
 
         try {
           var node = document.Root;
-          if(!descriminated) {
+          if(!discriminated) {
             var dc = Entity.DiscriminatorColumn(MetaUsage.Xml);
             var de = session.XmlProvider.DiscriminateEntity(node, Entity, dc, dc == null ? null : DeserializeColumnValue(node, null, dc));
             if(de != Entity) return session.GetXmlSerializer(de.DeclaringType).Deserialize(document, parent, true);
