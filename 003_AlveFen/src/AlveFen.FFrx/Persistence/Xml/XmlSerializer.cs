@@ -34,7 +34,7 @@ namespace AlveFen.FFrx.Persistence.Xml {
           if(de != Entity) return session.GetXmlSerializer(de.DeclaringType).Deserialize(node, parent, true, onlyKeyColumns, afterHaveInstance);
         }
 
-        instance = session.XmlProvider.DeserializeInstance(node, Entity, onlyKeyColumns ? null : parent, out var deserializedParent);
+        instance = session.XmlProvider.DeserializeInstance(node, Entity, onlyKeyColumns ? null : parent, out var isNew);
         if(!Entity.DeclaringType.IsInstanceOfType(instance)) throw new InvalidOperationException(string.Format("Instance of type {0} is not compatible with expected type {1}.",
           instance.GetType().Name, Entity.DeclaringType.Name));
         afterHaveInstance?.Invoke(instance);
@@ -43,7 +43,7 @@ namespace AlveFen.FFrx.Persistence.Xml {
           var cc = instance as IChangeControl;
           try {
             cc?.BeginChange(MetaUsage.Xml);
-            if(!deserializedParent && parent != null && instance is IComposite) (instance as IComposite).Parent = parent;
+            if(!isNew && parent != null && instance is IComposite) (instance as IComposite).Parent = parent;
             Entity.InitInstance(instance, MetaUsage.Xml);
             DeserializeColumns(node, instance);
             DeserializeReferences(node, instance);
