@@ -13,8 +13,8 @@ namespace AlveFen.FFrx.Persistence.Xml
         private readonly XName xmlidName = XName.Get("{http://www.w3.org/XML/1998/namespace}id");
         private readonly XName xmlidrefName = XName.Get("{http://www.w3.org/XML/1998/namespace}idref");
 
-        private int serialize;                                                              // Reference-Counter for BeginSerialize/EndSerialize 
-        private int deserialize;                                                            //Reference-Counter for BeginDeserialize/EndDeserialize 
+        private int serializeDepth;                                                         // Reference-Counter for BeforeSerializeInstance/AfterSerializeInstance 
+        private int deserializeDepth;                                                       //Reference-Counter for BeforeDeserializeInstance/AfterDeserializeInstance 
         private Dictionary<string, object> deserializedRefs;                                // All deserialized instances derived by an Reference-Name  
         private Dictionary<object, XElement> serializedComposite;                           // All to be serialized instances derived by the Xml-Node
         private Dictionary<XElement, object> serializedCrossRefs;                          // All to be serialized xref-instances derived by the Xml-Node (Xml-Node have no Composite-Reference to it)
@@ -40,7 +40,7 @@ namespace AlveFen.FFrx.Persistence.Xml
         /// <param name="session">The 'calling' session</param>
         public virtual void BeforeDeserializeInstance(XmlSession session)
         {
-            if (deserialize++ == 0)
+            if (deserializeDepth++ == 0)
                 BeforeDeserialize(session);
         }
 
@@ -64,7 +64,7 @@ namespace AlveFen.FFrx.Persistence.Xml
         /// <param name="instance">The instance</param>
         public virtual void AfterDeserializeInstance(XmlSession session, object instance)
         {
-            if (--deserialize == 0)
+            if (--deserializeDepth == 0)
                 AfterDeserialize(session);
         }
 
@@ -88,7 +88,7 @@ namespace AlveFen.FFrx.Persistence.Xml
         /// <param name="instance">The instance, currently serialized</param>
         public virtual void BeforeSerializeInstance(XmlSession session, object instance)
         {
-            if (serialize++ == 0)
+            if (serializeDepth++ == 0)
             {
                 BeforeSerialize(session);
                 CollectSerializeableObjects(session, instance);
@@ -147,7 +147,7 @@ namespace AlveFen.FFrx.Persistence.Xml
         /// <param name="instance">The instance, currently serialized</param>
         public virtual void AfterSerializeInstance(XmlSession session, object instance)
         {
-            if (--serialize == 0)
+            if (--serializeDepth == 0)
                 AfterSerialize(session);
         }
         #endregion
