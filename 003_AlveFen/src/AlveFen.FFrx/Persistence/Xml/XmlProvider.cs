@@ -91,16 +91,16 @@ namespace AlveFen.FFrx.Persistence.Xml
             if (serializeDepth++ == 0)
             {
                 BeforeSerialize(session);
-                CollectSerializeableObjects(session, instance);
+                CollectSerializableObjects(session, instance);
             }
         }
 
-        private void CollectSerializeableObjects(XmlSession session, object instance)
+        private void CollectSerializableObjects(XmlSession session, object instance)
         {
             MetaEntity entity = session.MetaSession.GetEntity(instance.GetType(), MetaUsage.Xml);
             serializedComposite.Add(instance, null);
             foreach (var referenceInstance in entity.ReferenceInstances(instance, MetaUsage.Xml, reference => reference.Composite))
-                CollectSerializeableObjects(session, referenceInstance.Instance);
+                CollectSerializableObjects(session, referenceInstance.Instance);
         }
 
         /// <summary>
