@@ -433,11 +433,11 @@ namespace AlveFen.FFrx.Persistence.Config
                 section.Add(node);
             }
 
-            var returnValue = value != null ? value.ToString() : string.Empty;
-            if (returnValue == node.Value)
+            var text = value != null ? value.ToString() : string.Empty;
+            if (text == node.Value)
                 return;
 
-            node.Value = returnValue;
+            node.Value = text;
             Save();
 
             if (Legacy != null && Legacy.Permission == ConfigPermission.ReadWrite)
