@@ -222,8 +222,7 @@ namespace AlveFen.FFrx.Threading
 		{
 			if(!this.IsPending && IdleCount > 0)
 			{
-				Action work = delegate { };
-				Invoke(work);
+				Invoke(delegate { });
 			}
 		}
 
