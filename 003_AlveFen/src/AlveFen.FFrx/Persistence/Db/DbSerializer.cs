@@ -300,9 +300,9 @@ namespace AlveFen.FFrx.Persistence.Db
                 command.CommandText = Session.SqlProvider.GetSQLSelect(reference.ReferenceEntity.MasterColumns(MetaUsage.Database), CreateSQLReferenceFilter(record, reference, command));
                 using (var refrecord = Session.ExecuteReader(command))
                 {
-                    var session = Session.GetDbSerializer(reference.ReferenceType);
+                    var serializer = Session.GetDbSerializer(reference.ReferenceType);
                     while (refrecord.Read())
-                        session.DeserializeInternal(refrecord, true, false, 
+                        serializer.DeserializeInternal(refrecord, true, false, 
                             o => reference.AddReferenceInstance(instance, o, -1));
 
                     if (instance is ISerializeChangeLog log)
@@ -412,7 +412,7 @@ namespace AlveFen.FFrx.Persistence.Db
                 var cascade = GetDbSaveCascade(reference);
                 if (cascade == DbSaveCascade.None) continue;
 
-                var session = Session.GetDbSerializer(reference.ReferenceType);
+                var serializer = Session.GetDbSerializer(reference.ReferenceType);
                 var status = SerializeStatus.None;
                 if (serializeStatus == SerializeStatus.Delete)
                 {
@@ -422,7 +422,7 @@ namespace AlveFen.FFrx.Persistence.Db
 
 
                 foreach (var item in reference.GetReferenceInstances(instance))
-                    session.Serialize(item, status);
+                    serializer.Serialize(item, status);
                 if (instance is ISerializeChangeLog log)
                     log.SetChangeLogValue(reference.Name, reference.GetReferencesCompareString(instance));
             }
