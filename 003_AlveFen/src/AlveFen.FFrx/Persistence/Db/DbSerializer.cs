@@ -166,13 +166,12 @@ namespace AlveFen.FFrx.Persistence.Db
         private void DeserializeColumns(IDataRecord record, object instance)
         {
             var columns = Entity.Columns(MetaUsage.Database);
-            var first = true;
             foreach (var column in columns)
             {
                 var simple = column.FindAttribute(typeof(DbLazyAttribute)) == null;
                 if (simple)
                 {
-                    if (simple == first && column.CanWrite(instance, true))
+                    if (column.CanWrite(instance, true))
                         DeserializeColumn(record, instance, column);
                 }
                 else RegisterLazyLoading(column, instance);
