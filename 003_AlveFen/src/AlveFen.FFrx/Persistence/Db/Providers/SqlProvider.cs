@@ -353,8 +353,8 @@ namespace AlveFen.FFrx.Persistence.Db
 			return "create" + (unique ? " unique" : "") + " index " + GetDdlIndexName(columns) + " on " + columns.First().Table.Name + " (" + fields + ")";
 		}
 
-		public virtual string GetDdlSequenceName(string tableName, string colummName) {
-			return "seq_" + tableName + "_" + colummName;
+		public virtual string GetDdlSequenceName(string tableName, string columnName) {
+			return "seq_" + tableName + "_" + columnName;
 		}
 
 		public string GetDdlSequenceName(IDbSchemaColumn column) {
