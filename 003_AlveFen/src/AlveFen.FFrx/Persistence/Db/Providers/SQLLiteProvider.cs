@@ -153,13 +153,13 @@ namespace AlveFen.FFrx.Persistence.Db
                             case "decimal":
                             case "float":
                             case "double":
-                                var ppp = size2;
+                                var newPrecision = size2;
                                 if (size2 > 255)
                                 {
-                                    ppp = 255;
+                                    newPrecision = 255;
                                 }
                                 size2 = precision;
-                                precision = Convert.ToByte(ppp);
+                                precision = Convert.ToByte(newPrecision);
                                 break;
                         }
 
