@@ -83,23 +83,23 @@ namespace AlveFen.FFrx.Persistence.Db
 
                 using (IDataReader reader = session.ExecuteReader(cmd))
                 {
-                    DbSchemaTable curtt = null;
+                    DbSchemaTable table = null;
                     while (reader.Read())
                     {
-                        if (curtt == null || curtt.Name != Convert.ToString(reader["table_name"]))
+                        if (table == null || table.Name != Convert.ToString(reader["table_name"]))
                         {
-                            curtt = new DbSchemaTable(result, Convert.ToString(reader["table_name"]));
+                            table = new DbSchemaTable(result, Convert.ToString(reader["table_name"]));
                         }
 
                         string ddltype = Convert.ToString(reader["datatype"]);
                         string ddltypeinfo = "";
-                        long ltmp = Convert.ToInt64(reader["asize"]);
-                        if (ltmp > int.MaxValue) ltmp = int.MaxValue;
-                        int size = Convert.ToInt32(ltmp);
+                        long longSize = Convert.ToInt64(reader["asize"]);
+                        if (longSize > int.MaxValue) longSize = int.MaxValue;
+                        int size = Convert.ToInt32(longSize);
                         byte precision = Convert.ToByte(reader["aprecision"]);
                         XtDataType datatype = ConvertDdlType(ddltype, ddltypeinfo, ref size, ref precision);
 
-                        new DbSchemaColumn(curtt,
+                        new DbSchemaColumn(table,
                             Convert.ToString(reader["column_name"]),
                             "",
                             datatype,
