@@ -83,8 +83,8 @@ namespace AlveFen.FFrx.Persistence.Db
 
                     case "Select":
                         this.Write("select ");
-                        var lambda1 = (LambdaExpression)StripQuotes(node.Arguments[1]);
-                        this.Visit(lambda1.Body);
+                        var selector = (LambdaExpression)StripQuotes(node.Arguments[1]);
+                        this.Visit(selector.Body);
                         this.Write(" * from (");
                         this.Visit(node.Arguments[0]);
                         this.Write(")");
