@@ -30,7 +30,7 @@ namespace AlveFen.FFrx.Persistence.Db
 				command.CommandText = "select version()";
 				var str = (command.ExecuteScalar()?.ToString() ?? string.Empty).Split('-');
 
-				type = str.Length > 1 ? str[1].ToLower() == "mariadb" ? MySqlType.MariaDB : MySqlType.Unknown : MySqlType.MySql;
+				type = str.Length > 1 ? str[1].ToLower() == "mariadb" ? MySqlType.MariaDb : MySqlType.Unknown : MySqlType.MySql;
 
 				if (str.Length > 0 && Version.TryParse(str[0], out var v))
 					return v;
