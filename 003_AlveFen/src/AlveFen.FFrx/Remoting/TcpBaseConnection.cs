@@ -38,15 +38,15 @@ namespace AlveFen.FFrx.Remoting
 			lock(this.requestLock)
 			{
 				var request = new TcpPackage(TcpPackage.TypeRQ, buffer);
-				this.Send(request.Decode());
+				this.Send(request.Encode());
 
-				var startTicks = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+				var startMilliseconds = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 				// secure wait for response
 				// for the case that response arrives immediately while processing method
 				// a late response to an earlier request that timed out is passed over
 				while(response == null || response.Id != request.Id)
 				{
-					if((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - startTicks > 10000)
+					if((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - startMilliseconds > 10000)
 						return new byte[0];
 				}
 
@@ -152,12 +152,12 @@ namespace AlveFen.FFrx.Remoting
 			if(this.onResponse != null)
 			{
 				responsePackage = new TcpPackage(TcpPackage.TypeRP, requestPackage.Id, this.onResponse(requestPackage.Content));
-				this.Send(responsePackage.Decode());
+				this.Send(responsePackage.Encode());
 			}
 			else
 			{
 				responsePackage = new TcpPackage(TcpPackage.TypeRP, requestPackage.Id, Encoding.UTF8.GetBytes("unhandled"));
-				this.Send(responsePackage.Decode());
+				this.Send(responsePackage.Encode());
 			}
 		}
 	}
