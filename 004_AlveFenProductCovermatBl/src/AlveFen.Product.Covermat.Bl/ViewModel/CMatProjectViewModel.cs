@@ -18,7 +18,7 @@ namespace AlveFen.Product.Covermat.ViewModel
 	{
 		#region Update
 
-		void IMvcObserver<CMatProject>.Update(CMatProject observable, MvcObservableStatus status, object? details)
+		void IMvcObserver<CMatProject>.Update(CMatProject observable, MvcObservableStatus status, object details)
 		{
 			if (ReferenceEquals(observable, Observable) && (status == MvcObservableStatus.Refresh))
 			{
@@ -26,7 +26,7 @@ namespace AlveFen.Product.Covermat.ViewModel
 			}
 		}
 
-		void IMvcObserver<CMatPlot>.Update(CMatPlot observable, MvcObservableStatus status, object? details)
+		void IMvcObserver<CMatPlot>.Update(CMatPlot observable, MvcObservableStatus status, object details)
 		{
 			Update<CMatPlotViewModel>("Plots", observable, status, details);
 			if (status == MvcObservableStatus.Add)
@@ -41,7 +41,7 @@ namespace AlveFen.Product.Covermat.ViewModel
 		/// <summary>
 		/// Get the size scale.
 		/// </summary>
-		public GphScale Scale { get; private set; } = null!;
+		public GphScale Scale { get; private set; }
 
 		public CMatProjectContext ProjectContext
 		{
@@ -54,7 +54,7 @@ namespace AlveFen.Product.Covermat.ViewModel
 		#endregion
 		#region Navigation
 
-		public MvcViewModelNavigation Navigation { get; private set; } = null!;
+		public MvcViewModelNavigation Navigation { get; private set; }
 
 		#endregion
 
