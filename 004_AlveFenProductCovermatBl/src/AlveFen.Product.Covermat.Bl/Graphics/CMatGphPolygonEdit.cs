@@ -70,7 +70,7 @@ namespace AlveFen.Product.Covermat.Graphics
             base.DoChildSelectionChanged(child);
 
             CMatPlotPolygonVertex p;
-            if (Vertices.Contains(child) && (child.IsSelected) && ((child as GphAnchorEdit) is GphAnchorEdit anchor))
+            if (Vertices.Contains(child) && (child.IsSelected) && (child is GphAnchorEdit anchor))
             {
                 p = Observable.Vertexes.Where(e => e.Point == anchor.Anchor.Centroid).FirstOrDefault();
             }

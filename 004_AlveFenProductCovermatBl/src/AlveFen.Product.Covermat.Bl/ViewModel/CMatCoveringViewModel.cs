@@ -8,7 +8,7 @@ namespace AlveFen.Product.Covermat.ViewModel
     {
         void IMvcObserver<CMatCovering>.Update(CMatCovering observable, MvcObservableStatus status, object details)
         {
-            if ((object)observable != (object)Observable || status != MvcObservableStatus.Refresh)
+            if (observable != Observable || status != MvcObservableStatus.Refresh)
                 return;
             UpdateFields(false);
             UpdateSet("BarrierObjects", true);
@@ -19,10 +19,10 @@ namespace AlveFen.Product.Covermat.ViewModel
             RegisterValueInjection("Materials", (p, v) => GetSomeParent<CMatProjectViewModel>().AsDynamic.Materials.Materials);
             CMatCovering covering = Observable as CMatCovering;
             RegisterSynchronizedSet<MvcViewModel>(GetSomeParent<CMatPlotViewModel>().GetChildren("Objects"), "BarrierObjects");
-            RegisterValueInjection("BarrierObjects.IsVisible", (p, v) => ((dynamic)p).Observable != covering.AttachedObject);
+            RegisterValueInjection("BarrierObjects.IsVisible", (p, v) => p.Observable != covering.AttachedObject);
             RegisterValueInjection("BarrierObjects.IsChecked", (p, v) =>
-                covering.GetBarrierStatus(((dynamic)p).Observable),
-                (p, v) =>  covering.SetBarrierStatus(((dynamic)p).Observable, (bool)v));
+                covering.GetBarrierStatus(p.Observable),
+                (p, v) =>  covering.SetBarrierStatus(p.Observable, (bool)v));
         }
     }
 }

@@ -10,7 +10,7 @@ namespace AlveFen.Product.Covermat.ViewModel {
 		void IMvcObserver<CMatMaterial>.Update(CMatMaterial observable,
 			MvcObservableStatus status, object details) {
 			UpdateWithSelection("Materials", "SelectedMaterials",
-				observable, status, details, (x, y) => ((dynamic) x).Position - ((dynamic) y).Position);
+				observable, status, details, (x, y) => x.Position - y.Position);
 		}
 		#endregion
 
@@ -20,7 +20,7 @@ namespace AlveFen.Product.Covermat.ViewModel {
 
 			RegisterSingleSelectInjection("SelectedMaterial", "SelectedMaterials");
 			RegisterValueInjection("IsSelectedMaterial",
-				(p, v) => ((dynamic) p).SelectedMaterial != null);
+				(p, v) => p.SelectedMaterial != null);
 		}
 
 		public class EditViewModel: RichViewModel {

@@ -47,7 +47,7 @@ namespace AlveFen.Product.Covermat.ViewModel {
 				// or maybe to create a fallback if no injected properties are possible.
 				// Perhaps the ViewModel could also look up its properties by itself,
 				// if they are injected or not.
-				return ((dynamic) p).SelectedCovering_Internal != null ? ((dynamic) p).SelectedCovering_Internal : noCoveringVM;
+				return p.SelectedCovering_Internal != null ? p.SelectedCovering_Internal : noCoveringVM;
 			});
 		}
 	}

@@ -58,7 +58,7 @@ namespace AlveFen.Product.Covermat.ViewModel
                 );
             RegisterValueInjection(
                 "SegmentVariants.Geometry"
-                , (p, v) => (((dynamic)p).Observable.Geometry as IEnumerable<DoublePoint>)
+                , (p, v) => (p.Observable.Geometry as IEnumerable<DoublePoint>)
                     .RoundPoints(2).ToStringX()
                 );
 
