@@ -42,8 +42,7 @@ namespace AlveFen.Product.Covermat.Graphics
 
         public static int Compare(CMatGphCovering left, CMatGphCovering right)
         {
-            var value = right.Observable.AttachedObject.Position.CompareTo(left.Observable.AttachedObject.Position);
-            return value;
+            return right.Observable.AttachedObject.Position.CompareTo(left.Observable.AttachedObject.Position);
         }
 
         protected override IEnumerable<GphObject> GetContent()

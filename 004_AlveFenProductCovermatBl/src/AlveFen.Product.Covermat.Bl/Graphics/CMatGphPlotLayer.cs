@@ -57,8 +57,7 @@ namespace AlveFen.Product.Covermat.Graphics
 
         public static int Compare(CMatGphPlotLayer left, CMatGphPlotLayer right)
         {
-            var value = left.Observable.Position.CompareTo(right.Observable.Position);
-            return value;
+            return left.Observable.Position.CompareTo(right.Observable.Position);
         }
 
         public void UpdateCovering(CMatCovering observable, MvcObservableStatus status)

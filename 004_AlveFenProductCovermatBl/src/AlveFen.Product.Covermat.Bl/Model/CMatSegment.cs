@@ -102,8 +102,7 @@ namespace AlveFen.Product.Covermat.Model
         /// </summary>
         internal void Insert()
         {
-            var mvccontext = MvcContext;
-            mvccontext?.UpdateObservers(this, AlveFen.FFrx.Mvc.MvcObservableStatus.Add, null);
+            MvcContext?.UpdateObservers(this, AlveFen.FFrx.Mvc.MvcObservableStatus.Add, null);
             foreach (var item in ParentProject.SegmentVariants)
             {
                 if (item.EqualsSegment(this)) item.AddSegment(this);
@@ -116,8 +115,7 @@ namespace AlveFen.Product.Covermat.Model
         /// </summary>
         internal void Remove()
         {
-            var mvccontext = MvcContext;
-            mvccontext?.UpdateObservers(this, AlveFen.FFrx.Mvc.MvcObservableStatus.Remove, null);
+            MvcContext?.UpdateObservers(this, AlveFen.FFrx.Mvc.MvcObservableStatus.Remove, null);
             Variante.RemoveSegment(this);
         }
         #endregion
