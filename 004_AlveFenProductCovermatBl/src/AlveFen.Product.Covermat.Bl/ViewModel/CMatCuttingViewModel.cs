@@ -3,29 +3,25 @@ using AlveFen.Common.Graphics;
 using AlveFen.Common.Mvc;
 using AlveFen.FFrx.Mvc;
 using AlveFen.Product.Covermat.Model;
-using CMatProj = AlveFen.Product.Covermat.Model.CMatProject;
-using CMatSegVariant = AlveFen.Product.Covermat.Model.CMatSegmentVariant;
-using CMatSegVariantGeometry = AlveFen.Product.Covermat.Graphics.CMatGphSegment;
-using CMatCuttingVar = AlveFen.Product.Covermat.Model.CMatCuttingVariant;
-using CMatCuttingVarGeometry = AlveFen.Product.Covermat.Graphics.CMatGphCuttingVariant;
+using AlveFen.Product.Covermat.Graphics;
 
 namespace AlveFen.Product.Covermat.ViewModel
 {
     /// <summary>
     /// Visualisation des débits
     /// </summary>
-    public class CMatCuttingViewModel : RichViewModel, IMvcObserver<CMatProj>
+    public class CMatCuttingViewModel : RichViewModel, IMvcObserver<CMatProject>
     {
-        void IMvcObserver<CMatProj>.Update(
-            CMatProj observable, MvcObservableStatus status, object details)
+        void IMvcObserver<CMatProject>.Update(
+            CMatProject observable, MvcObservableStatus status, object details)
         {
             if (Observable == observable && status == MvcObservableStatus.Refresh)
             {
                 ReplaceSet("CuttingVariants", observable.CuttingVariants);
                 foreach (MvcViewModel item in GetChildren("CuttingVariants"))
                 {
-                    item.AsDynamic.Graphics = new CMatCuttingVarGeometry(
-                        (CMatCuttingVar)item.Observable
+                    item.AsDynamic.Graphics = new CMatGphCuttingVariant(
+                        (CMatCuttingVariant)item.Observable
                         );
                 }
 
@@ -35,7 +31,7 @@ namespace AlveFen.Product.Covermat.ViewModel
                     );
                 foreach (MvcViewModel item in GetChildren("UncutSegmentVariants"))
                 {
-                    item.AsDynamic.Graphics = new CMatSegVariantGeometry(
+                    item.AsDynamic.Graphics = new CMatGphSegment(
                         ((CMatUncutSegmentVariant)item.Observable).SegmentVariant
                         );
                 }
@@ -69,8 +65,8 @@ namespace AlveFen.Product.Covermat.ViewModel
                 "UncutSegmentVariants.Scale", (p, v) => Scale
                 );
 
-            ((IMvcObserver<CMatProj>)this).Update(
-                (CMatProj)Observable, MvcObservableStatus.Refresh, null
+            ((IMvcObserver<CMatProject>)this).Update(
+                (CMatProject)Observable, MvcObservableStatus.Refresh, null
                 );
 
             GetSomeParent<CMatProjectViewModel>().Scale.Changed += OnScaleChanged;

@@ -5,9 +5,7 @@ using AlveFen.Common.Mvc;
 using AlveFen.FFrx.Mvc;
 using AlveFen.Product.Covermat.Model;
 using static System.Math;
-using CMatProj = AlveFen.Product.Covermat.Model.CMatProject;
-using CMatSegVariant = AlveFen.Product.Covermat.Model.CMatSegmentVariant;
-using CMatSegVariantGeometry = AlveFen.Product.Covermat.Graphics.CMatGphSegment;
+using AlveFen.Product.Covermat.Graphics;
 
 namespace AlveFen.Product.Covermat.ViewModel
 {
@@ -18,18 +16,18 @@ namespace AlveFen.Product.Covermat.ViewModel
     /// Voir la doc d'usage de cette classe-ViewModel dans la
     /// classe <see cref="CMatCoveringViewModel"/>
     /// </remarks>
-    public class CMatSegmentVariantsViewModel : RichViewModel, IMvcObserver<CMatProj>
+    public class CMatSegmentVariantsViewModel : RichViewModel, IMvcObserver<CMatProject>
     {
-        void IMvcObserver<CMatProj>.Update(
-            CMatProj observable, MvcObservableStatus status, object details)
+        void IMvcObserver<CMatProject>.Update(
+            CMatProject observable, MvcObservableStatus status, object details)
         {
             if (Observable == observable && status == MvcObservableStatus.Refresh)
             {
                 ReplaceSet("SegmentVariants", observable.SegmentVariants);
                 foreach (MvcViewModel item in GetChildren("SegmentVariants"))
                 {
-                    item.AsDynamic.Graphics = new CMatSegVariantGeometry(
-                        item.Observable as CMatSegVariant
+                    item.AsDynamic.Graphics = new CMatGphSegment(
+                        item.Observable as CMatSegmentVariant
                         );
                 }
             }
@@ -62,8 +60,8 @@ namespace AlveFen.Product.Covermat.ViewModel
                     .RoundPoints(2).ToStringX()
                 );
 
-            ((IMvcObserver<CMatProj>)this).Update(
-                (CMatProj)Observable, MvcObservableStatus.Refresh, null
+            ((IMvcObserver<CMatProject>)this).Update(
+                (CMatProject)Observable, MvcObservableStatus.Refresh, null
                 );
 
             GetSomeParent<CMatProjectViewModel>().Scale.Changed += OnScaleChanged;
