@@ -69,19 +69,19 @@ namespace AlveFen.Product.Covermat.Graphics
         {
             base.DoChildSelectionChanged(child);
 
-            CMatPlotPolygonVertex p;
+            CMatPlotPolygonVertex vertex;
             if (Vertices.Contains(child) && (child.IsSelected) && (child is GphAnchorEdit anchor))
             {
-                p = Observable.Vertexes.Where(e => e.Point == anchor.Anchor.Centroid).FirstOrDefault();
+                vertex = Observable.Vertexes.Where(e => e.Point == anchor.Anchor.Centroid).FirstOrDefault();
             }
             else
             {
-                p = null;
+                vertex = null;
             }
             
-            if (p != null)
+            if (vertex != null)
             {
-                Observable.MvcContext.UpdateSelection(p, true);
+                Observable.MvcContext.UpdateSelection(vertex, true);
             }
             else {
                 Observable.MvcContext.UnSelectAll(typeof(CMatPlotPolygonVertex));
@@ -106,7 +106,7 @@ namespace AlveFen.Product.Covermat.Graphics
 
         protected override bool DoPermitEdit()
         {
-            return base.DoPermitEdit() && Observable.TryFindSomeParent(out CMatProjectContext project) && project.PlotMode == CMatPlotMode.Move;
+            return base.DoPermitEdit() && Observable.TryFindSomeParent(out CMatProjectContext projectContext) && projectContext.PlotMode == CMatPlotMode.Move;
         }
 
         protected override bool DoPermitChildEdit(GphObject child)

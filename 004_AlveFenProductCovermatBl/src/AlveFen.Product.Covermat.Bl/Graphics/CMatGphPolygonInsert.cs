@@ -38,7 +38,7 @@ namespace AlveFen.Product.Covermat.Graphics
 
         protected override bool DoPermitEdit()
         {
-            IsSelected = Observable.TryFindSomeParent(out CMatProjectContext project) && project.PlotMode == CMatPlotMode.InsertPolygon;
+            IsSelected = Observable.TryFindSomeParent(out CMatProjectContext projectContext) && projectContext.PlotMode == CMatPlotMode.InsertPolygon;
             return base.DoPermitEdit();
         }
 

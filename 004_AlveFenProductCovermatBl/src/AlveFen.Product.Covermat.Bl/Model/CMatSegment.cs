@@ -82,7 +82,7 @@ namespace AlveFen.Product.Covermat.Model
             }
 
             if (left.Material.Position.CompareTo(right.Material.Position) is var position && position != 0) return position;
-            else if (left.Points.GetBounds().Left.CompareTo(right.Points.GetBounds().Left) is var left1 && left1 != 0) return left1;
+            else if (left.Points.GetBounds().Left.CompareTo(right.Points.GetBounds().Left) is var boundsLeft && boundsLeft != 0) return boundsLeft;
             else if (left.Points.GetBounds().Top.CompareTo(right.Points.GetBounds().Top) is var top && top != 0) return top;
             else return left.Length.CompareTo(right.Length);
         }

@@ -86,7 +86,7 @@ namespace AlveFen.Product.Covermat.Model
             }
 
             if (left.Material.Position.CompareTo(right.Material.Position) is var position && position != 0) return position;
-            else if (CMatSegment.Compare(left.Segments.FirstOrDefault(), right.Segments.FirstOrDefault()) is var left1 && left1 != 0) return left1;
+            else if (CMatSegment.Compare(left.Segments.FirstOrDefault(), right.Segments.FirstOrDefault()) is var firstSegments && firstSegments != 0) return firstSegments;
             else return left.Length.CompareTo(right.Length);
         }
         /// <summary>

@@ -116,8 +116,8 @@ namespace AlveFen.Product.Covermat.ViewModel
 
         public void ClosePage(MvcViewModel page)
         {
-            if (page is CMatProjectViewModel project)
-                project.ProjectContext.Close();
+            if (page is CMatProjectViewModel projectPage)
+                projectPage.ProjectContext.Close();
             else if (page == null || !GetChildren("Pages").Remove(page))
                 return;
 

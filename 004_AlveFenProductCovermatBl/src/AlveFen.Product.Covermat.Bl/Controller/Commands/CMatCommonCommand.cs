@@ -54,9 +54,9 @@ namespace AlveFen.Product.Covermat.Controller
       {
         if (this.MvcContext != null)
         {
-          var mainVM = this.MvcContext.Observers.OfType<CMatProjectViewModel>().SingleOrDefault();
-          if (mainVM != null)
-            return mainVM.Navigation;
+          var projectViewModel = this.MvcContext.Observers.OfType<CMatProjectViewModel>().SingleOrDefault();
+          if (projectViewModel != null)
+            return projectViewModel.Navigation;
         }
 
         return null;

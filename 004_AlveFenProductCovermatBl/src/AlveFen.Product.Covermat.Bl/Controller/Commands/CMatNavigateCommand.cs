@@ -48,9 +48,9 @@ namespace AlveFen.Product.Covermat.Controller
 			{
 				if (MvcContext != null)
 				{
-					CMatProjectViewModel context = MvcContext.Observers.OfType<CMatProjectViewModel>().SingleOrDefault();
+					CMatProjectViewModel projectViewModel = MvcContext.Observers.OfType<CMatProjectViewModel>().SingleOrDefault();
 
-					if (context != null) return context.Navigation;
+					if (projectViewModel != null) return projectViewModel.Navigation;
 				}
 				return null;
 			}
