@@ -21,23 +21,23 @@ namespace AlveFen.Product.Covermat.Model
 
         [Column(XtDataType.String, 100, MetaUsage.Undo | MetaUsage.All)]
         [InitValueExpression("p => p.Caption + \" \" + p.Position.ToString()")]
-        public string Name { get; protected set; } // 名称（自动生成：类型+序号）
+        public string Name { get; protected set; } // at first the caption and position
 
         [Column(XtDataType.Double, MetaUsage.All)]
         [InitValue(100)]
-        public double Length { get; protected set; } // 长度
+        public double Length { get; protected set; }
 
         [Column(XtDataType.Int32, MetaUsage.All)]
-        public int Count { get; protected set; } // 数量
+        public int Count { get; protected set; }
 
         [Column(XtDataType.Boolean, MetaUsage.All)]
-        public bool UnlimitCount { get { return (Count == 0); } } // 不限数量
+        public bool UnlimitCount { get { return (Count == 0); } }
 
         [ManyToOne(false, MetaUsage.Internal)]
-        public CMatProject ParentProject { get { return Parent as CMatProject; } } // 此对象的顶级项目
+        public CMatProject ParentProject { get { return Parent as CMatProject; } }
 
         [ManyToOne(false, MetaUsage.All)]
-        public CMatMaterial Material { get; protected set; } // 材料
+        public CMatMaterial Material { get; protected set; }
 
         public abstract string Caption { get; }
 

@@ -25,7 +25,7 @@ namespace AlveFen.Product.Covermat.Model
 
         [Column(XtDataType.String, 100, MetaUsage.Undo | MetaUsage.All)]
         [InitValueExpression("p => p.Caption + \" \" + p.Position.ToString()")]
-        public string Name { get; internal set; } // 名称（自动生成：类型+序号）
+        public string Name { get; internal set; } // at first the caption and position
 
         [Column(XtDataType.Boolean, MetaUsage.All)]
         [InitValueExpression("p => p.Position == 1")]
@@ -52,21 +52,21 @@ namespace AlveFen.Product.Covermat.Model
 
         [Column(XtDataType.Int32, MetaUsage.All)]
         [InitValue(0x13458B)]
-        public int Color { get; protected set; } // 颜色
+        public int Color { get; protected set; }
 
         [Column(XtDataType.Double, MetaUsage.All)]
         [InitValue(20)]
-        public double Width { get; protected set; } // 幅宽
+        public double Width { get; protected set; }
 
         [Column(XtDataType.Double, MetaUsage.All)]
         [InitValue(1)]
-        public double Depth { get; protected set; } // 厚度
+        public double Depth { get; protected set; } // the thickness
 
         [Column(XtDataType.Double, MetaUsage.All)]
-        public double CutWidth { get; protected set; } // 裁切量
+        public double CutWidth { get; protected set; } // the width a cut takes
 
         [ManyToOne(false, MetaUsage.Internal)]
-        public CMatProject ParentProject { get { return Parent as CMatProject; } } // 此对象的顶级项目
+        public CMatProject ParentProject { get { return Parent as CMatProject; } }
 
         protected override void DoActiveChanged(bool isNew)
         {

@@ -12,24 +12,24 @@ namespace AlveFen.Product.Covermat.Model
     public class CMatPlot : DataObject
     {
         [Column(XtDataType.String, 100, MetaUsage.Undo | MetaUsage.All)]
-        public string Name { get; protected set; } // 名称
+        public string Name { get; protected set; }
 
         [Column(XtDataType.Double, MetaUsage.All)]
         [InitValue(1000)]
-        public double Width { get; protected set; } // 幅宽
+        public double Width { get; protected set; }
 
         [Column(XtDataType.Double, MetaUsage.All)]
         [InitValue(800)]
-        public double Height { get; protected set; } // 高度
+        public double Height { get; protected set; }
 
         [ManyToOne(false, MetaUsage.Internal)]
-        public CMatProject ParentProject { get { return Parent as CMatProject; } } // 此对象的顶级项目
+        public CMatProject ParentProject { get { return Parent as CMatProject; } }
 
         [OneToMany(true, MetaUsage.All)]
-        public IEnumerable<CMatPlotObject> Objects { get; protected set; } // 对象
+        public IEnumerable<CMatPlotObject> Objects { get; protected set; }
 
         [OneToMany(true, MetaUsage.All)]
-        public IEnumerable<CMatPlotLayer> Layers { get; protected set; } // 图层
+        public IEnumerable<CMatPlotLayer> Layers { get; protected set; }
 
         public CMatPlotPolygon AddPolygon(IEnumerable<DoublePoint> points)
         {

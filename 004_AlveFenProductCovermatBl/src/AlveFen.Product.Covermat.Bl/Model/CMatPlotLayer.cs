@@ -25,10 +25,10 @@ namespace AlveFen.Product.Covermat.Model
         }
 
         [ManyToOne(false, MetaUsage.Internal)]
-        public CMatPlot ParentPlot { get { return Parent as CMatPlot; } } // 此对象所属的图样
+        public CMatPlot ParentPlot { get { return Parent as CMatPlot; } }
 
         [OneToMany(true, MetaUsage.All)]
-        public IEnumerable<CMatCovering> Coverings { get; protected set; } // 覆盖
+        public IEnumerable<CMatCovering> Coverings { get; protected set; }
 
         public CMatCovering CoveringByPlotObject(CMatPlotObject plotObject)
         {

@@ -31,15 +31,15 @@ namespace AlveFen.Product.Covermat.Model
 
         [Column(XtDataType.String, 100, MetaUsage.Undo | MetaUsage.All)]
         [InitValueExpression("p => p.Caption + \" \" + p.Position.ToString()")]
-        public string Name { get; internal set; } // 名称
+        public string Name { get; internal set; }
 
         [ManyToOne(false, MetaUsage.Internal)]
-        public CMatPlot ParentPlot { get { return Parent as CMatPlot; } } // 此对象所属的图样
+        public CMatPlot ParentPlot { get { return Parent as CMatPlot; } }
 
-        public CMatProject ParentProject { get { return ParentPlot.ParentProject; } } // 此对象的顶级项目
+        public CMatProject ParentProject { get { return ParentPlot.ParentProject; } }
 
         [OneToMany(false, MetaUsage.Internal)]
-        public IEnumerable<CMatCovering> Coverings // 覆盖
+        public IEnumerable<CMatCovering> Coverings
         {
             get { return ParentPlot.Layers.Select(l => l.CoveringByPlotObject(this)).Where(o => o != null); }
         }

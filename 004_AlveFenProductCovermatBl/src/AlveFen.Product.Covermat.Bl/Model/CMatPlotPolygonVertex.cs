@@ -62,7 +62,7 @@ namespace AlveFen.Product.Covermat.Model
         }
 
         [ManyToOne(false, MetaUsage.Internal)]
-        public CMatPlotPolygon ParentPolygon { get { return Parent as CMatPlotPolygon; } } // 此对象所属的图元
+        public CMatPlotPolygon ParentPolygon { get { return Parent as CMatPlotPolygon; } }
 
         private IEnumerable<CMatPlotPolygonVertex> SiblingVertices
         {

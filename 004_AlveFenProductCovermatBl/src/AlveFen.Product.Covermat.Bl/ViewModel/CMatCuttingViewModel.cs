@@ -8,7 +8,7 @@ using AlveFen.Product.Covermat.Graphics;
 namespace AlveFen.Product.Covermat.ViewModel
 {
     /// <summary>
-    /// Visualisation des débits
+    /// The cutting page: the cutting variants of the bins and the segment variants left uncut
     /// </summary>
     public class CMatCuttingViewModel : RichViewModel, IMvcObserver<CMatProject>
     {

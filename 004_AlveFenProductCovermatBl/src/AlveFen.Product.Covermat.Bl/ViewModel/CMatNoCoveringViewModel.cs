@@ -3,7 +3,7 @@ using AlveFen.Common.Mvc;
 namespace AlveFen.Product.Covermat.ViewModel
 {
     /// <summary>
-    /// Visualisation de <see cref="Model.CMatNoCovering"/>
+    /// The page of a layer whose selected object has no covering
     /// </summary>
     public class CMatNoCoveringViewModel : RichViewModel
     {

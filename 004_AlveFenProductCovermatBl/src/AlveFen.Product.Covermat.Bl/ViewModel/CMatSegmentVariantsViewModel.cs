@@ -10,12 +10,8 @@ using AlveFen.Product.Covermat.Graphics;
 namespace AlveFen.Product.Covermat.ViewModel
 {
     /// <summary>
-    /// Visualisation de l'échelle des longueurs de coupe
+    /// The segments page: the segment variants to cut, each with its graphic in the project's scale
     /// </summary>
-    /// <remarks>
-    /// Voir la doc d'usage de cette classe-ViewModel dans la
-    /// classe <see cref="CMatCoveringViewModel"/>
-    /// </remarks>
     public class CMatSegmentVariantsViewModel : RichViewModel, IMvcObserver<CMatProject>
     {
         void IMvcObserver<CMatProject>.Update(

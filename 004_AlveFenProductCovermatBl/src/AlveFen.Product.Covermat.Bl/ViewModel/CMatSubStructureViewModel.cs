@@ -1,11 +1,11 @@
 namespace AlveFen.Product.Covermat.ViewModel
 {
     /// <summary>
-    /// Visualisation de <see cref="Model.CMatSubStructure"/>
+    /// The page of a <see cref="Model.CMatSubStructure"/>
     /// </summary>
     /// <remarks>
-    /// Voir la doc d'usage de cette classe-ViewModel dans la
-    /// classe <see cref="CMatCoveringViewModel"/>
+    /// All it shows is what its base class
+    /// <see cref="CMatCoveringViewModel"/> gives every covering
     /// </remarks>
     public class CMatSubStructureViewModel : CMatCoveringViewModel
     {
