@@ -10,11 +10,11 @@ namespace AlveFen.Product.Covermat.Model
     [Entity]
     public class CMatCuttingVariantSegment
     {
-        private BinPacker1DVariantSegment<CMatBin, CMatSegmentVariant> segmentvariant;
+        private BinPacker1DVariantSegment<CMatBin, CMatSegmentVariant> variantSegment;
 
-        public CMatCuttingVariantSegment(BinPacker1DVariantSegment<CMatBin, CMatSegmentVariant> segmentvariant)
+        public CMatCuttingVariantSegment(BinPacker1DVariantSegment<CMatBin, CMatSegmentVariant> variantSegment)
         {
-            this.segmentvariant = segmentvariant;
+            this.variantSegment = variantSegment;
         }
 
         /// <summary>
@@ -23,7 +23,7 @@ namespace AlveFen.Product.Covermat.Model
         [ManyToOne(MetaUsage = MetaUsage.All)]
         public CMatSegmentVariant Segment
         {
-            get { return segmentvariant.Segment; }
+            get { return variantSegment.Segment; }
         }
 
         [Column(MetaUsage = MetaUsage.All)]
@@ -35,7 +35,7 @@ namespace AlveFen.Product.Covermat.Model
         [Column(MetaUsage = MetaUsage.All)]
         public double Offset
         {
-            get { return segmentvariant.Offset; }
+            get { return variantSegment.Offset; }
         }
 
         [Column(MetaUsage = MetaUsage.All)]
