@@ -27,7 +27,7 @@ namespace AlveFen.Product.Covermat.Controller.Updates
 				var layersElement = new XElement("Layers");
 				plot.Add(layersElement);
 
-				var layersDict = new List<XElement>();
+				var plotLayers = new List<XElement>();
 				var plotObjects = plot.XPathSelectElements("Objects/CMatPlotObject");
 
 				foreach (var plotObject in plotObjects)
@@ -37,16 +37,16 @@ namespace AlveFen.Product.Covermat.Controller.Updates
 
 					foreach (var covering in coverings)
 					{
-						while (layersDict.Count <= layerIndex)
+						while (plotLayers.Count <= layerIndex)
 						{
 							var layer = new XElement("CMatPlotLayer");
 							layersElement.Add(layer);
 							layer.Add(new XAttribute("Id", layerAutoId++));
 							layer.Add(new XElement("Coverings"));
-							layersDict.Add(layer);
+							plotLayers.Add(layer);
 						}
 
-						var layerCoveringsElement = layersDict[layerIndex].Element("Coverings");
+						var layerCoveringsElement = plotLayers[layerIndex].Element("Coverings");
 						var newCovering = new XElement("CMatCovering");
 						layerCoveringsElement.Add(newCovering);
 						newCovering.Add(new XAttribute("Type", "Flooring"));
