@@ -207,10 +207,10 @@ public class ZmtCalculationViewModel : RichViewModel,
     #region Privates
 
     /// <summary>
-    /// Rounds and formats a computer value.
+    /// Rounds and formats a computed value.
     /// </summary>
     /// <param name="value">
-    /// The value that is be rounded and formated.
+    /// The value that is to be rounded and formatted.
     /// </param>
     /// <returns>
     /// A formatted string.

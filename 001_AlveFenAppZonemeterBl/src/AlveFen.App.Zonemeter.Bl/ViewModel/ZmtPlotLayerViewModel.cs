@@ -23,7 +23,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
         {
             if (observable.ParentLayer == Observable)
             {
-                // Handle ZmtEntity Child change
+                // Handle a change of one of the layer's calculations
                 base.UpdateWithSelection<ZmtCalculationViewModel>("Calculations", "SelectedCalculations", observable, status, details, (dynamic x, dynamic y) => {
                     if (x.AttachedObject == null || y.AttachedObject == null)
                     {
