@@ -72,14 +72,14 @@ namespace AlveFen.App.Zonemeter.Controller
                     DeployContext.Select(this);
                     if (Selected.SelectCount<ZmtPlot>(typeof(ZmtProject)) == 0)
                     {
-                        ZmtPlot rlp = Project.Plots.FirstOrDefault();
-                        if (rlp != null)
+                        ZmtPlot plot = Project.Plots.FirstOrDefault();
+                        if (plot != null)
                         {
-                            this.Select(rlp);
-                            ZmtPlotLayer ly = rlp.Layers.FirstOrDefault();
-                            if (ly != null)
+                            this.Select(plot);
+                            ZmtPlotLayer layer = plot.Layers.FirstOrDefault();
+                            if (layer != null)
                             {
-                                this.Select(ly);
+                                this.Select(layer);
                             }
                         }
                     }
@@ -96,25 +96,25 @@ namespace AlveFen.App.Zonemeter.Controller
         {
             UIDispatcher.GetInstance().Invoke(new Action(() =>
                 {
-                    ZmtPlotObject po = Selected.SelectSingle<ZmtPlotObject>();
-                    if (po != null)
+                    ZmtPlotObject plotObject = Selected.SelectSingle<ZmtPlotObject>();
+                    if (plotObject != null)
                     {
-                        observable.CalculationByPlotObject(po);
+                        observable.CalculationByPlotObject(plotObject);
                     }
-                    foreach (var ca in observable.Calculations)
+                    foreach (var calculation in observable.Calculations)
                     {
                         switch (status)
                         {
                             case MvcObservableStatus.Select:
-                                if (Selected.Contains(ca.AttachedObject))
+                                if (Selected.Contains(calculation.AttachedObject))
                                 {
-                                    this.Select(ca, false);
+                                    this.Select(calculation, false);
                                 }
                                 break;
                             case MvcObservableStatus.UnSelect:
-                                if (Selected.Contains(ca))
+                                if (Selected.Contains(calculation))
                                 {
-                                    this.UnSelect(ca);
+                                    this.UnSelect(calculation);
                                 }
                                 break;
                         }
@@ -124,22 +124,22 @@ namespace AlveFen.App.Zonemeter.Controller
         }
         void IMvcObserver<ZmtPlotObject>.Update(ZmtPlotObject observable, MvcObservableStatus status, object details)
         {
-            foreach (ZmtPlotLayer ly in observable.ParentPlot.Layers)
+            foreach (ZmtPlotLayer layer in observable.ParentPlot.Layers)
             {
-                if (!Selected.Contains(ly)) { continue; }
-                var ca = ly.CalculationByPlotObject(observable);
+                if (!Selected.Contains(layer)) { continue; }
+                var calculation = layer.CalculationByPlotObject(observable);
                 switch (status)
                 {
                     case MvcObservableStatus.Refresh:
-                        this.UpdateObservers(ca, status, details);
+                        this.UpdateObservers(calculation, status, details);
                         break;
                     case MvcObservableStatus.Select:
-                        this.Select(ca, false);
+                        this.Select(calculation, false);
                         break;
                     case MvcObservableStatus.UnSelect:
-                        if (Selected.Contains(ca))
+                        if (Selected.Contains(calculation))
                         {
-                            this.UnSelect(ca);
+                            this.UnSelect(calculation);
                         }
                         break;
                 }
