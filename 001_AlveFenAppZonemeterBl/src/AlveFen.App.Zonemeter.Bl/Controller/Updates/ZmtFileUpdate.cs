@@ -35,15 +35,15 @@ namespace AlveFen.App.Zonemeter.Controller.Updates
 				return false;
 			}
 
-			bool applyed = false;
-			ZmtFileUpdate update2;
-			for (Version sourceVersion = ffeFormat.FileVersion; sourceVersion < destVersion && updates.TryGetValue(sourceVersion, out update2); sourceVersion = update2.DestVersion)
+			bool applied = false;
+			ZmtFileUpdate versionUpdate;
+			for (Version sourceVersion = ffeFormat.FileVersion; sourceVersion < destVersion && updates.TryGetValue(sourceVersion, out versionUpdate); sourceVersion = versionUpdate.DestVersion)
 			{
-				document = update2.Execute(document);
-				applyed = true;
+				document = versionUpdate.Execute(document);
+				applied = true;
 			}
 
-			return applyed;
+			return applied;
 		}
 
 		protected abstract XDocument Execute(XDocument document);
