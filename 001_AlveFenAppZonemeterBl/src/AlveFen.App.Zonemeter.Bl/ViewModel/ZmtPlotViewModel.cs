@@ -64,8 +64,8 @@ namespace AlveFen.App.Zonemeter.ViewModel
          get
          {
             return GetChildren("Layers").SelectMany((layer) => layer.GetChildren("Calculations")).OrderBy(
-               (calculation) => ((dynamic)calculation.AsDynamic).AttachedObject.Name).ThenBy(
-               (calculation) => ((dynamic)calculation.AsDynamic).ParentLayer.Position);
+               (calculation) => calculation.AsDynamic.AttachedObject.Name).ThenBy(
+               (calculation) => calculation.AsDynamic.ParentLayer.Position);
          }
       }
 
@@ -95,9 +95,9 @@ namespace AlveFen.App.Zonemeter.ViewModel
          GraphicsAndDimensions.Add(Graphics);
          GraphicsAndDimensions.Add(dimensionSet);
          RegisterValueInjection("DisplayWidth", (p, v) =>
-            Scale.ConvertSize(((dynamic)p).Width + Scale.Origin.X));
+            Scale.ConvertSize(p.Width + Scale.Origin.X));
          RegisterValueInjection("DisplayHeight", (p, v) =>
-            Scale.ConvertSize(((dynamic)p).Height + Scale.Origin.Y));
+            Scale.ConvertSize(p.Height + Scale.Origin.Y));
          RegisterSingleSelectInjection("SelectedObject", "SelectedObjects");
          RegisterSingleSelectInjection("SelectedLayer", "SelectedLayers");
          PropertyChanged += OnPropertyChanged;
@@ -124,12 +124,12 @@ namespace AlveFen.App.Zonemeter.ViewModel
 
       private void RefreshDimensions()
       {
-         double top = ((dynamic)this.AsDynamic).Width + Scale.Origin.X;
-         double left = ((dynamic)this.AsDynamic).Height + Scale.Origin.Y;
-         TopRuler.Init(GphPosition.Top, top, 30, Scale);
-         LeftRuler.Init(GphPosition.Left, left, 30, Scale);
-         Raster.Width = top;
-         Raster.Height = left;
+         double width = this.AsDynamic.Width + Scale.Origin.X;
+         double height = this.AsDynamic.Height + Scale.Origin.Y;
+         TopRuler.Init(GphPosition.Top, width, 30, Scale);
+         LeftRuler.Init(GphPosition.Left, height, 30, Scale);
+         Raster.Width = width;
+         Raster.Height = height;
       }
 
       private void RefreshGraphics()
@@ -190,7 +190,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
          if (observable.ParentPlot == Observable)
          {
             UpdateWithSelection<ZmtPlotObjectViewModel>("Objects", "SelectedObjects", observable, status, details,
-               (x, y) => ((String)((dynamic)x).Name).CompareTo(((dynamic)y).Name));
+               (x, y) => ((String)x.Name).CompareTo(y.Name));
             Graphics.UpdateObject(observable, status);
          }
       }
@@ -200,7 +200,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
          if (observable.ParentPlot == Observable)
          {
             UpdateWithSelection<ZmtPlotLayerViewModel>("Layers", "SelectedLayers", observable, status, details,
-               (x, y) => ((int)((dynamic)x).Position).CompareTo(((dynamic)y).Position));
+               (x, y) => ((int)x.Position).CompareTo(y.Position));
          }
       }
 
