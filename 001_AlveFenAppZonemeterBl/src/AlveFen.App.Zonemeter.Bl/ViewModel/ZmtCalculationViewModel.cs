@@ -114,8 +114,8 @@ public class ZmtCalculationViewModel : RichViewModel,
                 (x, y) =>
             {
                 return
-                    (int)(((dynamic)x).Position -
-                    ((dynamic)y).Position);
+                    (int)(x.Position -
+                    y.Position);
             });
             this.RefreshObjects(true);
         }
@@ -243,13 +243,11 @@ public class ZmtCalculationViewModel : RichViewModel,
                 try
                 {
                     // Clear the collection
-                    ((System.Collections.ObjectModel.Collection
-                        <AlveFen.FFrx.Mvc.MvcViewModel>)viewModels).Clear();
+                    viewModels.Clear();
                     foreach(var result in
                         this.GetChildren("Objects").Where(o => step.CanAssignObject(
                         (Model.ZmtPlotObject)o.Observable)))
-                        ((System.Collections.ObjectModel.Collection
-                        <AlveFen.FFrx.Mvc.MvcViewModel>)viewModels).Add(result);
+                        viewModels.Add(result);
                 }
                 finally
                 {
