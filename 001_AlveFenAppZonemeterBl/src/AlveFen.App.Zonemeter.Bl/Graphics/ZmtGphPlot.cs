@@ -72,7 +72,7 @@ namespace AlveFen.App.Zonemeter.Graphics
             foreach (var polygon in Objects.Cast<ZmtGphPolygonEdit>())
             {
                 // alle Rahmen auf normal zurücksetzen
-                var frameBrush = 0;
+                var frameColor = 0;
 
                 // anschließend Rahmen bestimmter Figuren farbig markieren,
                 // wenn in Selection enthalten
@@ -80,20 +80,20 @@ namespace AlveFen.App.Zonemeter.Graphics
                 {
                     if (observable.AttachedObject == polygon.Observable)
                     {
-                        frameBrush = 32768;
+                        frameColor = 32768;
                     }
                     else
                     {
                         var step = observable.Steps.Where(s => s.Object == polygon.Observable).FirstOrDefault();
                         if (step != null) switch (step.Operator)
                             {
-                                case ZmtCalculationOperator.Plus: frameBrush = 32768; break;
-                                case ZmtCalculationOperator.Minus: frameBrush = 128; break;
+                                case ZmtCalculationOperator.Plus: frameColor = 32768; break;
+                                case ZmtCalculationOperator.Minus: frameColor = 128; break;
                             }
                     }
                 }
 
-                polygon.Polygon.BorderDash.Brush.Color = frameBrush;
+                polygon.Polygon.BorderDash.Brush.Color = frameColor;
             }
 
             Objects.Refresh();
