@@ -103,7 +103,7 @@ namespace AlveFen.App.Zonemeter.Graphics
 
         protected override IEnumerable<GphObject> GetContent()
         {
-            return PolygonInsert.AsSingle<GphObject>().Cast<GphObject>().Union(Objects);
+            return PolygonInsert.AsSingle<GphObject>().Union(Objects);
         }
 
         protected override bool DoHandleTake(DoublePoint position, GphScale scale)
