@@ -85,12 +85,10 @@ namespace AlveFen.App.Zonemeter.Controller
 			switch (this.Key)
 			{
 				case "CmdDocumentNew":
-					var context = new ZmtProjectContext();
-					context.New();
+					new ZmtProjectContext().New();
 					break;
 				case "CmdDocumentOpen":
-					var context2 = new ZmtProjectContext();
-					context2.OpenFromFile();
+					new ZmtProjectContext().OpenFromFile();
 					break;
 				case "CmdDocumentClose":
 					this.ProjectContext.Close();
