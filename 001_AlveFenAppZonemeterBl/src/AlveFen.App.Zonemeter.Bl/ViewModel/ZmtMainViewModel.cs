@@ -156,7 +156,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
                 return;
             }
 
-            var folder = GetChildren("Pages");
+            var pages = GetChildren("Pages");
             var project = page as ZmtProjectViewModel;
 
             if (project != null)
@@ -165,7 +165,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
             }
             else
             {
-                if (!folder.Remove(page))
+                if (!pages.Remove(page))
                 {
                     return;
                 }
@@ -173,10 +173,10 @@ namespace AlveFen.App.Zonemeter.ViewModel
 
             if (AsDynamic.SelectedPage == page)
             {
-                AsDynamic.SelectedPage = folder.FirstOrDefault();
+                AsDynamic.SelectedPage = pages.FirstOrDefault();
             }
 
-            if (folder.IsEmpty())
+            if (pages.IsEmpty())
             {
                 ShowWelcomePage();
             }
