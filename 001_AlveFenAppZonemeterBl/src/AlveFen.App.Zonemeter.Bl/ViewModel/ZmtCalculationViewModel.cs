@@ -197,11 +197,11 @@ public class ZmtCalculationViewModel : RichViewModel,
         this.RegisterValueInjection("Steps.CmdCalculationStepNew",
             (p, v) => v == null ?
             new Controller.ZmtCalculationStepCommand(
-            "CmdCalculationStepNew", p.Observable) { CommandSet = Controller.ZmtAppController.GetInstance().Commands } : v);
+            Controller.ZmtCalculationStepCommand.CmdCalculationStepNew, p.Observable) { CommandSet = Controller.ZmtAppController.GetInstance().Commands } : v);
         this.RegisterValueInjection("Steps.CmdCalculationStepDelete",
             (p, v) => v == null ?
             new Controller.ZmtCalculationStepCommand(
-            "CmdCalculationStepDelete", p.Observable) { CommandSet = Controller.ZmtAppController.GetInstance().Commands } : v);
+            Controller.ZmtCalculationStepCommand.CmdCalculationStepDelete, p.Observable) { CommandSet = Controller.ZmtAppController.GetInstance().Commands } : v);
     }
     #endregion
     #region Privates

@@ -50,7 +50,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
       Navigation = new MvcViewModelNavigation(this);
 
       AsDynamic.CloseCommand = new ZmtProjectCommand("CmdDocumentClose") {TargetObject = ProjectContext};
-      AsDynamic.ClosePageCommand = new ZmtCommonCommand("CmdPageClose") {TargetObject = this};
+      AsDynamic.ClosePageCommand = new ZmtCommonCommand(ZmtCommonCommand.CmdPageClose) {TargetObject = this};
 
       UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.US));
       UpdateSet("SizeUnits", SizeUnit.GetSet(SizeUnitCategory.DE));

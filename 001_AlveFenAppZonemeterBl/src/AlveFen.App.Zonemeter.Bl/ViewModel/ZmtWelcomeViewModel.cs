@@ -28,7 +28,7 @@ namespace AlveFen.App.Zonemeter.ViewModel
                 ZmtAppController.GetInstance().UIMediator.GetResourceString("Label_Common_Welcome", ""));
 
             AsDynamic.LanguageViewModel = LanguageViewModel.GetInstance();
-            AsDynamic.ClosePageCommand = new ZmtCommonCommand("CmdPageClose")
+            AsDynamic.ClosePageCommand = new ZmtCommonCommand(ZmtCommonCommand.CmdPageClose)
             {
                 TargetObject = this
             };
