@@ -210,7 +210,7 @@ namespace AlveFen.App.Zonemeter.Controller
         public void OpenFromFile(string filePath)
         {
             using (new ProgressExecution("Progress_DocumentOpen", new string[] { filePath }) )
-            using (var be = new BenchmarkExecution(this, ".OpenFromFile(" + filePath + ")"))
+            using (new BenchmarkExecution(this, ".OpenFromFile(" + filePath + ")"))
             {
                 foreach (ZmtProjectContext pc in ProjectContexts)
                 {
@@ -237,7 +237,7 @@ namespace AlveFen.App.Zonemeter.Controller
         }
         public bool OpenFromFile()
         {
-            using (var be = new BenchmarkExecution(this, ".OpenFromFile()"))
+            using (new BenchmarkExecution(this, ".OpenFromFile()"))
             {
                 string filePath;
                 if (UIMediator.OpenFile(AppController.GetInstance().AppName + " Project", ZmtAppController.GetInstance().AppFileExtension, out filePath))
