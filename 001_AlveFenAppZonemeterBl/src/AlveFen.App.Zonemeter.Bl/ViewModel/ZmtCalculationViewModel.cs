@@ -114,8 +114,8 @@ public class ZmtCalculationViewModel : RichViewModel,
                 (x, y) =>
             {
                 return
-                    (int)(((dynamic)x).Position -
-                    ((dynamic)y).Position);
+                    (int)(x.Position -
+                    y.Position);
             });
             this.RefreshObjects(true);
         }
@@ -197,20 +197,20 @@ public class ZmtCalculationViewModel : RichViewModel,
         this.RegisterValueInjection("Steps.CmdCalculationStepNew",
             (p, v) => v == null ?
             new Controller.ZmtCalculationStepCommand(
-            "CmdCalculationStepNew", p.Observable) { CommandSet = Controller.ZmtAppController.GetInstance().Commands } : v);
+            Controller.ZmtCalculationStepCommand.CmdCalculationStepNew, p.Observable) { CommandSet = Controller.ZmtAppController.GetInstance().Commands } : v);
         this.RegisterValueInjection("Steps.CmdCalculationStepDelete",
             (p, v) => v == null ?
             new Controller.ZmtCalculationStepCommand(
-            "CmdCalculationStepDelete", p.Observable) { CommandSet = Controller.ZmtAppController.GetInstance().Commands } : v);
+            Controller.ZmtCalculationStepCommand.CmdCalculationStepDelete, p.Observable) { CommandSet = Controller.ZmtAppController.GetInstance().Commands } : v);
     }
     #endregion
     #region Privates
 
     /// <summary>
-    /// Rounds and formats a computer value.
+    /// Rounds and formats a computed value.
     /// </summary>
     /// <param name="value">
-    /// The value that is be rounded and formated.
+    /// The value that is to be rounded and formatted.
     /// </param>
     /// <returns>
     /// A formatted string.
@@ -243,13 +243,11 @@ public class ZmtCalculationViewModel : RichViewModel,
                 try
                 {
                     // Clear the collection
-                    ((System.Collections.ObjectModel.Collection
-                        <AlveFen.FFrx.Mvc.MvcViewModel>)viewModels).Clear();
+                    viewModels.Clear();
                     foreach(var result in
                         this.GetChildren("Objects").Where(o => step.CanAssignObject(
                         (Model.ZmtPlotObject)o.Observable)))
-                        ((System.Collections.ObjectModel.Collection
-                        <AlveFen.FFrx.Mvc.MvcViewModel>)viewModels).Add(result);
+                        viewModels.Add(result);
                 }
                 finally
                 {
